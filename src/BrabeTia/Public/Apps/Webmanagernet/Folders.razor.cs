@@ -1,0 +1,18 @@
+using BlazorContextMenu;
+using MudBlazor;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+using BrabeTia.Shares.Shared;
+using BrabeTia.Models.Sys;
+using System.IO.Compression;
+using BrabeTia.Models.WebSites;
+using BrabeTia.Models.FileManagement;
+
+namespace BrabeTia.Public.Apps.Webmanagernet;
+
+[Layout(typeof(MainLayout))]
+[Authorize(Roles = "Admin")]
+[Route("/folders")]
+public partial class Folders : FoldersBase
+{
+}
