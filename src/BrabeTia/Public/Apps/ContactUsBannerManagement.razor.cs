@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using BrabeTia.Shares.Models;
 using BrabeTia.Shares.Shared;
 using System.Collections.Generic;
 using MudBlazor;

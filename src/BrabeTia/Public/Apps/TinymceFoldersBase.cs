@@ -221,7 +221,7 @@ namespace BrabeTia.Public.Apps
                         case "file":
                             if (_context.ResourceFiles.Where(e => e.ResourceFilesKey == selected.FolderKey).FirstOrDefault() != null)
                                 _context.ResourceFiles.Where(e => e.ResourceFilesKey == selected.FolderKey)
-                             .Update(_ => new ResourceImagesFiles()
+                             .Update(_ => new ResourceFiles()
                              {
                                  LastUpdatedTime = DateTime.Now,
                                  LastUpdatedBy = user.UserInfoId
@@ -230,7 +230,7 @@ namespace BrabeTia.Public.Apps
                         case "media":
                             if (_context.ResourceMediaFiles.Where(e => e.ResourceMediaFilesKey == selected.FolderKey).FirstOrDefault() != null)
                                 _context.ResourceMediaFiles.Where(e => e.ResourceMediaFilesKey == selected.FolderKey)
-                             .Update(_ => new ResourceImagesFiles()
+                             .Update(_ => new ResourceMediaFiles()
                              {
                                  LastUpdatedTime = DateTime.Now,
                                  LastUpdatedBy = user.UserInfoId
@@ -737,7 +737,7 @@ namespace BrabeTia.Public.Apps
             }
             IDialogReference dialog = _dialogService.Show<DeleteConfirmDialog>();
             var res = await dialog.Result;
-            if (res.Cancelled)
+            if (res.Canceled)
                 return;
 
             if (data.ListType == 0)

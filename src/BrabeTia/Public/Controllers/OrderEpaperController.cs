@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using System.Linq;
 
+using RouteAttribute = Microsoft.AspNetCore.Mvc.RouteAttribute;
 namespace BrabeTia.Public.Controllers
 {
     public class OrderEpaperController : Controller

@@ -3,7 +3,6 @@ using BrabeTia.Models;
 using BrabeTia.Models.Core;
 using BrabeTia.Models.Orders;
 using BrabeTia.Service.Core;
-using BrabeTia.Shares.Admin.WebSites.Shared;
 using BootstrapBlazor.Components;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -16,8 +15,6 @@ using BrabeTia.Service.Commons.Interface;
 using BrabeTia.Service.Orders.InterFaces;
 using BrabeTia.Context;
 using Microsoft.EntityFrameworkCore;
-using BrabeTia.Helper.Json;
-using BrabeTia.Anno;
 using Z.EntityFramework.Plus;
 
 namespace BrabeTia.Public.Controllers

@@ -1,7 +1,6 @@
 using BrabeTia.Models.WebSites;
 using BrabeTia.Service.Core;
 using BrabeTia.Service.WebSites.InterFaces;
-using BrabeTia.Service.WebSites.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using System.Collections.Generic;

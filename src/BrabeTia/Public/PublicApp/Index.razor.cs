@@ -1,6 +1,4 @@
 using BrabeTia.Common;
-using BrabeTia.Common.Extensions;
-using BrabeTia.Common.Const;
 using BrabeTia.Context;
 using BrabeTia.Models;
 using BrabeTia.Models.ViewModel;

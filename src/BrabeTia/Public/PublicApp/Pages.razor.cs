@@ -1,4 +1,3 @@
-using BrabeTia.Common.Extensions;
 using Microsoft.JSInterop;
 using Serilog;
 using System;
@@ -10,7 +9,7 @@ using BrabeTia.Models.WebSites;
 using BrabeTia.Models.ViewModel;
 using Microsoft.EntityFrameworkCore;
 using BrabeTia.Context;
-using Microsoft.Data.SqlClient;
+using Microsoft.Data.Sqlite;
 using System.Collections.Generic;
 
 namespace BrabeTia.Public.PublicApp
@@ -119,7 +118,7 @@ namespace BrabeTia.Public.PublicApp
 					// through a parameterized raw UPDATE.
 					if (firstRender)
 					{
-						var param = new SqlParameter("PageKey", PageKey);
+						var param = new SqliteParameter("PageKey", PageKey);
 						await _context.Database.ExecuteSqlRawAsync("UPDATE PageContent  set ClickCount = ClickCount +1 WHERE  PageContentKey = @PageKey", param);
 					}
 				}

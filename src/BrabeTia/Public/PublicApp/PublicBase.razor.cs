@@ -1,9 +1,5 @@
 using BrabeTia.Common;
-using BrabeTia.Common.Enum.Commons;
-using BrabeTia.Common.Extensions;
-using BrabeTia.Common.Jwt;
 using BrabeTia.Context;
-using BrabeTia.Models.Commons;
 using BrabeTia.Models.ViewModel;
 using BrabeTia.Models.WebSites;
 using BrabeTia.Service.Commons;

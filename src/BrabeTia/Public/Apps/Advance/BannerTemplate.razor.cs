@@ -1,5 +1,4 @@
 using BrabeTia.Common;
-using BrabeTia.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;

@@ -36,7 +36,7 @@ namespace BrabeTia.Public.Apps.Advance
             builder.AddAttribute(5, "ChildContent", (RenderFragment)(container =>
             {
                 container.OpenComponent<MudTable<BodyTemplate>>(6);
-                container.AddAttribute(7, "ServerData", new Func<TableState, Task<TableData<BodyTemplate>>>(ServerReload));
+                container.AddAttribute(7, "ServerData", new Func<TableState, CancellationToken, Task<TableData<BodyTemplate>>>((state, token) => ServerReload(state)));
                 container.AddAttribute(8, "Dense", false);
                 container.AddAttribute(9, "Hover", true);
                 container.AddAttribute(10, "ToolBarContent", (RenderFragment)(toolbar =>
@@ -163,7 +163,7 @@ namespace BrabeTia.Public.Apps.Advance
                 var result = await dialog.Result;
                 // A cancelled dialog returns before any database context is created, so nothing is
                 // touched.
-                if (result.Cancelled)
+                if (result.Canceled)
                 {
                     return;
                 }

@@ -35,7 +35,7 @@ public class Footer : BaseComponent
         builder.AddAttribute(5, "ChildContent", (RenderFragment)(container =>
         {
             container.OpenComponent<MudTable<BrabeTia.Models.WebSites.Footer>>(6);
-            container.AddAttribute(7, "ServerData", new Func<TableState, Task<TableData<BrabeTia.Models.WebSites.Footer>>>(ServerReload));
+            container.AddAttribute(7, "ServerData", new Func<TableState, CancellationToken, Task<TableData<BrabeTia.Models.WebSites.Footer>>>((state, token) => ServerReload(state)));
             container.AddAttribute(8, "Dense", false);
             container.AddAttribute(9, "Hover", true);
             container.AddAttribute(10, "ToolBarContent", (RenderFragment)(toolbar =>
@@ -163,7 +163,7 @@ public class Footer : BaseComponent
             var result = await dialog.Result;
             // A cancelled dialog returns before any database context is created, so nothing is
             // touched.
-            if (result.Cancelled)
+            if (result.Canceled)
             {
                 return;
             }

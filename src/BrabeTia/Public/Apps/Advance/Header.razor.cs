@@ -11,15 +11,11 @@ using MudBlazor;
 using BrabeTia.Common;
 using BrabeTia.Exts;
 using BrabeTia.Models.WebSites;
-using BrabeTia.Exts.Converter;
 using BrabeTia.Shares.Shared;
 using Z.EntityFramework.Plus;
-using BrabeTia.Models.Validations;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.AspNetCore.Authorization;
 using BrabeTia.Context;
-using BrabeTia.ViewModels.AppSettings;
-using BrabeTia.Exts.Attributes;
 
 namespace BrabeTia.Public.Apps.Advance
 {
@@ -47,7 +43,7 @@ namespace BrabeTia.Public.Apps.Advance
         private void BuildTable(RenderTreeBuilder builder)
         {
             builder.OpenComponent<MudTable<BrabeTia.Models.WebSites.Header>>(0);
-            builder.AddAttribute(1, "ServerData", new Func<TableState, Task<TableData<BrabeTia.Models.WebSites.Header>>>(ServerReload));
+            builder.AddAttribute(1, "ServerData", new Func<TableState, CancellationToken, Task<TableData<BrabeTia.Models.WebSites.Header>>>((state, token) => ServerReload(state)));
             builder.AddAttribute(2, "Dense", false);
             builder.AddAttribute(3, "Hover", true);
             builder.AddAttribute(4, "ToolBarContent", (RenderFragment)BuildToolBar);
@@ -163,7 +159,7 @@ namespace BrabeTia.Public.Apps.Advance
             var dialogResult = await _dialogService.Show<DeleteConfirmDialog>().Result;
 
             // Closing or cancelling the dialog leaves the data untouched.
-            if (dialogResult.Cancelled)
+            if (dialogResult.Canceled)
             {
                 return;
             }

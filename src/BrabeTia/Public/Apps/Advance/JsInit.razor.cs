@@ -34,7 +34,7 @@ namespace BrabeTia.Public.Apps.Advance
             builder.AddAttribute(5, "ChildContent", (RenderFragment)(container =>
             {
                 container.OpenComponent<MudTable<JsOnInit>>(6);
-                container.AddAttribute(7, "ServerData", new Func<TableState, Task<TableData<JsOnInit>>>(ServerReload));
+                container.AddAttribute(7, "ServerData", new Func<TableState, CancellationToken, Task<TableData<JsOnInit>>>((state, token) => ServerReload(state)));
                 container.AddAttribute(8, "Dense", false);
                 container.AddAttribute(9, "Hover", true);
                 container.AddAttribute(10, "ToolBarContent", (RenderFragment)(toolbar =>
@@ -167,7 +167,7 @@ namespace BrabeTia.Public.Apps.Advance
             var dialog = _dialogService.Show<DeleteConfirmDialog>();
             var result = await dialog.Result;
             // Any cancelled dialog returns here and leaves the record untouched.
-            if (result.Cancelled)
+            if (result.Canceled)
             {
                 return;
             }

@@ -4,7 +4,6 @@ using BrabeTia.Models.Core;
 using BrabeTia.Models.WebSites;
 using BrabeTia.Public;
 using BrabeTia.Shares.Shared;
-using BrabeTia.Shares.UI.Material3.Buttons;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -1,6 +1,5 @@
 using BrabeTia.Exts;
 using BrabeTia.Models.WebSites;
-using BrabeTia.Shares.UI.Material3.Buttons;
 using BrabeTia;
 using MudBlazor;
 using Z.EntityFramework.Plus;
@@ -39,7 +38,7 @@ namespace BrabeTia.Public.Apps.Advance
                 container.OpenComponent<MudTable<StaticImports>>(6);
                 // MudTable calls ServerReload for paging and sorting, and again after every
                 // ReloadServerData call.
-                container.AddAttribute(7, "ServerData", new Func<TableState, Task<TableData<StaticImports>>>(ServerReload));
+                container.AddAttribute(7, "ServerData", new Func<TableState, CancellationToken, Task<TableData<StaticImports>>>((state, token) => ServerReload(state)));
                 container.AddAttribute(8, "Dense", false);
                 container.AddAttribute(9, "Hover", true);
                 container.AddAttribute(10, "ToolBarContent", (RenderFragment)RenderToolBar);
@@ -216,7 +215,7 @@ namespace BrabeTia.Public.Apps.Advance
             // A cancelled dialog leaves both the file and the row untouched.
             var dialog = _dialogService.Show<DeleteConfirmDialog>();
             var result = await dialog.Result;
-            if (result.Cancelled == false)
+            if (result.Canceled == false)
             {
                 // A separate context is built from _dbOptions, so the delete is kept apart from
                 // the shared _context used by ServerReload.

@@ -5,7 +5,6 @@ using BrabeTia.Shares.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using MimeMapping;
 using MudBlazor;
@@ -65,7 +64,7 @@ namespace BrabeTia.Public.Apps.Customers
                 b2.AddMarkupContent(9, "<br>");
 
                 b2.OpenComponent<MudTable<OrderEpaper>>(10);
-                b2.AddAttribute(11, "ServerData", new Func<TableState, Task<TableData<OrderEpaper>>>(ServerReload));
+                b2.AddAttribute(11, "ServerData", new Func<TableState, CancellationToken, Task<TableData<OrderEpaper>>>((state, token) => ServerReload(state)));
                 b2.AddAttribute(12, "Dense", false);
                 b2.AddAttribute(13, "Hover", true);
                 b2.AddAttribute(14, "RowsPerPage", _settingService.GetSetting().RowsPerPage);
@@ -308,9 +307,9 @@ namespace BrabeTia.Public.Apps.Customers
         /// </summary>
         protected async Task Delete(OrderEpaper deleteItem)
         {
-            // Cancelled is true when the confirm dialog is dismissed or cancelled; only a
+            // Canceled is true when the confirm dialog is dismissed or cancelled; only a
             // non-cancelled result proceeds to delete.
-            bool? result = (await _dialogService.Show<DeleteConfirmDialog>().Result).Cancelled;
+            bool? result = (await _dialogService.Show<DeleteConfirmDialog>().Result).Canceled;
             if (result == true)
             {
                 return;

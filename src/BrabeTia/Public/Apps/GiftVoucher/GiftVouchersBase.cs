@@ -1,4 +1,3 @@
-using BrabeTia.Component;
 using BrabeTia.Context;
 using BrabeTia.Exts;
 using BrabeTia.Models.WebSites;
@@ -142,7 +141,7 @@ namespace BrabeTia.Public.Apps.GiftVoucher
         {
             // If the dialog is cancelled, the method returns before the database is touched.
             var en = await _dialogService.Show<Shares.Shared.DeleteConfirmDialog>().Result;
-            if (en.Cancelled)
+            if (en.Canceled)
             {
                 return;
             }

@@ -1,5 +1,4 @@
 using BrabeTia.Models.Core;
-using BrabeTia.Services;
 using BrabeTia.Shares.Shared;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -232,7 +231,7 @@ namespace BrabeTia.Public.Apps.GiftVoucher
         {
             // OnInitialized runs once before the first render. Breadcrumbs and settings are loaded
             // synchronously here, so the first render already shows the stored values.
-            items = _commonService.GetBreadcrumbItem((int)Pages.GiftVoucherSetting);
+            items = _commonService.GetBreadcrumbItem((int)BrabeTia.Shares.Enums.EnumHelper.Pages.GiftVoucherSetting);
             data = _settingService.GetGiftVoucherSetting();
 
             base.OnInitialized();

@@ -103,7 +103,7 @@ public partial class Investors
     protected async Task Delete(BrabeTia.Models.WebSites.Investors data)
     {
         var result = await _dialogService.Show<BrabeTia.Shares.Shared.DeleteConfirmDialog>().Result;
-        if (result.Cancelled) return;
+        if (result.Canceled) return;
 
         // Uses its own short-lived context, and the batch Delete runs straight in the database by
         // key without loading the row.
@@ -139,7 +139,7 @@ public partial class Investors
     protected async Task CopyCulture()
     {
         var option  = await _dialogService.Show<BrabeTia.Shares.Shared.CopyCultureDialog>().Result;
-        if (!option.Cancelled)
+        if (!option.Canceled)
         {
             // The dialog returns the target culture in Data when not cancelled.
             var culture     = option.Data as CultureInfo;

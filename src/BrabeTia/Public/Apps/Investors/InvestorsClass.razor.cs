@@ -73,7 +73,7 @@ namespace BrabeTia.Public.Apps.Investors
                 container.AddAttribute(16, "Hover", true);
                 // The initial page comes from the route so a list link can return to a given page.
                 container.AddAttribute(17, "CurrentPage", CurrentPage);
-                container.AddAttribute(18, "ServerData", new Func<TableState, Task<TableData<Models.WebSites.InvestorsClass>>>(ServerReload));
+                container.AddAttribute(18, "ServerData", new Func<TableState, CancellationToken, Task<TableData<Models.WebSites.InvestorsClass>>>((state, token) => ServerReload(state)));
                 container.AddAttribute(19, "Dense", false);
                 container.AddAttribute(20, "MultiSelection", true);
                 container.AddAttribute(21, "SelectedItems", selectedItems1);
@@ -320,7 +320,7 @@ namespace BrabeTia.Public.Apps.Investors
             var dialog = _dialogService.Show<DeleteConfirmDialog>();
             var result = await dialog.Result;
 
-            if (result.Cancelled)
+            if (result.Canceled)
             {
                 return;
             }
@@ -359,7 +359,7 @@ namespace BrabeTia.Public.Apps.Investors
             var dialog = _dialogService.Show<CopyCultureDialog>();
             var result = await dialog.Result;
 
-            if (!result.Cancelled)
+            if (!result.Canceled)
             {
                 // The dialog's result data is expected to be a CultureInfo; any other type becomes
                 // null here before it is passed to the copy service.

@@ -162,7 +162,7 @@ namespace BrabeTia.Public.Apps.Orders
             builder.OpenComponent<MudTable<OrderDetail>>(0);
             // Rows are loaded page by page through ServerReload instead of through Items. The
             // pager sizes from GetPageCount decide how many rows each call asks for.
-            builder.AddAttribute(1, "ServerData", new Func<TableState, Task<TableData<OrderDetail>>>(ServerReload));
+            builder.AddAttribute(1, "ServerData", new Func<TableState, CancellationToken, Task<TableData<OrderDetail>>>((state, token) => ServerReload(state)));
             builder.AddAttribute(2, "Dense", false);
             builder.AddAttribute(3, "Hover", true);
             builder.AddAttribute(4, "OnCommitEditClick", EventCallback.Factory.Create<MouseEventArgs>(this, SaveOne));

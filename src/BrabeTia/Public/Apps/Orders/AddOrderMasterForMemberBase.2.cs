@@ -7,7 +7,6 @@ using BrabeTia.Context;
 using BrabeTia.Models.Customers;
 using BrabeTia.Models.Orders;
 using BrabeTia.Models.Products;
-using BrabeTia.Public.Components;
 using BrabeTia.Service.Orders;
 using BootstrapBlazor.Components;
 using Microsoft.AspNetCore.Components;

@@ -1,14 +1,10 @@
 using BrabeTia.Context;
 using BrabeTia.Models.Core;
-using BrabeTia.Models.Notices.Params;
 using BrabeTia.Models.Orders;
-using BrabeTia.Public.Shares.Layouts;
 using BrabeTia.Service.Orders.InterFaces;
 using BrabeTia.Shares;
 using BootstrapBlazor.Components;
 using Hangfire;
-using LineMessageService;
-using LineMessageService.MessageModels;
 using Microsoft.AspNetCore.Components;
 using Microsoft.EntityFrameworkCore;
 using MoreLinq;

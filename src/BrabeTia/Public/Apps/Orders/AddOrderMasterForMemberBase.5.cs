@@ -1,13 +1,7 @@
-using BrabeTia.Attributes;
 using BrabeTia.Context;
-using BrabeTia.Extension;
 using BrabeTia.Models.Orders;
 using BrabeTia.Models.Products;
 using BrabeTia.Service.Orders.InterFaces;
-using BrabeTia.Service.Products.InterFaces;
-using BrabeTia.Shares.Services.InterFaceService;
-using BrabeTia.Shares.Services.InterFaces;
-using BrabeTia.Shares.ViewModels;
 using Hangfire;
 using Microsoft.EntityFrameworkCore;
 using MoreLinq.Extensions;

@@ -1,9 +1,6 @@
 using BrabeTia.Models.Orders;
-using BrabeTia.Public.Models;
-using BrabeTia.Public.Services;
 using BrabeTia.Service.Orders;
 using BrabeTia.Shares.Enums;
-using BrabeTia.Shares.Helpers;
 using BootstrapBlazor.Components;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Http;
@@ -39,7 +36,6 @@ namespace BrabeTia.Public.Apps.Orders
 		/// failed import stays failed for this component.
 		/// </summary>
 		private Task<IJSObjectReference> Module => _module ??= _jSRuntime.InvokeAsync<IJSObjectReference>("import", "/uploads/js/adminfunctions.js").AsTask();
-		protected List<MudBlazor.BreadcrumbItem> items;
 		protected override async Task OnInitializedAsync()
 		{
 			// A new order gets a fresh Id here, before the master and questions are loaded, so

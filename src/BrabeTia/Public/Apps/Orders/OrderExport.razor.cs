@@ -12,8 +12,6 @@ using MudBlazor;
 using BrabeTia.Models;
 using BrabeTia.Shares.Shared;
 using BrabeTia.Utils;
-using BrabeTia.Public.Services;
-using BrabeTia.Public.Services.Order;
 
 namespace BrabeTia.Public.Apps.Orders
 {

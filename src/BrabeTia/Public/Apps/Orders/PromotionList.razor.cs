@@ -55,7 +55,7 @@ namespace BrabeTia.Public.Apps.Orders
             builder.AddAttribute(16, "CurrentPage", CurrentPage);
             // MudTable calls ServerReload whenever paging or sorting changes, so paging and
             // sorting happen on the server.
-            builder.AddAttribute(17, "ServerData", new Func<TableState, Task<TableData<Promotion>>>(ServerReload));
+            builder.AddAttribute(17, "ServerData", new Func<TableState, CancellationToken, Task<TableData<Promotion>>>((state, token) => ServerReload(state)));
             builder.AddAttribute(18, "MultiSelection", false);
             builder.AddAttribute(19, "Hover", true);
             builder.AddAttribute(20, "ToolBarContent", (RenderFragment)BuildToolBar);

@@ -129,7 +129,7 @@ namespace BrabeTia.Public.Apps.Orders
         {
             // Closing the dialog without confirming counts as cancelled and deletes nothing.
             var dialog = await _dialogService.Show<DeleteConfirmDialog>().Result;
-            if (!dialog.Cancelled)
+            if (!dialog.Canceled)
             {
                 using (var context = new BrabeTiaContext(_dbOptions))
                 {

@@ -1,23 +1,9 @@
 using BrabeTia.Models.Orders;
 using BrabeTia.Models.Products;
-using BrabeTia.Shares.Dtos;
-using BrabeTia.Shares.Helpers;
-using BrabeTia.Shares.Models;
-using BrabeTia.Shares.Models.Addresses;
-using BrabeTia.Shares.Models.Products;
-using BrabeTia.Shares.Models.Warehouse;
-using BrabeTia.Shares.Services;
 using BrabeTia.Shares.Shared;
-using BrabeTia.Shares.ViewModels;
-using BrabeTia.Shares.ViewModels.Orders;
-using BrabeTia.Shares.ViewModels.Warehouse;
-using BrabeTia.ViewModels.Orders;
-using BrabeTia.ViewModels.Products;
-using BrabeTia.ViewModels.Warehouse;
 using Blazored.LocalStorage;
 using BootstrapBlazor.Components;
 using FluentEcpay;
-using FluentEcpay.Services;
 using Hangfire;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -45,10 +31,8 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using BrabeTia.Models;
 using Microsoft.AspNetCore.Http;
-using static BootstrapBlazor.Components.Editor;
 using System.Security.Principal;
 using System.Linq.Expressions;
-using Microsoft.Data.SqlClient;
 using Blazored.SessionStorage;
 using static MudBlazor.CategoryTypes;
 using static MudBlazor.Colors;
@@ -588,7 +572,7 @@ namespace BrabeTia.Public.Apps.Orders
         private RenderFragment Table<T>(Func<MudBlazor.TableState, Task<MudBlazor.TableData<T>>> serverData, string height, string[] columnWidths, string[] headers, RenderFragment<T> rowTemplate, Action<MudTable<T>> reference) => builder =>
         {
             builder.OpenComponent<MudTable<T>>(0);
-            builder.AddAttribute(1, "ServerData", serverData);
+            builder.AddAttribute(1, "ServerData", new Func<MudBlazor.TableState, CancellationToken, Task<MudBlazor.TableData<T>>>((state, token) => serverData(state)));
             builder.AddAttribute(2, "Dense", false);
             builder.AddAttribute(3, "Hover", true);
             if (height != null)

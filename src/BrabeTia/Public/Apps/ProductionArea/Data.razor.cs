@@ -4,34 +4,13 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.JSInterop;
 using MudBlazor;
-using BrabeTia.Models.Abstract;
-using BrabeTia.Models.DatabaseContext;
-using BrabeTia.Models.NoneDbJsonModel;
-using BrabeTia.Models.Product;
-using BrabeTia.Models.ProductInstock;
 using BrabeTia.Models.ProductionArea;
-using BrabeTia.Models.Sales;
-using BrabeTia.Models.Schedule;
-using BrabeTia.Models.Stock;
-using BrabeTia.Models.System;
-using static BrabeTia.Models.Enums.SystemEnums;
-using BrabeTia.Models.Meituan;
-using BrabeTia.Models.SQLTableView;
-using BrabeTia.Shares.Components.MudBlazor;
 using BrabeTia.Shares.Shared;
 using MoreLinq;
 using BlazorContextMenu;
 
 namespace BrabeTia.Public.Apps.ProductionArea
 {
-    [Layout(typeof(MainLayout))]
-    [Authorize(Roles = "Admin")]
-    [Route("/productionarea/data/{Id:guid}")]
-    [Route("/productionarea/data/{Id:guid}/{CurrentPage:int}")]
-    [Route("/productionarea/data/{Id:guid}/{CurrentPage:int}/{SoryType:int}")]
-    [Route("/productionarea/data/{Id:guid}/{CurrentPage:int}/{SoryType:int}/{SortLabel}")]
-    [Route("/productionarea/data/{Id:guid}/{CurrentPage:int}/{SoryType:int}/{SortLabel}/{searchString}")]
-    [Route("/productionarea/data/{Id:guid}/{CurrentPage:int}/{SoryType:int}/{SortLabel}/{searchString}/{ClassId}")]
     public partial class ProductionAreaData : BaseComponent
     {
         // 表單物件

@@ -77,7 +77,7 @@ namespace BrabeTia.Public.Apps.ProductionArea
                 container.AddAttribute(15, "CurrentPage", CurrentPage);
                 // Paging, sorting and filtering happen on the server through ServerReload, and the
                 // table itself holds only the current page.
-                container.AddAttribute(16, "ServerData", new Func<TableState, Task<TableData<AreaItem>>>(ServerReload));
+                container.AddAttribute(16, "ServerData", new Func<TableState, CancellationToken, Task<TableData<AreaItem>>>((state, token) => ServerReload(state)));
                 container.AddAttribute(17, "Dense", false);
                 container.AddAttribute(18, "Hover", true);
                 container.AddAttribute(19, "ToolBarContent", (RenderFragment)(toolbar =>
@@ -273,7 +273,7 @@ namespace BrabeTia.Public.Apps.ProductionArea
             // Deletion runs only after the confirm dialog closes without cancelling; closing it
             // with cancel leaves the row untouched.
             var result = await _dialogService.Show<DeleteConfirmDialog>().Result;
-            if (result.Cancelled)
+            if (result.Canceled)
                 return;
 
             // A short-lived context built from _dbOptions issues the delete, so the batch

@@ -1,10 +1,5 @@
 using BrabeTia.Context;
 using BrabeTia.Models.ProductionArea;
-using BrabeTia.Models.ProductionArea.Dto;
-using BrabeTia.Models.Quest.Dto;
-using BrabeTia.Public.Components;
-using BrabeTia.Shares.Services;
-using BrabeTia.Shares.ViewModel;
 using Microsoft.AspNetCore.Components;
 using Z.EntityFramework.Plus;
 

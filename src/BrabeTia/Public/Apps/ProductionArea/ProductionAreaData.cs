@@ -1,12 +1,7 @@
-using BrabeTia.Components;
-using BrabeTia.Data;
 using BrabeTia.Models;
-using BrabeTia.Models.File;
 using BrabeTia.Models.ProductionArea;
 using BrabeTia.Public.Apps.ProductionArea.Tabs;
-using BrabeTia.Shares.Dialog;
 using BrabeTia.Shares.Shared;
-using BrabeTia.Utilities;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
@@ -267,7 +262,7 @@ namespace BrabeTia.Public.Apps.ProductionArea
                                                 b10.OpenComponent<MudButton>(144);
                                                 b10.AddAttribute(145, "Variant", Variant.Filled);
                                                 b10.AddAttribute(146, "Color", Color.Primary);
-                                                b10.AddAttribute(147, "StartIcon", Icons.Filled.AddAPhoto);
+                                                b10.AddAttribute(147, "StartIcon", Icons.Material.Filled.AddAPhoto);
                                                 b10.AddAttribute(148, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenImageDiag));
                                                 b10.AddAttribute(149, "ChildContent", (RenderFragment)(b11 => b11.AddMarkupContent(150, "\n                                        加入圖片\n                                    ")));
                                                 b10.CloseComponent();
@@ -280,7 +275,7 @@ namespace BrabeTia.Public.Apps.ProductionArea
                                         // The table pulls its rows through ServerReload each time
                                         // the page, the page size or a reload changes, so row data
                                         // comes from there and not from a bound collection.
-                                        b8.AddAttribute(153, "ServerData", new Func<TableState, Task<TableData<ProductionAreaExtend>>>(ServerReload));
+                                        b8.AddAttribute(153, "ServerData", new Func<TableState, CancellationToken, Task<TableData<ProductionAreaExtend>>>((state, token) => ServerReload(state)));
                                         b8.AddAttribute(154, "Dense", false);
                                         b8.AddAttribute(155, "Hover", true);
                                         // A fixed height keeps long albums scrolling inside the
@@ -518,7 +513,7 @@ namespace BrabeTia.Public.Apps.ProductionArea
                                 b6.OpenComponent<MudTable<ProductToProductionArea>>(294);
                                 // Products are paged through ServerReload3 in the same way as the
                                 // album.
-                                b6.AddAttribute(295, "ServerData", new Func<TableState, Task<TableData<ProductToProductionArea>>>(ServerReload3));
+                                b6.AddAttribute(295, "ServerData", new Func<TableState, CancellationToken, Task<TableData<ProductToProductionArea>>>((state, token) => ServerReload3(state)));
                                 b6.AddAttribute(296, "Dense", false);
                                 b6.AddAttribute(297, "Hover", true);
                                 // Only the sort order can change here. The name field is ReadOnly,
@@ -736,7 +731,7 @@ namespace BrabeTia.Public.Apps.ProductionArea
                                         // Keywords load through ServerReload5 and this table has
                                         // no edit template. Keywords can only be added with the
                                         // button above or deleted per row.
-                                        b8.AddAttribute(435, "ServerData", new Func<TableState, Task<TableData<ProductionAreaDataTag>>>(ServerReload5));
+                                        b8.AddAttribute(435, "ServerData", new Func<TableState, CancellationToken, Task<TableData<ProductionAreaDataTag>>>((state, token) => ServerReload5(state)));
                                         b8.AddAttribute(436, "Dense", false);
                                         b8.AddAttribute(437, "Hover", true);
                                         b8.AddAttribute(438, "Height", "400px");

@@ -110,7 +110,7 @@ public partial class ProductionAreaData : BaseComponent
 
             DialogOptions options = new DialogOptions()
             {
-                DisableBackdropClick = true,
+                BackdropClick = false,
                 CloseOnEscapeKey = true,
                 MaxWidth = MaxWidth.ExtraExtraLarge,
             };
@@ -120,7 +120,7 @@ public partial class ProductionAreaData : BaseComponent
             var result = await dialog.Result;
 
 
-            if (!result.Cancelled)
+            if (!result.Canceled)
             {
                 await _jSRuntime.InvokeVoidAsync("TinyMceSetContent", "ProductionAreaDescription", text);
             }
@@ -217,7 +217,7 @@ public partial class ProductionAreaData : BaseComponent
 
             DialogOptions options = new DialogOptions()
             {
-                DisableBackdropClick = true,
+                BackdropClick = false,
                 CloseOnEscapeKey = true,
                 MaxWidth = MaxWidth.ExtraExtraLarge,
             };
@@ -246,7 +246,7 @@ public partial class ProductionAreaData : BaseComponent
         var result = await dialog.Result;
 
 
-        if (!result.Cancelled)
+        if (!result.Canceled)
         {
             // The cast gives null when the dialog returns anything other than a List<Folders>, and
             // then the foreach below throws.
@@ -268,7 +268,7 @@ public partial class ProductionAreaData : BaseComponent
                 {
                     context.ProductionAreaExtend.Add(new ProductionAreaExtend
                     {
-                        ResourceImagesFilesKey = (Guid)item.FolderKey,
+                        ResourceImagesFilesKey = item.FolderKey,
                         ProductionAreaId = Id,
                         ProductionAreaExtendId = Guid.NewGuid(),
                         ProductionAreaKey = ProKey,

@@ -127,7 +127,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
         {
             var dialog = _dialogService.Show<DeleteConfirmDialog>();
             var result = await dialog.Result;
-            if (result.Cancelled)
+            if (result.Canceled)
             {
                 return;
             }

@@ -3,10 +3,8 @@ using MudBlazor;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using BrabeTia.Shares.Shared;
-using BrabeTia.Models.Sys;
 using System.IO.Compression;
 using BrabeTia.Models.WebSites;
-using BrabeTia.Models.FileManagement;
 
 namespace BrabeTia.Public.Apps.Webmanagernet;
 

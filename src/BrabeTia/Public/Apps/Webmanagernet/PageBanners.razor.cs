@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using BrabeTia.Models.WebSites;
-using BrabeTia.Public.Data;
 using Microsoft.AspNetCore.Components.Authorization;
 using BrabeTia.Shares.Shared;
-using BrabeTia.Models.Common;
 using System.IO;
 using Microsoft.AspNetCore.Authorization;
 using System.Globalization;
@@ -76,7 +74,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
                 containerBuilder.OpenComponent<MudBlazor.MudTable<Banners>>(14);
                 containerBuilder.AddAttribute(15, "Hover", true);
                 containerBuilder.AddAttribute(16, "CurrentPage", CurrentPage);
-                containerBuilder.AddAttribute(17, "ServerData", new Func<MudBlazor.TableState, Task<MudBlazor.TableData<Banners>>>(ServerReload));
+                containerBuilder.AddAttribute(17, "ServerData", new Func<MudBlazor.TableState, CancellationToken, Task<MudBlazor.TableData<Banners>>>((state, token) => ServerReload(state)));
                 containerBuilder.AddAttribute(18, "Dense", false);
                 containerBuilder.AddAttribute(19, "MultiSelection", true);
                 containerBuilder.AddAttribute(20, "SelectedItems", selectedItems1);
@@ -297,7 +295,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
         protected async Task Delete(Banners data)
         {
             var result = await _dialogService.Show<DeleteConfirmDialog>().Result;
-            if (result.Cancelled)
+            if (result.Canceled)
                 return;
 
             // A separate context built from _dbOptions is used here instead of the shared
@@ -349,7 +347,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
         {
             var result = await _dialogService.Show<CopyCultureDialog>().Result;
 
-            if (!result.Cancelled)
+            if (!result.Canceled)
             {
                 var data = result.Data as CultureInfo;
 

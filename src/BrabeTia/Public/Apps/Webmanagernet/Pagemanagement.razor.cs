@@ -84,7 +84,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
                 var dialog = _dialogService.Show<DeleteConfirmDialog>();
                 var result = await dialog.Result;
 
-                if (result.Cancelled == false)
+                if (result.Canceled == false)
                 {
                     // A separate context is used so the delete does not run through the context
                     // that feeds the table.
@@ -273,7 +273,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
             var dialog = _dialogService.Show<CopyCultureDialog>();
             var result = await dialog.Result;
 
-            if(result.Cancelled ==false)
+            if(result.Canceled ==false)
             {
                 // The dialog returns the target culture; if Data is not a CultureInfo, null is
                 // passed on to the copy service.

@@ -125,7 +125,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
             // Seeds the table's starting page from the route so a returned link opens on the same
             // page.
             builder.AddAttribute(2, "CurrentPage", CurrentPage);
-            builder.AddAttribute(3, "ServerData", new Func<TableState, Task<TableData<QAndARecord>>>(ServerReload));
+            builder.AddAttribute(3, "ServerData", new Func<TableState, CancellationToken, Task<TableData<QAndARecord>>>((state, token) => ServerReload(state)));
             builder.AddAttribute(4, "Dense", false);
             builder.AddAttribute(5, "MultiSelection", true);
             // Multi-selection adds a checkbox column, and the selection is mirrored into
@@ -349,7 +349,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
 
             var result = await dialog.Result;
 
-            if (result.Cancelled)
+            if (result.Canceled)
             {
                 return;
             }
@@ -476,7 +476,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
         protected async Task CopyCulture()
         {
             var result =await _dialogService.Show<CopyCultureDialog>().Result;
-            if (!result.Cancelled)
+            if (!result.Canceled)
             {
                 // The dialog is expected to return a CultureInfo; any other data gives null here.
                 var culture= result.Data as CultureInfo;

@@ -38,7 +38,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
             builder.AddAttribute(6, "ChildContent", (RenderFragment)(containerBuilder =>
             {
                 containerBuilder.OpenComponent<MudTable<ResourceImagesFiles>>(7);
-                containerBuilder.AddAttribute(8, "ServerData", new Func<TableState, Task<TableData<ResourceImagesFiles>>>(ServerReload));
+                containerBuilder.AddAttribute(8, "ServerData", new Func<TableState, CancellationToken, Task<TableData<ResourceImagesFiles>>>((state, token) => ServerReload(state)));
                 containerBuilder.AddAttribute(9, "Dense", false);
                 containerBuilder.AddAttribute(10, "Hover", true);
                 containerBuilder.AddAttribute(11, "ToolBarContent", (RenderFragment)(toolBarBuilder =>
@@ -56,7 +56,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
                     toolBarBuilder.AddAttribute(19, "HtmlTag", "label");
                     toolBarBuilder.AddAttribute(20, "Variant", Variant.Filled);
                     toolBarBuilder.AddAttribute(21, "Color", Color.Primary);
-                    toolBarBuilder.AddAttribute(22, "StartIcon", Icons.Filled.CloudUpload);
+                    toolBarBuilder.AddAttribute(22, "StartIcon", Icons.Material.Filled.CloudUpload);
                     // Must equal the InputFile id above or the button will not open the picker.
                     toolBarBuilder.AddAttribute(23, "for", "resimagefileInput");
                     toolBarBuilder.AddAttribute(24, "ChildContent", (RenderFragment)(buttonBuilder =>
@@ -173,7 +173,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
         /// </summary>
         protected override void OnInitialized()
         {
-            items =  _commonService.GetBreadcrumbItem(BrabeTia.Public.Route.ResourceImagesFilesIndex);
+            items =  _commonService.GetBreadcrumbItem(PageOption.ResourceImagesFilesIndex);
             base.OnInitialized();
         }
 
@@ -194,7 +194,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
             var result = await dialog.Result;
 
             // Cancelling the confirmation leaves both the file and the row untouched.
-            if (result.Cancelled)
+            if (result.Canceled)
             {
                 return;
             }

@@ -42,7 +42,7 @@ namespace  BrabeTia.Public.Apps.Webmanagernet
 		{
 			var dialog = await _dialogService.Show<BrabeTia.Shares.Shared.DeleteConfirmDialog>().Result;
 
-			if (dialog.Cancelled)
+			if (dialog.Canceled)
 			{
 				return;
 			}

@@ -1,12 +1,4 @@
-using BrabeTia.Commons.AutoMapper;
-using BrabeTia.Commons.Config;
-using BrabeTia.DataResources.FrontJson;
-using BrabeTia.Models.Logs;
-using BrabeTia.Models.Logs.Cases;
 using BrabeTia.Models.WebSites;
-using BrabeTia.Models.WebSites.Cases;
-using BrabeTia.Models.WebSites.Orders.Cases;
-using BrabeTia.Shares.Components.EzSysCall.DataType;
 using BrabeTia.Shares.Shared;
 using BlazorContextMenu;
 using BootstrapBlazor.Components;
@@ -253,7 +245,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
             builder.CloseElement();
         }
 
-        private void BuildFolderItem(RenderTreeBuilder builder, Folders item)
+        private void BuildFolderItem(RenderTreeBuilder builder, BrabeTia.Models.WebSites.Folders item)
         {
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "class", "upload-file");
@@ -302,7 +294,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
             builder.CloseElement();
         }
 
-        private void BuildFileItem(RenderTreeBuilder builder, Folders item)
+        private void BuildFileItem(RenderTreeBuilder builder, BrabeTia.Models.WebSites.Folders item)
         {
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "class", "upload-item");

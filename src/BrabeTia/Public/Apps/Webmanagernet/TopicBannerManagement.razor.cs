@@ -1,6 +1,5 @@
 using BrabeTia.Context;
 using BrabeTia.Models.WebSites;
-using BrabeTia.Public.Services;
 using BrabeTia.Shares.Shared;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

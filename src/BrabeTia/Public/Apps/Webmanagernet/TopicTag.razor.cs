@@ -23,7 +23,6 @@ using BrabeTia.Context;
 using BrabeTia.Models.WebSites;
 using System.Security.Policy;
 using BrabeTia.Models.ViewModel;
-using BrabeTia.Public.Services;
 using BrabeTia.Shares.Shared;
 using Z.EntityFramework.Plus;
 
@@ -191,7 +190,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
             }
             var result = _dialogService.Show<DeleteConfirmDialog>();
             var resultResult = await result.Result;
-            if (resultResult.Cancelled)
+            if (resultResult.Canceled)
             {
                 return;
             }
@@ -209,7 +208,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
         {
             var result = _dialogService.Show<CopyCultureDialog>();
             var resultResult = await result.Result;
-            if (!resultResult.Cancelled)
+            if (!resultResult.Canceled)
             {
                 // The dialog is expected to return a CultureInfo. Any other result becomes null
                 // and is passed on as null.
@@ -239,7 +238,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
                 container.OpenComponent<MudTable<NewsTag>>(8);
                 container.AddAttribute(9, "Hover", true);
                 container.AddAttribute(10, "CurrentPage", CurrentPage);
-                container.AddAttribute(11, "ServerData", new Func<TableState, Task<TableData<NewsTag>>>(ServerReload));
+                container.AddAttribute(11, "ServerData", new Func<TableState, CancellationToken, Task<TableData<NewsTag>>>((state, token) => ServerReload(state)));
                 container.AddAttribute(12, "Dense", false);
                 container.AddAttribute(13, "MultiSelection", true);
                 container.AddAttribute(14, "SelectedItems", selectedItems1);

@@ -13,7 +13,6 @@ using System.Linq;
 using BrabeTia.Models.Core;
 using BrabeTia.Models.ECPay.Logistics;
 using FluentEcpay;
-using Microsoft.Data.SqlClient;
 using System;
 using BrabeTia.Models.ECPay.Invoice;
 using Hangfire;
@@ -27,6 +26,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
 using Z.EntityFramework.Plus;
 
+using RouteAttribute = Microsoft.AspNetCore.Mvc.RouteAttribute;
 namespace BrabeTia.Public.Controllers.ECPay
 {
     public class PaymentController : Controller

@@ -1,15 +1,8 @@
-using BrabeTia.Utilities;
-using Azure;
-using Line.Messaging;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.RazorPages;
 using System.Web;
-using Line.Messaging.Webhooks;
-using static Line.Messaging.Webhooks.MessageBase;
-using Line.Messaging.Webhooks.Flex;
 using Microsoft.Extensions.Options;
 using Microsoft.AspNetCore.Hosting.Server;
-using BrabeTia.Public.Pages.LinePay;
 using BrabeTia.Models.Core;
 using BrabeTia.Service.Core;
 using BrabeTia.Service.Orders;
@@ -20,7 +13,6 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using System.Text.Json;
 using Microsoft.AspNetCore.DataProtection;
-using BrabeTia.Helper.Json;
 
 namespace BrabeTia.Public.Controllers.LinePay
 {

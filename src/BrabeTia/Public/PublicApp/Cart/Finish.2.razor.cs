@@ -39,14 +39,14 @@ $@"
     __builder.CloseComponent();
     __builder.AddMarkupContent(7, "\n\n\n");
     __builder.OpenElement(8, "div");
-    __builder.OpenComponent<BrabeTia.Public.Shared.Header>(9);
+    __builder.OpenComponent<BrabeTia.Public.PublicApp.Header>(9);
     __builder.CloseComponent();
     __builder.AddMarkupContent(10, "\n\n    ");
     __builder.OpenElement(11, "main");
     __builder.AddAttribute(12, "class", "main");
     __builder.OpenComponent<Microsoft.AspNetCore.Components.Authorization.AuthorizeView>(13);
     __builder.AddAttribute(14, "Authorized", (Microsoft.AspNetCore.Components.RenderFragment<Microsoft.AspNetCore.Components.Authorization.AuthenticationState>)((context) => (__builder2) => {
-        __builder2.OpenComponent<BrabeTia.Public.Shared.Breadcrumb>(15);
+        __builder2.OpenComponent<BrabeTia.Public.PublicApp.Breadcrumb>(15);
         __builder2.AddAttribute(16, "Datas", 
                          viewBreadcrumbs
         );
@@ -109,7 +109,7 @@ $@"
     __builder.CloseComponent();
     __builder.CloseElement();
     __builder.AddMarkupContent(46, "\n\n    ");
-    __builder.OpenComponent<BrabeTia.Public.Shared.Footer>(47);
+    __builder.OpenComponent<BrabeTia.Public.PublicApp.Footer>(47);
     __builder.CloseComponent();
     __builder.CloseElement();
 }

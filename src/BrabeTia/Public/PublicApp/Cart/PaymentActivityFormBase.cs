@@ -12,12 +12,9 @@ using Z.EntityFramework.Plus;
 using OrderDetail = BrabeTia.Models.Orders.OrderDetail;
 using System.Text.Json;
 using BrabeTia.Models.FBPixel;
-using BrabeTia.Service.Settings.Inteface;
 using Purchase = BrabeTia.Models.FBPixel.Purchase;
 using BrabeTia.Service.GiftVoucher;
-using BrabeTia.Service.WebSites.Case;
 using Microsoft.AspNetCore.Components.Server;
-using BrabeTia.Service.Message.InterFaces;
 using Hangfire;
 
 namespace BrabeTia.Public.PublicApp.Cart

@@ -1,12 +1,6 @@
-using BrabeTia.Cache;
-using BrabeTia.Repository.Core;
-using BrabeTia.Repository.EmailManager;
 using BrabeTia.Shares;
 using BrabeTia.Tools;
-using BrabeTia.Tools.EcpayApi.Payment.Integration;
-using BrabeTia.Tools.LogisticsApi.Integration;
 using System.Text.Json;
-using BrabeTia.Repository.Products;
 using BrabeTia.Context;
 using BrabeTia.Models.ECPay.Logistics;
 using BrabeTia.Models.Core;

@@ -3,8 +3,6 @@ using BrabeTia.Models.Orders;
 using BrabeTia.Models.ViewModel;
 using BrabeTia.Models.WebSites;
 using BrabeTia.Public.Shared;
-using Line.Messaging;
-using Line.Messaging.Webhooks;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

@@ -103,7 +103,7 @@ namespace BrabeTia.Public.PublicApp.Members
 
                     if (!result.status)
                     {
-                        _toastService.ShowError(result.msg, "");
+                        _toastService.ShowError(result.msg);
                         return;
                     }
                 }
@@ -112,7 +112,7 @@ namespace BrabeTia.Public.PublicApp.Members
                     BrabeTia.Models.Core.LinePayRefundReturn result = await _linePayService.SendRefund(data.LineTransactionId);
                     if (!"0000".Equals(result.returnCode))
                     {
-                        _toastService.ShowError("取消訂單失敗", "");
+                        _toastService.ShowError("取消訂單失敗");
                         return;
                     }
 

@@ -10,9 +10,9 @@ namespace BrabeTia.Public.PublicApp.ProductionArea
 {
     public partial class ProductionAreaActivity
     {
-        protected List<Activity> activityList = new List<Activity>();
+        protected List<Models.SignUp.Activity> activityList = new List<Models.SignUp.Activity>();
 
-        protected List<Activity> showActivityList = new List<Activity>();
+        protected List<Models.SignUp.Activity> showActivityList = new List<Models.SignUp.Activity>();
 
         protected int PagePerTime
         {

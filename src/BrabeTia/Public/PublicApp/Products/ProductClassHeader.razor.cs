@@ -1,11 +1,9 @@
 using BrabeTia.Common;
 using BrabeTia.Context;
-using BrabeTia.Interface.Service.WebSites;
 using BrabeTia.Models.Products;
 using BrabeTia.Models.ViewModel;
 using BrabeTia.Service.WebSites;
 using BrabeTia.Service.WebSites.InterFaces;
-using BrabeTia.Shares.View;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 

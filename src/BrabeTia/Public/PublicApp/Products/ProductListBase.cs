@@ -44,7 +44,7 @@ namespace BrabeTia.Public.PublicApp.Products
             }
         }
 
-        protected List<Product> data { get; set; } = new List<Product>();
+        protected List<BrabeTia.Models.Products.Product> data { get; set; } = new List<BrabeTia.Models.Products.Product>();
         protected BrabeTia.Models.Core.AppSetting setting { get; set; } = new BrabeTia.Models.Core.AppSetting();
         protected string SearchString { get; set; } = "";
         protected int RowCount;

@@ -1,10 +1,6 @@
 using BrabeTia.Context;
 using BrabeTia.Models;
 using BrabeTia.Models.WebSites;
-using BrabeTia.Public.Apps.Advance.Memos;
-using BrabeTia.Repository.Pos;
-using LineMessagingAPI;
-using LineMessagingAPI.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Server;

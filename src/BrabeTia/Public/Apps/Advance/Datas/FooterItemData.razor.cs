@@ -1,21 +1,15 @@
-using BrabeTia.Components;
 using BrabeTia.Context;
 using BrabeTia.Shares.Shared;
-using BrabeTia.Models.BasicModel;
 using BrabeTia.Models.Core;
 using BrabeTia.Models.WebSites;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using BrabeTia.Shares.Places;
 using BrabeTia.Models.ViewModel;
 using Microsoft.Extensions.Logging;
 using MudBlazor;
-using BrabeTia.Enums;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.JSInterop;
-using BrabeTia.Public.Apps.Advance.Datas.Services;
-using BrabeTia.Shares.Service;
 using Z.EntityFramework.Plus;
 
 namespace BrabeTia.Public.Apps.Advance.Datas;

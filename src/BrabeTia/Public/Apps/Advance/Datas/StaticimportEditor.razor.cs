@@ -1,6 +1,5 @@
 using MudBlazor;
 using BrabeTia.Models.WebSites;
-using BrabeTia.Services.BackEnd;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using System.IO;

@@ -109,7 +109,7 @@ namespace BrabeTia.Public.Apps.EPaper.Datas
             builder.AddAttribute(18, "HtmlTag", "label");
             builder.AddAttribute(19, "Variant", Variant.Filled);
             builder.AddAttribute(20, "Color", Color.Primary);
-            builder.AddAttribute(21, "StartIcon", Icons.Filled.CloudUpload);
+            builder.AddAttribute(21, "StartIcon", Icons.Material.Filled.CloudUpload);
             builder.AddAttribute(22, "for", "fileInput");
             builder.AddAttribute(23, "ChildContent", (RenderFragment)(buttonBuilder =>
             {
@@ -118,7 +118,7 @@ namespace BrabeTia.Public.Apps.EPaper.Datas
             builder.CloseComponent();
             builder.AddMarkupContent(24, "\n<br>\n");
             builder.OpenComponent<MudTable<EPaperTemplateAtt>>(25);
-            builder.AddAttribute(26, "ServerData", (Func<TableState, Task<TableData<EPaperTemplateAtt>>>)ServerReload);
+            builder.AddAttribute(26, "ServerData", new Func<TableState, CancellationToken, Task<TableData<EPaperTemplateAtt>>>((state, token) => ServerReload(state)));
             builder.AddAttribute(27, "Dense", false);
             builder.AddAttribute(28, "Hover", true);
             builder.AddAttribute(29, "ColGroup", (RenderFragment)(colBuilder =>

@@ -76,7 +76,7 @@ namespace BrabeTia.Public.Apps.EPaper.Datas
             b.OpenComponent<MudTable<SendJobTos>>(7);
             // Rows load through ServerReload, so the table asks for fresh data itself; the
             // captured reference below lets other code trigger that reload.
-            b.AddAttribute(8, "ServerData", new Func<TableState, Task<TableData<SendJobTos>>>(ServerReload));
+            b.AddAttribute(8, "ServerData", new Func<TableState, CancellationToken, Task<TableData<SendJobTos>>>((state, token) => ServerReload(state)));
             b.AddAttribute(9, "Virtualize", false);
             b.AddAttribute(10, "Dense", true);
             // A page size of 10000 is meant to show the whole recipient list on one page for
@@ -264,7 +264,7 @@ namespace BrabeTia.Public.Apps.EPaper.Datas
 
             b.OpenComponent<MudTable<NumberInfo>>(2);
             b.AddAttribute(3, "MultiSelection", true);
-            b.AddAttribute(4, "ServerData", new Func<TableState, Task<TableData<NumberInfo>>>(MemberServerReload));
+            b.AddAttribute(4, "ServerData", new Func<TableState, CancellationToken, Task<TableData<NumberInfo>>>((state, token) => MemberServerReload(state)));
             b.AddAttribute(5, "Virtualize", false);
             b.AddAttribute(6, "Dense", true);
             b.AddAttribute(7, "RowsPerPage", _settingService.GetSetting().RowsPerPage);

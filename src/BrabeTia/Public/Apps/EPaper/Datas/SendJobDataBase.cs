@@ -1,11 +1,9 @@
 using BrabeTia.Context;
 using BrabeTia.Exts;
 using BrabeTia.Models.Core;
-using BrabeTia.Models.Core.shares;
 using BrabeTia.Models.Customers;
 using BrabeTia.Models.EPaper;
 using BrabeTia.Models.WebSites;
-using BrabeTia.Models.WebSites.Customers;
 using BrabeTia.Service.EPaper;
 using Hangfire;
 using Microsoft.AspNetCore.Components;

@@ -1,13 +1,9 @@
 using BrabeTia.Context;
 using BrabeTia.Models.Core;
 using BrabeTia.Models.WebSites;
-using BrabeTia.Service.Apps;
 using BrabeTia.Service.Commons;
 using BrabeTia.Service.Orders.InterFaces;
-using BrabeTia.Shares.Commons;
-using BrabeTia.Shares.Components;
 using BrabeTia.Shares.Shared;
-using BrabeTia.Services;
 using Hangfire;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

@@ -1,5 +1,3 @@
-using BrabeTia.Common.Extensions;
-using BrabeTia.Public.Shares.Models.BannerModel;
 using BrabeTia.Shares.Shared;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

@@ -349,7 +349,7 @@ public class PageHtmlContentData : PageHtmlContentDataBase
     {
         builder.OpenRegion(sequence);
         builder.OpenComponent<MudTable<PageHtmlContentProtucts>>(0);
-        builder.AddAttribute(1, "ServerData", new Func<TableState, Task<TableData<PageHtmlContentProtucts>>>(ServerReload));
+        builder.AddAttribute(1, "ServerData", new Func<TableState, CancellationToken, Task<TableData<PageHtmlContentProtucts>>>((state, token) => ServerReload(state)));
         builder.AddAttribute(2, "Dense", false);
         builder.AddAttribute(3, "Hover", true);
         builder.AddAttribute(4, "OnCommitEditClick", EventCallback.Factory.Create<MouseEventArgs>(this, SaveProduct));
@@ -377,7 +377,7 @@ public class PageHtmlContentData : PageHtmlContentDataBase
     {
         builder.OpenRegion(sequence);
         builder.OpenComponent<MudTable<PageHtmlContentNews>>(0);
-        builder.AddAttribute(1, "ServerData", new Func<TableState, Task<TableData<PageHtmlContentNews>>>(NewsServerReload));
+        builder.AddAttribute(1, "ServerData", new Func<TableState, CancellationToken, Task<TableData<PageHtmlContentNews>>>((state, token) => NewsServerReload(state)));
         builder.AddAttribute(2, "Dense", false);
         builder.AddAttribute(3, "Hover", true);
         builder.AddAttribute(4, "OnCommitEditClick", EventCallback.Factory.Create<MouseEventArgs>(this, SaveNews));

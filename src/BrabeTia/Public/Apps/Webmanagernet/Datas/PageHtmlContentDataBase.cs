@@ -2,7 +2,6 @@ using BrabeTia.Context;
 using BrabeTia.Exts;
 using BrabeTia.Models.Core;
 using BrabeTia.Models.WebSites;
-using BrabeTia.Services;
 using BrabeTia.Shares.Shared;
 using BootstrapBlazor.Components;
 using Microsoft.AspNetCore.Components;
@@ -29,7 +28,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet.Datas
         [Parameter]
         public Guid PId { get; set; } = Guid.Empty;
 
-        protected List<BreadcrumbItem> items = new List<BreadcrumbItem>();
+        protected List<MudBlazor.BreadcrumbItem> items = new List<MudBlazor.BreadcrumbItem>();
 
         protected MudForm form;
 
@@ -385,7 +384,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet.Datas
 
             // Nothing is removed unless the confirmation dialog is accepted.
             var result = await _dialogService.Show<DeleteConfirmDialog>().Result;
-            if (result.Cancelled)
+            if (result.Canceled)
                 return;
 
             using var context = _dbContextFactory.CreateDbContext();
@@ -409,7 +408,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet.Datas
             var dialog = _dialogService.Show<NewsSeleceDialog>("Selected", options, dioptions);
             var result = await dialog.Result;
 
-            if (!result.Cancelled)
+            if (!result.Canceled)
             {
                 // The check runs after the selection dialog closes, so items picked for an unsaved
                 // block are thrown away.

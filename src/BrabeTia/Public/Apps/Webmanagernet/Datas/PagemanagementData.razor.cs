@@ -2,7 +2,6 @@ using BrabeTia.Context;
 using BrabeTia.Exts;
 using BrabeTia.Models.Core;
 using BrabeTia.Models.WebSites;
-using BrabeTia.Services;
 using BrabeTia.Shares.Shared;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

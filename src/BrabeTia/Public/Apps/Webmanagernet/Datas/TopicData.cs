@@ -204,7 +204,7 @@ public class TopicData : TopicDataBase
                     cell.OpenComponent<MudButton>(0);
                     cell.AddAttribute(1, "Variant", Variant.Filled);
                     cell.AddAttribute(2, "Color", Color.Primary);
-                    cell.AddAttribute(3, "StartIcon", Icons.Filled.AddAPhoto);
+                    cell.AddAttribute(3, "StartIcon", Icons.Material.Filled.AddAPhoto);
                     // The add button only opens the image dialog; the upload itself is handled
                     // there.
                     cell.AddAttribute(4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenImageDiag));
@@ -229,7 +229,7 @@ public class TopicData : TopicDataBase
         builder.OpenComponent<MudTable<NewsImage>>(0);
         // The table asks ServerReload for each page, so rows come from that method and not from a
         // list held by the page.
-        builder.AddAttribute(1, "ServerData", new Func<TableState, Task<TableData<NewsImage>>>(ServerReload));
+        builder.AddAttribute(1, "ServerData", new Func<TableState, CancellationToken, Task<TableData<NewsImage>>>((state, token) => ServerReload(state)));
         builder.AddAttribute(2, "Dense", false);
         builder.AddAttribute(3, "Hover", true);
         builder.AddAttribute(4, "Height", "400px");
@@ -297,7 +297,7 @@ public class TopicData : TopicDataBase
         builder.OpenComponent<MudTable<NewsDataTag>>(0);
         // Keyword rows are paged through ServerReload2; table3 is captured so the list can be
         // reloaded after adding or deleting.
-        builder.AddAttribute(1, "ServerData", new Func<TableState, Task<TableData<NewsDataTag>>>(ServerReload2));
+        builder.AddAttribute(1, "ServerData", new Func<TableState, CancellationToken, Task<TableData<NewsDataTag>>>((state, token) => ServerReload2(state)));
         builder.AddAttribute(2, "Dense", false);
         builder.AddAttribute(3, "Hover", true);
         builder.AddAttribute(4, "Height", "400px");
@@ -352,7 +352,7 @@ public class TopicData : TopicDataBase
     {
         builder.OpenRegion(sequence);
         builder.OpenComponent<MudTable<NewsRelated>>(0);
-        builder.AddAttribute(1, "ServerData", new Func<TableState, Task<TableData<NewsRelated>>>(NewsRelatedReload));
+        builder.AddAttribute(1, "ServerData", new Func<TableState, CancellationToken, Task<TableData<NewsRelated>>>((state, token) => NewsRelatedReload(state)));
         builder.AddAttribute(2, "Dense", false);
         builder.AddAttribute(3, "Hover", true);
         builder.AddAttribute(4, "Height", "400px");

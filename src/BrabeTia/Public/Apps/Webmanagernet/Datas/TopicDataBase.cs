@@ -56,7 +56,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet.Datas
 
 
 
-        protected List<BreadcrumbItem> items = new List<BreadcrumbItem>();
+        protected List<MudBlazor.BreadcrumbItem> items = new List<MudBlazor.BreadcrumbItem>();
         protected List<ProductClass> productClass = new List<ProductClass>();
         protected List<CascaderItem> NewsTagOptions = new List<CascaderItem>();
         /// <summary>
@@ -84,9 +84,9 @@ namespace BrabeTia.Public.Apps.Webmanagernet.Datas
                     {
                         var procursor2 = ulist.Where(e => e.ProgramId == procursor.PProgramId).FirstOrDefault();
                         if (procursor2 != null)
-                            items.Add(new BreadcrumbItem(procursor2.ProgramName, procursor2.ProgramUrl, false, null));
+                            items.Add(new MudBlazor.BreadcrumbItem(procursor2.ProgramName, procursor2.ProgramUrl, false, null));
                     }
-                    items.Add(new BreadcrumbItem(procursor.ProgramName, procursor.ProgramUrl, false, null));
+                    items.Add(new MudBlazor.BreadcrumbItem(procursor.ProgramName, procursor.ProgramUrl, false, null));
                 }
 
                 NewsTagOptions = _optionsService.GetNewsTagOptions(DataType, true, false, System.Globalization.CultureInfo.CurrentCulture.LCID);
@@ -340,9 +340,9 @@ namespace BrabeTia.Public.Apps.Webmanagernet.Datas
 
 
             var result = await dialog.Result;
-            if (!result.Cancelled)
+            if (!result.Canceled)
             {
-                var FoldersList = result.Data as List<Folders>;
+                var FoldersList = result.Data as List<BrabeTia.Models.WebSites.Folders>;
 
 
                 using var context = new BrabeTia.Context.BrabeTiaContext(_dbOptions);

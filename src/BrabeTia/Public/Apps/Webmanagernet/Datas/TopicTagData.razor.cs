@@ -2,7 +2,6 @@ using System.Globalization;
 using BrabeTia.Context;
 using BrabeTia.Models.Core;
 using BrabeTia.Models.WebSites;
-using BrabeTia.Public.Infrastructure;
 using BrabeTia.Shares.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -12,7 +11,6 @@ using Microsoft.JSInterop;
 using MudBlazor;
 using Serilog;
 using Z.EntityFramework.Plus;
-using static BrabeTia.Models.Annotations.EnumType;
 
 namespace BrabeTia.Public.Apps.Webmanagernet.Datas;
 

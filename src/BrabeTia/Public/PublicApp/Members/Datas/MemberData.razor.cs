@@ -10,18 +10,11 @@ using Blazored.LocalStorage;
 using BrabeTia.Context;
 using BrabeTia.Models.Core;
 using BrabeTia.Models.ViewModel;
-using BrabeTia.Services;
 using BrabeTia.Shares;
-using BrabeTia.Services.OfficialWeb;
-using BrabeTia.Services.ECPay;
-using BrabeTia.Services.WebSite;
 using Z.EntityFramework.Plus;
 using BrabeTia.Models.WebSites;
-using FluentEcpay.Services;
-using FluentEcpay.Models;
 using Serilog;
 using Newtonsoft.Json;
-using BrabeTia.Services.Public;
 using Microsoft.AspNetCore.Identity;
 using System.Linq.Expressions;
 

@@ -24,7 +24,7 @@ public class RegisterItem : ComponentBase
     public SignUp SignUp { get; set; }
     [Parameter]
     public EventCallback<int> OnCancelClick { get; set; }
-    protected Activity activity;
+    protected Models.SignUp.Activity activity;
     protected ActivitySetting activitySetting;
     protected OrderMaster orderMaster;
     protected OrderDetail orderDetails;
@@ -62,7 +62,7 @@ public class RegisterItem : ComponentBase
                     Title = h.b1.Title,
                     ImageType = h.b2.ImageType
                 } ).ToList()
-            }).Where(h => h.a.ActivityKey == SignUp.ActivityKey).Select(h => new Activity
+            }).Where(h => h.a.ActivityKey == SignUp.ActivityKey).Select(h => new Models.SignUp.Activity
             {
                 ActivityKey = h.a.ActivityKey,
                 ActivityName = h.a.ActivityName,

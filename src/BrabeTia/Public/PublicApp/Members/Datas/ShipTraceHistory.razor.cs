@@ -1,5 +1,3 @@
-using BrabeTia.Public.Service.Commons;
-using BrabeTia.Public.Service.WebSites;
 using Blazored.LocalStorage;
 using BootstrapBlazor.Components;
 using Microsoft.AspNetCore.Authorization;

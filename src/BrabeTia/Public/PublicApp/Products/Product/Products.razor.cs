@@ -1,6 +1,5 @@
 using BrabeTia.Models.Orders;
 using BrabeTia.Models.Products;
-using BrabeTia.Models.SEO;
 using BrabeTia.Models.ViewModel;
 using BrabeTia.Models.WebSites;
 using BrabeTia.Public.Shared;

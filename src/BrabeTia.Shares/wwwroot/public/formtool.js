@@ -1,0 +1,1 @@
+// The public pages' form helpers, imported as a module.

@@ -1,0 +1,8 @@
+namespace BrabeTia.Models.Core
+{
+    public class HeaderSetting
+    {
+        public string AuthedRight { get; set; }
+        public string Right { get; set; }
+    }
+}

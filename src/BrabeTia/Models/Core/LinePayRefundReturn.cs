@@ -1,0 +1,9 @@
+namespace BrabeTia.Models.Core
+{
+    public class LinePayRefundReturn
+    {
+        public string returnCode { get; set; }
+    
+        public string returnMessage { get; set; }
+    }
+}

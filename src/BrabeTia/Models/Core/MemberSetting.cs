@@ -1,0 +1,7 @@
+namespace BrabeTia.Models.Core
+{
+    public class MemberSetting
+    {
+        public string MemberCenterOrderContent { get; set; }
+    }
+}

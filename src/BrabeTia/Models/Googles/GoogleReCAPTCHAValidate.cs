@@ -1,0 +1,7 @@
+namespace BrabeTia.Models.Googles
+{
+    public class GoogleReCAPTCHAValidate
+    {
+        public bool success { get; set; }
+    }
+}

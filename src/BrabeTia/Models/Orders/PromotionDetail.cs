@@ -1,0 +1,8 @@
+namespace BrabeTia.Models.Orders
+{
+    public class PromotionDetail
+    {
+        public int PromotionDetailKey { get; set; }
+        public int PromotionKey { get; set; }
+    }
+}

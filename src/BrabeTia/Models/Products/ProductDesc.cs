@@ -1,0 +1,9 @@
+namespace BrabeTia.Models.Products
+{
+    public class ProductDesc
+    {
+        public int DescType { get; set; }
+    
+        public string DescContent { get; set; }
+    }
+}

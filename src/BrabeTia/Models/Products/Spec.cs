@@ -1,0 +1,6 @@
+namespace BrabeTia.Models.Products
+{
+    public class Spec
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace BrabeTia.Models.ViewModel
+{
+    public class ViewCroppieSize
+    {
+        public int height { get; set; }
+        public int width { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace BrabeTia.Models.ViewModel
+{
+    public class ViewReturnModel
+    {
+        public string Message { get; set; }
+        public bool Result { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace BrabeTia.Models.ViewModel
+{
+    public class ViewSearchBar
+    {
+        public string KeyWord { get; set; }
+        public DateTime? eDate { get; set; }
+        public DateTime? sDate { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace BrabeTia.Public.Apps.Orders
+{
+    public class OrderExportBase : BaseComponent
+    {
+    }
+}

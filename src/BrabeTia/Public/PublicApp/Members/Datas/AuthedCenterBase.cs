@@ -1,0 +1,6 @@
+namespace BrabeTia.Public.PublicApp.Members.Datas
+{
+    public class AuthedCenterBase : PublicBase
+    {
+    }
+}

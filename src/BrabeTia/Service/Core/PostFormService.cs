@@ -1,0 +1,6 @@
+namespace BrabeTia.Service.Core
+{
+    public class PostFormService
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace BrabeTia.Service.Customers
+{
+    public class CustomersService
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace BrabeTia.Service.WebSites
+{
+    public class Base64ConverService
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace BrabeTia.Service.WebSites.InterFaces
+{
+    public interface IMenuService
+    {
+        string GetMenu();
+    }
+}

@@ -1,0 +1,6 @@
+namespace BrabeTia.Service.WebSites.InterFaces
+{
+    public interface IProductService
+    {
+    }
+}

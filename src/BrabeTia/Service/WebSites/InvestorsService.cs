@@ -1,0 +1,8 @@
+using BrabeTia.Service.WebSites.InterFaces;
+
+namespace BrabeTia.Service.WebSites
+{
+    public class InvestorsService : IInvestorsService
+    {
+    }
+}

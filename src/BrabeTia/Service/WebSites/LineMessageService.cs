@@ -1,0 +1,8 @@
+
+namespace BrabeTia.Service.WebSites
+{
+    public class LineMessageService
+    {
+        public void SendMessage(string message) => throw new NotImplementedException();
+    }
+}

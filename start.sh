@@ -1,0 +1,7 @@
+#!/usr/bin/env bash
+# Starts the site on http://localhost:5000 with its database (created and seeded on the first
+# start) and the background-job server.
+set -euo pipefail
+cd "$(dirname "$0")"
+npm --prefix src/BrabeTia install --no-audit --no-fund
+exec dotnet run --project src/BrabeTia --urls http://localhost:5000
