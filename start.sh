@@ -1,7 +1,10 @@
 #!/usr/bin/env bash
 # Starts the site on http://localhost:5000 with its database (created and seeded on the first
-# start) and the background-job server.
+# start) and the background-job server, and the outside-service stand-ins of stubs/ on
+# http://localhost:5100.
 set -euo pipefail
 cd "$(dirname "$0")"
 npm --prefix src/BrabeTia install --no-audit --no-fund
-exec dotnet run --project src/BrabeTia --urls http://localhost:5000
+dotnet run --project stubs/OutsideServices --urls http://localhost:5100 &
+trap 'kill $!' EXIT
+dotnet run --project src/BrabeTia --urls http://localhost:5000

@@ -1,0 +1,3 @@
+// Stand-ins for the outside services of the site, on one local port (see the README).
+var app = WebApplication.Create(args);
+app.Run();
