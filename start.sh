@@ -7,4 +7,6 @@ cd "$(dirname "$0")"
 npm --prefix src/BrabeTia install --no-audit --no-fund
 dotnet run --project stubs/OutsideServices --urls http://localhost:5100 &
 trap 'kill $!' EXIT
-dotnet run --project src/BrabeTia --urls http://localhost:5000
+# Development serves the packages' static files (MudBlazor, BootstrapBlazor, blazor.server.js)
+# straight from the build output.
+ASPNETCORE_ENVIRONMENT=Development dotnet run --project src/BrabeTia --urls http://localhost:5000

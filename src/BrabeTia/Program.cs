@@ -80,6 +80,8 @@ namespace BrabeTia.Web
                 o.DefaultRequestCulture = new RequestCulture(cultures[0]);
                 o.SupportedCultures = cultures;
                 o.SupportedUICultures = cultures;
+                // The culture changes only when asked for, not with the browser's language.
+                o.RequestCultureProviders = new List<IRequestCultureProvider> { new QueryStringRequestCultureProvider(), new CookieRequestCultureProvider() };
             });
             BrabeTia.Common.Constants.googleprivatekey = builder.Configuration["ReCaptcha:Secret"];
 

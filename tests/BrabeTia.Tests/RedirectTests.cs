@@ -40,7 +40,7 @@ public class RedirectTests : BunitContext
 
     [Fact]
     public void AnAdminPageSendsAVisitorToTheAdminSignIn()
-        => Assert.EndsWith("/Identity/Account/Login?returnUrl=header", Open("/header"));
+        => Assert.EndsWith("/Identity/Account/Login?returnUrl=/header", Open("/header"));
 
     [Fact]
     public void AMemberPageSendsAVisitorToTheMemberSignIn()
