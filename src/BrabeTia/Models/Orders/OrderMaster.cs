@@ -66,8 +66,8 @@ namespace BrabeTia.Models.Orders
         public string ReceiverZipCode { get; set; }
         public string ReplyContent1 { get; set; }
         public string ReplyContent2 { get; set; }
-        public DateTime ReplyTime1 { get; set; }
-        public DateTime ReplyTime2 { get; set; }
+        public DateTime? ReplyTime1 { get; set; }
+        public DateTime? ReplyTime2 { get; set; }
         public bool Retreat { get; set; }
         public int ScheduledPickupTime { get; set; }
         public decimal ShipPay { get; set; }

@@ -32,6 +32,8 @@ namespace BrabeTia.Public.Apps.Customers
     /// Admin page listing newsletter subscriber addresses (OrderEpaper rows) with search, add and
     /// delete; a row is identified by OrderMail alone.
     /// </summary>
+    [Microsoft.AspNetCore.Authorization.Authorize(Roles = "Admin")]
+    [Layout(typeof(MainLayout))]
     [Route("/membersubscript")]
     public class MemberSubscript : BaseComponent
     {
@@ -139,8 +141,8 @@ namespace BrabeTia.Public.Apps.Customers
 
             __builder.OpenComponent<MudDialog>(55);
             __builder.AddAttribute(56, "Options", dialogOptions);
-            __builder.AddAttribute(57, "IsVisible", visible);
-            __builder.AddAttribute(58, "IsVisibleChanged", EventCallback.Factory.Create<bool>(this, v => { visible = v; }));
+            __builder.AddAttribute(57, "Visible", visible);
+            __builder.AddAttribute(58, "VisibleChanged", EventCallback.Factory.Create<bool>(this, v => { visible = v; }));
             __builder.AddAttribute(59, "TitleContent", (RenderFragment)(b2 =>
             {
                 b2.OpenComponent<MudText>(60);

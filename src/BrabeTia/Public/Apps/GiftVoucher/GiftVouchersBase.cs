@@ -43,57 +43,57 @@ namespace BrabeTia.Public.Apps.GiftVoucher
         protected async Task<IEnumerable<NumberInfo>> SearchMember(string searchText)
         {
             return await Task.FromResult(
-                numberInfos.Where(x => x.Name.ToLower().Contains(searchText.ToLower())).ToList());
+                numberInfos.Where(x => (x.Name ?? "").ToLower().Contains(searchText.ToLower())).ToList());
         }
         protected async Task<TableData<GiftVoucherHistory>> ServerReload(TableState state)
         {
-            // The inner join with debit history lists an issued voucher once per debit row. A
-            // voucher with no debits does not appear at all.
-            IQueryable<GiftVoucherHistory> _queryData = _context.GiftVoucherHistory.Join(_context.GiftVoucherDebitHistory, a => a.GiftVoucherHistoryId, b => b.GiftVoucherHistoryId, (a, b) => new GiftVoucherHistory()
-            {
-                GiftVoucherHistoryKey = a.GiftVoucherHistoryKey,
-                GiftVoucherHistoryId = a.GiftVoucherHistoryId,
-                GiftVoucherAmount = a.GiftVoucherAmount,
-                DebitDate = a.DebitDate,
-                OrderMasterId = a.OrderMasterId,
-                CreatedBy = a.CreatedBy,
-                CreatedTime = a.CreatedTime,
-                LastUpdatedBy = a.LastUpdatedBy,
-                LastUpdatedTime = a.LastUpdatedTime,
-                MemberKey = b.MemberKey
-            });
+            // Every history row of the member is listed, with or without debits.
+            IQueryable<GiftVoucherHistory> _queryData = _context.GiftVoucherHistory.AsNoTracking();
             // A key of 0 means no member is selected, which is the state of the default
             // NumberInfo, so the list is not filtered.
-            if (selectednumberInfo.NumberInfoKey != 0)
+            if (selectednumberInfo != null && selectednumberInfo.NumberInfoKey != 0)
             {
                 _queryData = _queryData.Where(e => e.MemberKey == selectednumberInfo.NumberInfoKey);
             }
 
-            // These inner joins drop any row whose member or order has no match, in addition to
-            // adding the member name and order number.
+            // The member name comes from an inner join; the order number from a left join, since
+            // a given voucher has no order.
             _queryData = _queryData.Join(_context.NumberInfo, a => a.MemberKey, b => b.NumberInfoKey, (a, b) => new { a, b })
-               .Join(_context.OrderMaster, h => h.a.OrderMasterId, c => c.OrderMasterId, (a, b) => new GiftVoucherHistory()
+               .GroupJoin(_context.OrderMaster, h => h.a.OrderMasterId, c => c.OrderMasterId, (h, c) => new { h, c })
+               .SelectMany(e => e.c.DefaultIfEmpty(), (a, b) => new GiftVoucherHistory()
                {
-                   GiftVoucherHistoryKey = a.a.GiftVoucherHistoryKey,
-                   GiftVoucherHistoryId = a.a.GiftVoucherHistoryId,
-                   GiftVoucherAmount = a.a.GiftVoucherAmount,
-                   DebitDate = a.a.DebitDate,
-                   OrderMasterId = a.a.OrderMasterId,
-                   CreatedBy = a.a.CreatedBy,
-                   CreatedTime = a.a.CreatedTime,
-                   LastUpdatedBy = a.a.LastUpdatedBy,
-                   LastUpdatedTime = a.a.LastUpdatedTime,
-                   MemberKey = a.a.MemberKey,
-                   MemberName = a.b.Name,
+                   GiftVoucherHistoryKey = a.h.a.GiftVoucherHistoryKey,
+                   GiftVoucherHistoryId = a.h.a.GiftVoucherHistoryId,
+                   GiftVoucherAmount = a.h.a.GiftVoucherAmount,
+                   DebitDate = a.h.a.DebitDate,
+                   OrderMasterId = a.h.a.OrderMasterId,
+                   CreatedBy = a.h.a.CreatedBy,
+                   CreatedTime = a.h.a.CreatedTime,
+                   LastUpdatedBy = a.h.a.LastUpdatedBy,
+                   LastUpdatedTime = a.h.a.LastUpdatedTime,
+                   MemberKey = a.h.a.MemberKey,
+                   sDate = a.h.a.sDate,
+                   eDate = a.h.a.eDate,
+                   GiveReason = a.h.a.GiveReason,
+                   IsActive = a.h.a.IsActive,
+                   MemberName = a.h.b.Name,
                    OrderNo = b.OrderNo
                }
                 );
-            // This empty task only gives the method something to await. The query itself runs
-            // synchronously in ToMudTableData.
             await Task.Run(() => { });
-            // The eight highest keys are taken before the table state is applied, so sorting and
-            // paging only ever work on those eight rows.
-            return _queryData.OrderByDescending(a=>a.GiftVoucherHistoryKey).Take(8).ToMudTableData(state);
+            var result = _queryData.OrderByDescending(a => a.GiftVoucherHistoryKey).ToMudTableData(state);
+            // Each row carries the debits made on it, which the child rows list.
+            tableData = result.Items.ToList();
+            var ids = tableData.Select(e => e.GiftVoucherHistoryId).ToList();
+            var debits = _context.GiftVoucherDebitHistory.AsNoTracking().Where(e => ids.Contains(e.GiftVoucherHistoryId))
+                .GroupJoin(_context.OrderMaster, a => a.OrderMasterId, b => b.OrderMasterId, (a, b) => new { a, b })
+                .SelectMany(e => e.b.DefaultIfEmpty(), (e, o) => new GiftVoucherDebitHistory
+                {
+                    GiftVoucherHistoryId = e.a.GiftVoucherHistoryId, OrderMasterId = e.a.OrderMasterId, DebitDate = e.a.DebitDate,
+                    GiftVoucherDebitAmount = e.a.GiftVoucherDebitAmount, OrderNo = o.OrderNo,
+                }).ToList();
+            tableData.ForEach(e => e.GiftVoucherDebitHistories = debits.Where(d => d.GiftVoucherHistoryId == e.GiftVoucherHistoryId).ToList());
+            return new TableData<GiftVoucherHistory> { TotalItems = result.TotalItems, Items = tableData };
         }
         protected async Task<TableData<GiftVoucherDebitHistory>> ServerReload2(TableState state)
         {

@@ -293,8 +293,8 @@ namespace BrabeTia.Public.Apps.GiftVoucher
                 container.AddAttribute(158, "Options", dialogOptions);
                 // The dialog's visibility is driven only by the visible field. The give button
                 // sets it, StartGive clears it after success, and 取消 clears it.
-                container.AddAttribute(159, "IsVisible", visible);
-                container.AddAttribute(160, "IsVisibleChanged", EventCallback.Factory.Create<bool>(this, value => visible = value));
+                container.AddAttribute(159, "Visible", visible);
+                container.AddAttribute(160, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => visible = value));
                 container.AddAttribute(161, "TitleContent", (RenderFragment)(title =>
                 {
                     title.OpenComponent<MudText>(162);

@@ -117,10 +117,10 @@ namespace BrabeTia.Public.Apps.GiftVoucher
                     content.AddAttribute(32, "Label", "啟用購物金");
                     content.AddAttribute(33, "Class", "mb-3");
                     content.AddAttribute(34, "Color", Color.Primary);
-                    content.AddAttribute(35, "Checked", data.BackUse);
+                    content.AddAttribute(35, "Value", data.BackUse);
                     // Each input writes straight into data. Nothing is persisted until the save
                     // button runs OnSend, so leaving the page discards edits.
-                    content.AddAttribute(36, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => data.BackUse = value));
+                    content.AddAttribute(36, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => data.BackUse = value));
                     content.CloseComponent();
 
                     content.OpenComponent<MudNumericField<int>>(38);
@@ -208,8 +208,8 @@ namespace BrabeTia.Public.Apps.GiftVoucher
                     content.AddAttribute(91, "Label", "啟用生日購物金排程");
                     content.AddAttribute(92, "Class", "mb-3");
                     content.AddAttribute(93, "Color", Color.Primary);
-                    content.AddAttribute(94, "Checked", data.BirthDayVoucherUse);
-                    content.AddAttribute(95, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => data.BirthDayVoucherUse = value));
+                    content.AddAttribute(94, "Value", data.BirthDayVoucherUse);
+                    content.AddAttribute(95, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => data.BirthDayVoucherUse = value));
                     content.CloseComponent();
 
                     // This is the same text-to-decimal conversion as the sign-up amount field.

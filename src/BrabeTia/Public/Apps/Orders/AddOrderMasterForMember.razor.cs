@@ -229,7 +229,7 @@ namespace BrabeTia.Public.Apps.Orders
                 bar.AddAttribute(6, "Target", "_blank");
                 // The packing slip opens in a new tab and is keyed by OrderMasterKey, not by the
                 // route Id.
-                bar.AddAttribute(7, "Link", $"/Paper/PrintOutStock?OrderKey={data.OrderMasterKey}");
+                bar.AddAttribute(7, "Href", $"/Paper/PrintOutStock?OrderKey={data.OrderMasterKey}");
                 bar.AddAttribute(8, "ChildContent", (RenderFragment)(content => content.AddMarkupContent(0, "出貨單")));
                 bar.CloseComponent();
                 AddButton(bar, 9, Color.Warning, "寄送出貨通知信件", EventCallback.Factory.Create<MouseEventArgs>(this, SendOutStockEMail));
@@ -342,8 +342,8 @@ namespace BrabeTia.Public.Apps.Orders
                 item.OpenComponent<MudRadioGroup<int>>(0);
                 // The radio options are 1 personal, 2 donation and 3 company. Only 3 shows the
                 // company fields below.
-                item.AddAttribute(1, "SelectedOption", data.InvoiceType);
-                item.AddAttribute(2, "SelectedOptionChanged", EventCallback.Factory.Create<int>(this, value => data.InvoiceType = value));
+                item.AddAttribute(1, "Value", data.InvoiceType);
+                item.AddAttribute(2, "ValueChanged", EventCallback.Factory.Create<int>(this, value => data.InvoiceType = value));
                 item.AddAttribute(3, "ChildContent", (RenderFragment)(group =>
                 {
                     AddRadio(group, 0, 1, Color.Primary, "個人");
@@ -525,8 +525,8 @@ namespace BrabeTia.Public.Apps.Orders
             {
                 builder.AddAttribute(2, "Color", color.Value);
             }
-            builder.AddAttribute(3, "Checked", value);
-            builder.AddAttribute(4, "CheckedChanged", EventCallback.Factory.Create<bool>(this, valueChanged));
+            builder.AddAttribute(3, "Value", value);
+            builder.AddAttribute(4, "ValueChanged", EventCallback.Factory.Create<bool>(this, valueChanged));
             builder.CloseComponent();
             builder.CloseRegion();
         }
@@ -690,7 +690,7 @@ namespace BrabeTia.Public.Apps.Orders
         {
             builder.OpenRegion(sequence);
             builder.OpenComponent<MudRadio<int>>(0);
-            builder.AddAttribute(1, "Option", option);
+            builder.AddAttribute(1, "Value", option);
             builder.AddAttribute(2, "Color", color);
             builder.AddAttribute(3, "ChildContent", (RenderFragment)(content => content.AddMarkupContent(0, text)));
             builder.CloseComponent();

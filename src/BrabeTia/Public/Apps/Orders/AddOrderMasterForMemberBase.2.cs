@@ -135,7 +135,7 @@ namespace BrabeTia.Public.Apps.Orders
                     else if(om.PayType == 6)
                     {
                         var refundResult = await _linePayService.SendRefund(om.LineTransactionId);
-                        if (!"0000".Equals(refundResult))
+                        if (!"0000".Equals(refundResult.returnCode))
                         {
                             await _dialogService.ShowMessageBox("錯誤", refundResult.returnMessage);
                             return;

@@ -32,6 +32,21 @@ namespace BrabeTia.Public.Apps.Orders
         protected OrderDetail orderDetail { get; set; } = new OrderDetail();
 
         protected List<OrderQuestions> orderQuestions = new List<OrderQuestions>();
+        protected string ExpectationSelect { get; set; } = "";
+        protected string ClassificationSelect { get; set; } = "";
+
+        /// <summary>
+        /// Loads the order of this page with the display names of its pay type, pickup type and
+        /// status; a new order keeps an empty one under its Id.
+        /// </summary>
+        protected void ReLoadMaster()
+        {
+            using var context = _dbContextFactory.CreateDbContext();
+            data = context.OrderMaster.AsNoTracking().FirstOrDefault(e => e.OrderMasterId == Id) ?? new OrderMaster { OrderMasterId = Id.Value };
+            data.PayTypeName = _optionsService.GetPayType().GetValueOrDefault(data.PayType);
+            data.PickupTypeName = _optionsService.GetPickType().GetValueOrDefault(data.PickupType);
+            data.StatusCodeName = _optionsService.GetOrderStatus().GetValueOrDefault(data.StatusCode);
+        }
         #region 狀態區
 
         /// <summary>

@@ -136,7 +136,7 @@ namespace BrabeTia.Public.Apps.Orders
             builder.AddAttribute(100, "ChildContent", (RenderFragment)(cell =>
             {
                 cell.OpenComponent<MudSwitch<bool>>(101);
-                cell.AddAttribute(102, "Checked", context.IsCoupon);
+                cell.AddAttribute(102, "Value", context.IsCoupon);
                 cell.AddAttribute(103, "Color", Color.Primary);
                 cell.CloseComponent();
             }));

@@ -518,8 +518,8 @@ namespace BrabeTia.Public.Apps.Orders
             builder.OpenComponent<MudSwitch<bool>>(0);
             builder.AddAttribute(1, "Label", label);
             builder.AddAttribute(2, "Color", MudBlazor.Color.Primary);
-            builder.AddAttribute(3, "Checked", value);
-            builder.AddAttribute(4, "CheckedChanged", Bind(setter));
+            builder.AddAttribute(3, "Value", value);
+            builder.AddAttribute(4, "ValueChanged", Bind(setter));
             builder.CloseComponent();
         };
 

@@ -145,7 +145,7 @@ namespace BrabeTia.Public.Apps.ProductionArea
                                 b6.OpenComponent<MudButton>(71);
                                 b6.AddAttribute(72, "Variant", Variant.Filled);
                                 b6.AddAttribute(73, "Color", Color.Primary);
-                                b6.AddAttribute(74, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnSend));
+                                b6.AddAttribute(74, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, SaveBasic));
                                 b6.AddAttribute(75, "ChildContent", (RenderFragment)(b7 => b7.AddMarkupContent(76, "儲存")));
                                 b6.CloseComponent();
                                 b6.AddMarkupContent(77, "\n                            ");
@@ -691,7 +691,7 @@ namespace BrabeTia.Public.Apps.ProductionArea
                                         // Suggestions come from Search1. The three flags below
                                         // decide whether typed text that is not in the list is
                                         // kept as the value.
-                                        b8.AddAttribute(409, "SearchFunc", new Func<string, Task<IEnumerable<string>>>(Search1));
+                                        b8.AddAttribute(409, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<string>>>((text, token) => Search1(text)));
                                         b8.AddAttribute(410, "ResetValueOnEmptyText", resetValueOnEmptyText);
                                         b8.AddAttribute(411, "CoerceText", coerceText);
                                         b8.AddAttribute(412, "CoerceValue", coerceValue);

@@ -127,6 +127,34 @@ public partial class ProductionAreaData : BaseComponent
         }
     }
 
+    /// <summary>
+    /// Saves the basic fields of the area (name, sort, class, location, intro), creating its row
+    /// on the first save.
+    /// </summary>
+    protected async Task SaveBasic()
+    {
+        await form.Validate();
+        using var context = _dbContextFactory.CreateDbContext();
+        var user = _userService.getCurrentUser();
+        var row = context.ProductionArea.FirstOrDefault(e => e.ProductionAreaId == Id);
+        if (row == null)
+        {
+            row = new ProductionAreaModel { ProductionAreaId = Id, LCID = data.LCID, CreatedBy = user.UserInfoId, CreatedTime = DateTime.Now };
+            context.ProductionArea.Add(row);
+        }
+        row.ProductionAreaName = data.ProductionAreaName;
+        row.SortBy = data.SortBy;
+        row.ProductionAreaClassKey = data.ProductionAreaClassKey;
+        row.ProductionAreaClassId = context.ProductionAreaClass.Where(e => e.ProductionAreaClassKey == data.ProductionAreaClassKey)
+            .Select(e => e.ProductionAreaClassId).FirstOrDefault();
+        row.ProductionAreaLocationDescription = data.ProductionAreaLocationDescription;
+        row.ProductionAreaDescription = data.ProductionAreaDescription;
+        row.LastUpdateTime = DateTime.Now;
+        context.SaveChanges();
+        data = row;
+        await _dialogService.ShowMessageBox("", "已儲存", "OK");
+    }
+
     protected async Task GetDesc()
     {
         // Missing rows and null content are both turned into an empty string below, so
