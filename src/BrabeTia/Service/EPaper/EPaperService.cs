@@ -26,15 +26,11 @@ namespace BrabeTia.Service.EPaper
             var attachments = context.EPaperTemplateAtt.AsNoTracking().Where(e => e.EpaperTemplateKey == template.EpaperTemplateKey)
                 .Select(e => e.RealyPath).ToList();
             var voucherSetting = settingService.GetGiftVoucherSetting();
-            var sent = 0;
             foreach (var to in context.SendJobTos.Where(e => e.SendJobKey == sendJobKey && !e.IsExec).ToList())
             {
                 var now = DateTime.Now;
                 if (!string.IsNullOrWhiteSpace(to.ToEmail))
-                {
                     mailService.SendMail(new ViewEmailParameter { Tos = { to.ToEmail }, Subject = job.SendJobName, HtmlContent = template.HtmlContent, Attachments = attachments });
-                    sent++;
-                }
                 var member = job.GiftVoucherAmount > 0 && to.CustomerId != Guid.Empty
                     ? context.NumberInfo.AsNoTracking().FirstOrDefault(e => e.NumberInfoId == to.CustomerId) : null;
                 if (member != null)
@@ -60,7 +56,7 @@ namespace BrabeTia.Service.EPaper
                 if (member != null)
                     giftVoucherService.ReCountGiftVoucher(member.NumberInfoKey);
             }
-            job.JobStatus = $"已寄送 {sent} 封";
+            job.JobStatus = $"已寄送 {context.SendJobTos.Count(e => e.SendJobKey == sendJobKey && e.IsExec)} 封";
             context.SaveChanges();
         }
     }

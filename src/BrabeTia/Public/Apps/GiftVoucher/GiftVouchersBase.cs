@@ -11,7 +11,7 @@ namespace BrabeTia.Public.Apps.GiftVoucher
     {
 
         protected List<BreadcrumbItem> items = new List<BreadcrumbItem>();
-        protected NumberInfo selectednumberInfo { get; set; } = new NumberInfo();
+        protected NumberInfo selectednumberInfo { get; set; }
         protected IEnumerable<NumberInfo> numberInfos { get; set; }
         protected List<GiftVoucherHistory> tableData { get; set; } = new List<GiftVoucherHistory>();
 
@@ -49,8 +49,7 @@ namespace BrabeTia.Public.Apps.GiftVoucher
         {
             // Every history row of the member is listed, with or without debits.
             IQueryable<GiftVoucherHistory> _queryData = _context.GiftVoucherHistory.AsNoTracking();
-            // A key of 0 means no member is selected, which is the state of the default
-            // NumberInfo, so the list is not filtered.
+            // With no member picked the list is not filtered.
             if (selectednumberInfo != null && selectednumberInfo.NumberInfoKey != 0)
             {
                 _queryData = _queryData.Where(e => e.MemberKey == selectednumberInfo.NumberInfoKey);
@@ -111,7 +110,7 @@ namespace BrabeTia.Public.Apps.GiftVoucher
                 LastUpdatedTime = a.LastUpdatedTime,
                 MemberKey = b.MemberKey
             });
-            if (selectednumberInfo.NumberInfoKey != 0)
+            if (selectednumberInfo != null && selectednumberInfo.NumberInfoKey != 0)
             {
                 _queryData = _queryData.Where(e => e.MemberKey == selectednumberInfo.NumberInfoKey);
             }
