@@ -9,6 +9,9 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Primitives;
 
+// Each site start seeds its menu from RouteInit's one static list, so two sites may not start at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BrabeTia.Tests;
 
 /// <summary>Orders, vouchers, e-papers and production areas of the back office.</summary>
