@@ -1,3 +1,4 @@
 // Stand-ins for the outside services of the site, on one local port (see the README).
 var app = WebApplication.Create(args);
+app.MapECPayLogistics();
 app.Run();

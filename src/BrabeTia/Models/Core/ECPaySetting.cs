@@ -3,6 +3,7 @@ namespace BrabeTia.Models.Core
     public class ECPaySetting
     {
         public string InvoiceUrl { get; set; }
+        public string LogisticsUrl { get; set; }
         public string PayUrl { get; set; }
         public int ScheduledPickupTime { get; set; }
         public string 商店代號 { get; set; }

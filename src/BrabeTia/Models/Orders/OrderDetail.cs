@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace BrabeTia.Models.Orders
 {
     public class OrderDetail
@@ -29,7 +31,8 @@ namespace BrabeTia.Models.Orders
         public string Size { get; set; }
         public decimal StandardPrice { get; set; }
         public decimal Total { get; set; }
-        public decimal Total2 { get; set; }
+        [NotMapped]
+        public decimal Total2 => Qty * UnitPrice - Discount;
         public string Unit { get; set; }
         public decimal UnitPrice { get; set; }
         public string WareHourseNo { get; set; }

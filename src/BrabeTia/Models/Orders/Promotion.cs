@@ -37,10 +37,10 @@ namespace BrabeTia.Models.Orders
         public decimal TargetNumber { get; set; }
         public string TargetUrl { get; set; }
         [NotMapped]
-        public List<PromotionConflict> promotionConflicts { get; set; }
+        public List<PromotionConflict> promotionConflicts { get; set; } = new();
         [NotMapped]
-        public List<PromotionExcludes> promotionExcludes { get; set; }
+        public List<PromotionExcludes> promotionExcludes { get; set; } = new();
         [NotMapped]
-        public List<PromotionPair> promotionPairs { get; set; }
+        public List<PromotionPair> promotionPairs { get; set; } = new();
     }
 }

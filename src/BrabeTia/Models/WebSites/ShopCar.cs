@@ -44,7 +44,8 @@ namespace BrabeTia.Models.WebSites
         public List<Products.ProductDetail> SubProductDetails { get; set; }
         public string Title { get; set; }
         public decimal Total { get; set; }
-        public decimal Total2 { get; set; }
+        [NotMapped]
+        public decimal Total2 => Qty * SpecialPrice - Discount;
         public decimal UnitPrice { get; set; }
     
         public string CSSColor { get; set; }

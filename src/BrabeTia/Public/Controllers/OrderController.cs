@@ -26,6 +26,7 @@ namespace BrabeTia.Public.Controllers
         private ILogger<ContactUsController> _logger;
         private DbContextOptions<BrabeTiaContext> _dbOptions;
         private System.Net.Http.IHttpClientFactory _clientFactory;
+        private IConfiguration _configuration;
         public OrderController(
           SettingService settingService
           , BrabeTiaContext context
@@ -34,6 +35,7 @@ namespace BrabeTia.Public.Controllers
           , ILogger<ContactUsController> logger
           , DbContextOptions<BrabeTiaContext> dbOptions
             , IHttpClientFactory clientFactory
+            , IConfiguration configuration
           )
         {
             _settingService = settingService;
@@ -43,6 +45,7 @@ namespace BrabeTia.Public.Controllers
             _logger = logger;
             _dbOptions = dbOptions;
             _clientFactory = clientFactory;
+            _configuration = configuration;
         }
         [Authorize]
         public async Task<IActionResult> BackApply(BrabeTia.Models.Orders.OrderMaster data, string Retreat1)
@@ -62,7 +65,7 @@ namespace BrabeTia.Public.Controllers
                             .Update(e => new BrabeTia.Models.Orders.OrderMaster()
                             {
                                 BackReason = data.BackReason
-                                 ,LastUpdateTime= data.LastUpdateTime
+                                 ,LastUpdateTime= DateTime.Now
                                  , BackApplyTime = DateTime.Now
                                  ,StatusCode = 5
                             });
@@ -87,7 +90,7 @@ namespace BrabeTia.Public.Controllers
             string response = (string)HttpContext.Request.Form["g-recaptcha-response"];
             bool Valid = false;
             //**VALID RECAPTCHA**//
-            var ValidateReCAPTCHA = new HttpRequestMessage(HttpMethod.Get, "https://www.google.com/recaptcha/api/siteverify?secret=" + Constants.googleprivatekey + "&response=" + response);
+            var ValidateReCAPTCHA = new HttpRequestMessage(HttpMethod.Get, _configuration["OutsideServices"] + "/recaptcha/api/siteverify?secret=" + Constants.googleprivatekey + "&response=" + response);
             var client = _clientFactory.CreateClient();
             var valItems = await client.SendAsync(ValidateReCAPTCHA);
             if (valItems.IsSuccessStatusCode)

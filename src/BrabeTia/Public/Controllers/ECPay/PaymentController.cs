@@ -442,7 +442,7 @@ namespace BrabeTia.Public.Controllers.ECPay
                         return (value?.ToString() ?? string.Empty);
                     }),
                 _appSetting.ECPaySetting.綠界物流HashKey,
-                _appSetting.ECPaySetting.綠界物流HashIV);
+                _appSetting.ECPaySetting.綠界物流HashIV, EHashAlgorithm.MD5);
 
             if (result.CheckMacValue != checkMacValue)
                 return BadRequest();
@@ -508,7 +508,7 @@ namespace BrabeTia.Public.Controllers.ECPay
                         return (value?.ToString() ?? string.Empty);
                     }),
                 _appSetting.ECPaySetting.綠界物流HashKey,
-                _appSetting.ECPaySetting.綠界物流HashIV);
+                _appSetting.ECPaySetting.綠界物流HashIV, EHashAlgorithm.MD5);
 
             if (result.CheckMacValue != checkMacValue)
                 return BadRequest();
@@ -542,7 +542,7 @@ namespace BrabeTia.Public.Controllers.ECPay
                         return (value?.ToString() ?? string.Empty);
                     }),
                 _appSetting.ECPaySetting.綠界物流HashKey,
-                _appSetting.ECPaySetting.綠界物流HashIV);
+                _appSetting.ECPaySetting.綠界物流HashIV, EHashAlgorithm.MD5);
 
             if (result.CheckMacValue != checkMacValue)
                 return BadRequest();

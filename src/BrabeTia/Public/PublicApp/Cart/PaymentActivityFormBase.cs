@@ -19,7 +19,7 @@ using Hangfire;
 
 namespace BrabeTia.Public.PublicApp.Cart
 {
-    public class PaymentActivityFormBase : PublicBase
+    public partial class PaymentActivityFormBase : PublicBase
     {
         [Parameter]
         public string OrderNo { get; set; } = "";
@@ -758,7 +758,7 @@ namespace BrabeTia.Public.PublicApp.Cart
                 catch (Exception ex)
                 {
                     Transaction.Rollback();
-                    Serilog.Log.Error("", ex);
+                    Serilog.Log.Error(ex, "");
                     _toastService.ShowWarning(ex.Message);
                     Task.Delay(1000);
                     _navigation.NavigateTo("/public/cart/pay", true);

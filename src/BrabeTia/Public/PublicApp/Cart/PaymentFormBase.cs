@@ -19,7 +19,7 @@ namespace BrabeTia.Public.PublicApp.Cart
     /// credit and the draft order are saved to protected local storage before the store-map round
     /// trip, then restored and deleted on the first render after it.
     /// </summary>
-    public class PaymentFormBase : PublicBase
+    public partial class PaymentFormBase : PublicBase
     {
         [Parameter]
         public string OrderNo { get; set; } = "";

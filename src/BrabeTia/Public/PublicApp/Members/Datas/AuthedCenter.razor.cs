@@ -1,1 +1,1 @@
-using BrabeTia.Context; using BrabeTia.Models.Core; using BrabeTia.Models.Orders; using BrabeTia.Models.SeoSetting; using BrabeTia.Shares; using Microsoft.AspNetCore.Authorization; namespace BrabeTia.Public.PublicApp.Members.Datas { public partial class AuthedCenter:AuthedCenterBase { } }
+using BrabeTia.Context; using BrabeTia.Models.Core; using BrabeTia.Models.Orders; using BrabeTia.Shares; using Microsoft.AspNetCore.Authorization; namespace BrabeTia.Public.PublicApp.Members.Datas { public partial class AuthedCenter:AuthedCenterBase { } }

@@ -35,6 +35,44 @@ namespace BrabeTia.Public.PublicApp.Members.Datas
         protected List<OrderDetail> OrderDetails { get; set; } = new List<OrderDetail>();
         protected List<OrderDetail> GroupOrderDetails { get; set; } = new List<OrderDetail>();
         /// <summary>
+        /// Loads the order's lines: a loose product as it was ordered, with the product's image and
+        /// clean name; a bundle as one row of its ProductGroup carrying the bundle's price, whose
+        /// parts go to GroupOrderDetails.
+        /// </summary>
+        protected override void OnParametersSet()
+        {
+            using var context = _dbContextFactory.CreateDbContext();
+            var details = context.OrderDetail.AsNoTracking().Where(e => e.OrderMasterId == data.OrderMasterId).OrderBy(e => e.OrderDetailKey).ToList();
+            foreach (var item in details)
+            {
+                var image = context.ProductImage.Where(e => e.ProductKey == item.ProductKey).OrderBy(e => e.ProductImageKey).FirstOrDefault();
+                item.LoadPath = image?.LoadPath;
+                item.Alt = image?.Alt;
+                item.CleanProductName = context.Product.Where(e => e.ProductKey == item.ProductKey).Select(e => e.CleanProductName).FirstOrDefault();
+            }
+            OrderDetails = details.Where(e => !e.ShopCarGroupId.HasValue).ToList();
+            GroupOrderDetails = details.Where(e => e.ShopCarGroupId.HasValue).ToList();
+            foreach (var group in GroupOrderDetails.GroupBy(e => e.ShopCarGroupId))
+            {
+                var first = group.First();
+                var productGroup = context.ProductGroup.Where(e => e.ProductGroupId == first.ProductGroupId).FirstOrDefault();
+                OrderDetails.Add(new OrderDetail
+                {
+                    OrderDetailKey = first.OrderDetailKey,
+                    ShopCarGroupId = first.ShopCarGroupId,
+                    ProductGroupId = first.ProductGroupId,
+                    ProductKey = productGroup?.ProductGroupKey ?? 0,
+                    ProductName = productGroup?.ProductGroupName,
+                    Qty = first.Qty,
+                    StandardPrice = first.StandardPrice,
+                    UnitPrice = group.Sum(e => e.UnitPrice),
+                    Discount = group.Sum(e => e.Discount),
+                    LoadPath = context.ProductGroupImage.Join(context.ResourceImagesFiles, a => a.ResourceImagesFilesId, b => b.ResourceImagesFilesId, (a, b) => new { a, b })
+                        .Where(h => h.a.ProductGroupId == first.ProductGroupId && h.a.IsMain).Select(h => h.b.LoadPath).FirstOrDefault(),
+                });
+            }
+        }
+        /// <summary>
         /// The JS function runs only after the first render, once the bundle part rows exist in the
         /// DOM. Later renders do not call it again.
         /// </summary>

@@ -20,6 +20,8 @@ public class RegisterItem : ComponentBase
 {
     [Inject]
     IDbContextFactory<BrabeTiaContext> _dbContextFactory { get; set; }
+    [Inject]
+    BrabeTia.Service.Commons.Interface.IOptionService _optionService { get; set; }
     [Parameter]
     public SignUp SignUp { get; set; }
     [Parameter]
@@ -118,6 +120,8 @@ public class RegisterItem : ComponentBase
             if (orderDetails is not null)
             {
                 orderMaster = context.OrderMaster.Where(e => e.OrderMasterId == orderDetails.OrderMasterId).FirstOrDefault();
+                orderMaster.PayTypeName = _optionService.GetPayType().GetValueOrDefault(orderMaster.PayType);
+                orderMaster.StatusCodeName = _optionService.GetOrderStatus().GetValueOrDefault(orderMaster.StatusCode);
             }
         }
     }
