@@ -2,4 +2,5 @@
 var app = WebApplication.Create(args);
 app.MapEcPayPayment();
 app.MapLinePay();
+app.MapECPayLogistics();
 app.Run();

@@ -9,8 +9,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Primitives;
 
-// Each site start seeds its menu from RouteInit's one static list, so two sites may not start at once.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace BrabeTia.Tests;
 

@@ -3,6 +3,10 @@ using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 
+// Each test class starts a site of its own; starting two at once would race on the
+// program's static menu list and on Hangfire's storage, so the classes run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BrabeTia.Tests;
 
 /// <summary>
