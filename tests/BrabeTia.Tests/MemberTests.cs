@@ -24,10 +24,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor.Services;
 
-// Each SiteFactory is a whole site, and a site sets process-wide state when it starts (the menu
-// list, Hangfire's JobStorage.Current); two sites starting or stopping at once in one test run
-// trip over each other, so the test classes run one after another.
-
 namespace BrabeTia.Tests;
 
 /// <summary>

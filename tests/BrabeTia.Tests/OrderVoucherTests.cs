@@ -9,7 +9,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Primitives;
 
-
 namespace BrabeTia.Tests;
 
 /// <summary>Orders, vouchers, e-papers and production areas of the back office.</summary>
