@@ -14,7 +14,7 @@ namespace BrabeTia.Models.WebSites
         public string InvestorsMetaKeyWord { get; set; }
         public string InvestorsMetaOGDesc { get; set; }
         public string InvestorsMetaOGTitle { get; set; }
-        public int InvestorsMetaOGType { get; set; }
+        public string InvestorsMetaOGType { get; set; }
         public string InvestorsMetaOGUrl { get; set; }
         public string InvestorsMetaOGimage { get; set; }
         public string InvestorsMetaTitle { get; set; }

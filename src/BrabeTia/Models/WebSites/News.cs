@@ -40,6 +40,6 @@ namespace BrabeTia.Models.WebSites
         public DateTime? UploadStart { get; set; }
         public string UrlTitle { get; set; }
     
-        public string GetUrlTitle { get; set; }
+        public string GetUrlTitle => string.IsNullOrEmpty(UrlTitle) ? NewsTitle ?? "" : UrlTitle;
     }
 }

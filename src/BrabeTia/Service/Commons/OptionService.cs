@@ -72,7 +72,7 @@ namespace BrabeTia.Service.Commons
         public string[] GetKeyWords()
         {
             using var context = dbContextFactory.CreateDbContext();
-            return context.NewsDataTag.Select(e => e.TagName)
+            return context.NewsDataTag.Select(e => e.NewsDataTagName)
                 .Concat(context.ProductionAreaDataTag.Select(e => e.TagName))
                 .Where(e => e != null).Distinct().ToArray();
         }

@@ -21,7 +21,14 @@ namespace BrabeTia.Service.WebSites
         {
             using var context = dbContextFactory.CreateDbContext();
             var item = context.BannerItems.AsNoTracking().FirstOrDefault(e => e.BannerItemId == bannerItemId);
-            return item == null ? "" : Slide(item);
+            if (item == null)
+                return "";
+            // An item added from the file dialog carries only its image's id.
+            var image = context.ResourceImagesFiles.AsNoTracking().FirstOrDefault(e => e.ResourceImagesFilesId == item.ResourceImagesFilesId);
+            item.LoadPath ??= image?.LoadPath;
+            item.Alt ??= image?.Alt;
+            item.Title ??= image?.Title;
+            return Slide(item);
         }
 
         static string Slide(Models.WebSites.BannerItems item)

@@ -79,10 +79,12 @@ namespace BrabeTia.Public.Apps.Webmanagernet
             // A null search becomes "", and Contains("") matches every name. Lower-casing both
             // sides makes the filter ignore case.
             string keyword = (searchString ?? "").ToLower();
+            // Top categories have no parent (null) or the empty Guid.
+            Guid parentId = Guid.Parse(ParaentId);
             // The filter and the page are applied before the join, so the join only sees one page
             // of rows. For example, PageSize 10 on Page 2 skips 20 rows and takes 10.
             IQueryable<NewsTag> select = _context.NewsTag.AsNoTracking()
-                                           .Where(e => e.ParaentId.ToString() == ParaentId && e.DataType == DataType && e.NewsTagName.ToLower().Contains(keyword))
+                                           .Where(e => (e.ParaentId ?? Guid.Empty) == parentId && e.DataType == DataType && e.NewsTagName.ToLower().Contains(keyword))
                                            .OrderBy(e => e.SortBy)
                                            .Skip(state.PageSize * state.Page).Take(state.PageSize);
             // A left join finds the parent's name. Top-level rows, or rows whose parent row is
@@ -114,7 +116,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
             {
                 Items = result.ToList(),
                 TotalItems = _context.NewsTag.Where(e =>
-                e.ParaentId.ToString() == ParaentId &&
+                (e.ParaentId ?? Guid.Empty) == parentId &&
                 e.DataType == DataType
                 && e.NewsTagName.ToLower().Contains(keyword)
                     ).AsNoTracking().Count()

@@ -61,8 +61,8 @@ namespace BrabeTia.Public.Apps.Webmanagernet.Datas
                             fields.OpenComponent<MudSwitch<bool>>(22);
                             fields.AddAttribute(23, "Label", "啟用");
                             fields.AddAttribute(24, "Color", Color.Primary);
-                            fields.AddAttribute(25, "Checked", data.IsActive);
-                            fields.AddAttribute(26, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => data.IsActive = value));
+                            fields.AddAttribute(25, "Value", data.IsActive);
+                            fields.AddAttribute(26, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => data.IsActive = value));
                             fields.CloseComponent();
 
                             AddTextField(fields, 27, "分類名稱", data.QAndARecordClassName, value => data.QAndARecordClassName = value);

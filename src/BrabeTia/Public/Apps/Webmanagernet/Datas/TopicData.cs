@@ -277,7 +277,7 @@ public class TopicData : TopicDataBase
                 item.AddAttribute(1, "Label", "關鍵字");
                 // Suggestions come from Search1 on each search; the chosen text sits in value1
                 // until the add button calls AddKeyWord.
-                item.AddAttribute(2, "SearchFunc", new Func<string, Task<IEnumerable<string>>>(Search1));
+                item.AddAttribute(2, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<string>>>((value, token) => Search1(value)));
                 item.AddAttribute(3, "ResetValueOnEmptyText", resetValueOnEmptyText);
                 item.AddAttribute(4, "CoerceText", coerceText);
                 item.AddAttribute(5, "CoerceValue", coerceValue);
@@ -512,8 +512,8 @@ public class TopicData : TopicDataBase
             builder.AddAttribute(1, "Label", label);
         }
         builder.AddAttribute(2, "Color", Color.Primary);
-        builder.AddAttribute(3, "Checked", value);
-        builder.AddAttribute(4, "CheckedChanged", EventCallback.Factory.Create<bool>(this, setValue));
+        builder.AddAttribute(3, "Value", value);
+        builder.AddAttribute(4, "ValueChanged", EventCallback.Factory.Create<bool>(this, setValue));
         builder.CloseComponent();
         builder.CloseRegion();
     }

@@ -186,6 +186,19 @@ namespace BrabeTia.Public.Apps.Webmanagernet.Datas
         #region 資料編輯
 
         protected News data { get; set; } = new News();
+
+        /// <summary>
+        /// Loads the article of this page with its content from NewItemContent; data stays null when
+        /// the article is not saved yet.
+        /// </summary>
+        protected void GetData()
+        {
+            using var context = _dbContextFactory.CreateDbContext();
+            data = context.News.AsNoTracking().FirstOrDefault(e => e.NewsId == Id);
+            if (data != null)
+                data.HtmlContent = context.NewItemContent.Where(e => e.NewsKey == data.NewsKey).Select(e => e.NewsItemConternt).FirstOrDefault();
+        }
+
         /// <summary>
         /// Writes only the SEO columns, so title, dates and category edited in other tabs are left
         /// as they are in the database.

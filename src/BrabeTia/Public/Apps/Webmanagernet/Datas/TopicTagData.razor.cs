@@ -139,8 +139,8 @@ public class TopicTagData : BaseComponent
         builder.OpenComponent<MudSwitch<bool>>(0);
         builder.AddAttribute(1, "Label", "啟用");
         builder.AddAttribute(2, "Color", Color.Primary);
-        builder.AddAttribute(3, "Checked", data.IsActive);
-        builder.AddAttribute(4, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => { data.IsActive = value; }));
+        builder.AddAttribute(3, "Value", data.IsActive);
+        builder.AddAttribute(4, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => { data.IsActive = value; }));
         builder.CloseComponent();
 
         builder.OpenComponent<MudTextField<string>>(5);

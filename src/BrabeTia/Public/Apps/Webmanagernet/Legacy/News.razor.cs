@@ -54,6 +54,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet.Legacy
                         NewsId = a.NewsId,
                         NewsTitle = a.NewsTitle,
                         NewsKey = a.NewsKey,
+                        DataType = a.DataType,
 
                         NewsTageName = p.NewsTagName,
                         UploadEnd = a.UploadEnd,
@@ -81,7 +82,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet.Legacy
             await Task.Run(() =>
             {
                 // A fresh Guid gives the data page an id that matches no existing article.
-                _navigation.NavigateTo("/news/data/" + Guid.NewGuid().ToString());
+                _navigation.NavigateTo("/topic/data/0/" + Guid.NewGuid().ToString());
             });
 
         }

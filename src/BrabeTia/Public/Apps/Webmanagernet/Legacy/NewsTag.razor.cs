@@ -99,7 +99,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet.Legacy
         private async Task Add()
         {
 
-            await Task.Run(() => { _navigation.NavigateTo("/newsTag/data/" + Guid.NewGuid().ToString(), forceLoad: false); });
+            await Task.Run(() => { _navigation.NavigateTo("/topictag/data/0/" + Guid.NewGuid().ToString(), forceLoad: false); });
         }
 
         private string searchString;
