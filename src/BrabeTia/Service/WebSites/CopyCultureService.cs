@@ -9,9 +9,7 @@ namespace BrabeTia.Service.WebSites
 {
     /// <summary>
     /// Copies the rows ticked in a back-office list into another culture (LCID), with the child rows
-    /// a copy needs to show the same content. Each copy gets ids of its own, except pages, which
-    /// keep their PageContentId so that a page (such as the home page) is the same page in every
-    /// culture.
+    /// a copy needs to show the same content. Each copy gets ids of its own.
     /// </summary>
     public class CopyCultureService(IDbContextFactory<BrabeTiaContext> dbContextFactory, UserService userService)
     {
@@ -32,7 +30,6 @@ namespace BrabeTia.Service.WebSites
                     row.BannerId = copy.BannerId;
                     context.BannerItems.Add(row);
                 }
-                return true;
             });
 
         public ViewCopySuccess CopyInvestors(CultureInfo culture, HashSet<Investors> items)
@@ -55,7 +52,6 @@ namespace BrabeTia.Service.WebSites
                     row.LCID = culture.LCID;
                     context.InvestorsExtend.Add(row);
                 }
-                return true;
             });
 
         public ViewCopySuccess CopyInvestorsClass(CultureInfo culture, HashSet<InvestorsClass> items)
@@ -67,7 +63,6 @@ namespace BrabeTia.Service.WebSites
                 copy.LCID = culture.LCID;
                 copy.CreatedTime = copy.LastUpdatedTime = now;
                 context.InvestorsClass.Add(copy);
-                return true;
             });
 
         /// <summary>
@@ -102,7 +97,6 @@ namespace BrabeTia.Service.WebSites
                     row.NewsId = copy.NewsId;
                     context.NewsImage.Add(row);
                 }
-                return true;
             });
 
         /// <summary>
@@ -120,21 +114,18 @@ namespace BrabeTia.Service.WebSites
                 copy.ParaentId = copy.ParaentId.HasValue && ids.TryGetValue(copy.ParaentId.Value, out var parent) ? parent : null;
                 copy.LCID = culture.LCID;
                 context.NewsTag.Add(copy);
-                return true;
             });
         }
 
         /// <summary>
-        /// A page already in the target culture is left as it is; the others are copied with their
-        /// sections and the news and products the sections list.
+        /// Pages are copied with their sections and the news and products the sections list.
         /// </summary>
         public ViewCopySuccess CopyPages(CultureInfo culture, HashSet<PageContent> items)
             => Copy(culture, items, (context, item, user, now) =>
             {
-                if (context.PageContent.Any(e => e.PageContentId == item.PageContentId && e.LCID == culture.LCID))
-                    return false;
                 var copy = context.PageContent.AsNoTracking().First(e => e.PageContentKey == item.PageContentKey);
                 copy.PageContentKey = 0;
+                copy.PageContentId = Guid.NewGuid();
                 copy.LCID = culture.LCID;
                 copy.CreatedBy = copy.LastUpdatedBy = user;
                 copy.CreatedTime = copy.LastUpdatedTime = now;
@@ -146,6 +137,7 @@ namespace BrabeTia.Service.WebSites
                     section.PageHtmlContentKey = 0;
                     section.PageHtmlContentId = Guid.NewGuid();
                     section.PageContentKey = copy.PageContentKey;
+                    section.PageContentId = copy.PageContentId;
                     context.PageHtmlContent.Add(section);
                     context.SaveChanges();
                     foreach (var row in context.PageHtmlContentNews.AsNoTracking().Where(e => e.PageHtmlContentKey == oldKey).ToList())
@@ -161,7 +153,6 @@ namespace BrabeTia.Service.WebSites
                         context.PageHtmlContentProtucts.Add(row);
                     }
                 }
-                return true;
             });
 
         public ViewCopySuccess CopyQAClass(CultureInfo culture, HashSet<QAndARecordClass> items)
@@ -174,7 +165,6 @@ namespace BrabeTia.Service.WebSites
                 copy.CreatedBy = copy.LastUpdatedBy = user;
                 copy.CreatedTime = copy.LastUpdatedTime = now;
                 context.QAndARecordClass.Add(copy);
-                return true;
             });
 
         public ViewCopySuccess CopyQARecord(CultureInfo culture, HashSet<QAndARecord> items)
@@ -187,13 +177,12 @@ namespace BrabeTia.Service.WebSites
                 copy.CreatedBy = copy.LastUpdatedBy = user;
                 copy.CreatedTime = copy.LastUpdatedTime = now;
                 context.QAndARecord.Add(copy);
-                return true;
             });
 
         /// <summary>
         /// Copies each ticked row in one transaction and tells how many went into the culture.
         /// </summary>
-        ViewCopySuccess Copy<T>(CultureInfo culture, HashSet<T> items, Func<BrabeTiaContext, T, Guid, DateTime, bool> copy)
+        ViewCopySuccess Copy<T>(CultureInfo culture, HashSet<T> items, Action<BrabeTiaContext, T, Guid, DateTime> copy)
         {
             if (culture == null || items == null || items.Count == 0)
                 return new ViewCopySuccess { Header = "複製失敗", DefaultMessage = "請先勾選要複製的資料並選擇語系" };
@@ -201,20 +190,13 @@ namespace BrabeTia.Service.WebSites
             var now = DateTime.Now;
             using var context = dbContextFactory.CreateDbContext();
             using var transaction = context.Database.BeginTransaction();
-            var count = 0;
             foreach (var item in items)
             {
-                if (copy(context, item, user, now))
-                    count++;
+                copy(context, item, user, now);
                 context.SaveChanges();
             }
             transaction.Commit();
-            var skipped = items.Count - count;
-            return new ViewCopySuccess
-            {
-                Header = "複製完成",
-                DefaultMessage = $"已複製 {count} 筆資料到 {culture.NativeName}" + (skipped > 0 ? $"，{skipped} 筆該語系已存在" : ""),
-            };
+            return new ViewCopySuccess { Header = "複製完成", DefaultMessage = $"已複製 {items.Count} 筆資料到 {culture.NativeName}" };
         }
     }
 }

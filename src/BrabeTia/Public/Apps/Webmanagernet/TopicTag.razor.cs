@@ -79,12 +79,12 @@ namespace BrabeTia.Public.Apps.Webmanagernet
             // A null search becomes "", and Contains("") matches every name. Lower-casing both
             // sides makes the filter ignore case.
             string keyword = (searchString ?? "").ToLower();
-            // Top categories have no parent (null) or the empty Guid.
-            Guid parentId = Guid.Parse(ParaentId);
+            // Top categories have no parent (null) or the empty Guid; so has the route without one.
+            Guid parentId = string.IsNullOrEmpty(ParaentId) ? Guid.Empty : Guid.Parse(ParaentId);
             // The filter and the page are applied before the join, so the join only sees one page
             // of rows. For example, PageSize 10 on Page 2 skips 20 rows and takes 10.
             IQueryable<NewsTag> select = _context.NewsTag.AsNoTracking()
-                                           .Where(e => (e.ParaentId ?? Guid.Empty) == parentId && e.DataType == DataType && e.NewsTagName.ToLower().Contains(keyword))
+                                           .Where(e => (e.ParaentId ?? Guid.Empty) == parentId && e.DataType == DataType && e.LCID == CultureInfo.CurrentCulture.LCID && e.NewsTagName.ToLower().Contains(keyword))
                                            .OrderBy(e => e.SortBy)
                                            .Skip(state.PageSize * state.Page).Take(state.PageSize);
             // A left join finds the parent's name. Top-level rows, or rows whose parent row is
@@ -117,7 +117,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
                 Items = result.ToList(),
                 TotalItems = _context.NewsTag.Where(e =>
                 (e.ParaentId ?? Guid.Empty) == parentId &&
-                e.DataType == DataType
+                e.DataType == DataType && e.LCID == CultureInfo.CurrentCulture.LCID
                 && e.NewsTagName.ToLower().Contains(keyword)
                     ).AsNoTracking().Count()
             };

@@ -711,7 +711,8 @@ namespace BrabeTia.Public.Apps.Webmanagernet.Datas
         protected string value1;
         protected bool resetValueOnEmptyText = false;
         protected bool coerceText = false;
-        protected bool coerceValue = false;
+        // The keyword list holds only keywords already used, so a new one is taken as typed.
+        protected bool coerceValue = true;
         #endregion
 
         #region 推薦方案
