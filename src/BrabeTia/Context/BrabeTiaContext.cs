@@ -98,6 +98,9 @@ namespace BrabeTia.Context
         public DbSet<BrabeTia.Models.WebSites.Zone> Zone { get; set; }
         public DbSet<BrabeTia.Models.WebSites.ShopCar> ShopCar { get; set; }
         public DbSet<BrabeTia.Models.Products.ProductImage> ProductImage { get; set; }
+        public DbSet<BrabeTia.Models.Products.ProductDesc> ProductDesc { get; set; }
+        public DbSet<BrabeTia.Models.Products.ProductSeo> ProductSeo { get; set; }
+        public DbSet<BrabeTia.Models.Products.ProductGroupItem> ProductGroupItem { get; set; }
         public DbSet<BrabeTia.Models.Core.Setting> Setting { get; set; }
 
         /// <summary>

@@ -2,7 +2,7 @@ namespace BrabeTia.Models.FBPixel
 {
     public class ViewContent
     {
-        public List<object> content_ids { get; set; }
+        public List<string> content_ids { get; set; } = new();
         public string content_type { get; set; }
     }
 }

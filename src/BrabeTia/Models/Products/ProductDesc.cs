@@ -5,5 +5,8 @@ namespace BrabeTia.Models.Products
         public int DescType { get; set; }
     
         public string DescContent { get; set; }
+
+        public int ProductDescKey { get; set; }
+        public int ProductKey { get; set; }
     }
 }

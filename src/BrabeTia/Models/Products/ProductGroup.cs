@@ -8,5 +8,9 @@ namespace BrabeTia.Models.Products
     
         public int ProductGroupKey { get; set; }
         public string ProductGroupName { get; set; }
+
+        public bool IsActive { get; set; }
+        public decimal SugesstPrice { get; set; }
+        public decimal StandardPrice { get; set; }
     }
 }

@@ -10,5 +10,8 @@ namespace BrabeTia.Models.Products
         public string ProductMetaOGUrl { get; set; }
         public string ProductMetaOGimage { get; set; }
         public string ProductMetaTitle { get; set; }
+
+        public int ProductSeoKey { get; set; }
+        public int ProductKey { get; set; }
     }
 }

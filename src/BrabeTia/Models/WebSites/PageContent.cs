@@ -25,5 +25,7 @@ namespace BrabeTia.Models.WebSites
         public string PageMetaOGimage { get; set; }
         public string PageTitle { get; set; }
         public string PageUrlTitle { get; set; }
+
+        public int ClickCount { get; set; }
     }
 }

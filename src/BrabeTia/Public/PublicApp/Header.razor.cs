@@ -3,6 +3,7 @@ using BrabeTia.Service.Core;
 using BrabeTia.Service.WebSites.InterFaces;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.JSInterop;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
 using System.Diagnostics.Metrics;
@@ -58,6 +59,20 @@ namespace BrabeTia.Public.PublicApp
             // again.
             HeaderContent = _htmlService.GetHeaderContent();
 
+        }
+
+        [Inject]
+        private IJSRuntime _jsRuntime { get; set; }
+
+        /// <summary>
+        /// The header's right side (member links, cart count) is filled in by the page script.
+        /// </summary>
+        protected override async Task OnAfterRenderAsync(bool firstRender)
+        {
+            if (firstRender)
+            {
+                await _jsRuntime.InvokeVoidAsync("loadheaderleft");
+            }
         }
 
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)

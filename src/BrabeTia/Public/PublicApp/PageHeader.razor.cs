@@ -150,7 +150,6 @@ namespace BrabeTia.Public.PublicApp
                 __builder.CloseElement();
                 __builder.CloseElement();
                 __builder.CloseElement();
-                __builder.CloseElement();
             }
         }
 

@@ -3,3 +3,79 @@
 // The Facebook pixel is an ad service and is not loaded here; fbq stands in for it and only
 // keeps the events it is given.
 window.fbq = window.fbq || function () { (window.fbq.queue = window.fbq.queue || []).push(arguments); };
+
+// Carousels: without the carousel library, an .owl-carousel shows its items in one row that
+// scrolls sideways.
+window.owlCarousels = function () {
+    document.querySelectorAll('.owl-carousel').forEach(function (e) {
+        e.classList.add('owl-loaded');
+        e.style.display = 'flex';
+        e.style.overflowX = 'auto';
+        e.style.gap = '1rem';
+    });
+};
+
+// What a product, activity or production-area page starts after it is drawn.
+window.init = function () {
+    window.owlCarousels();
+};
+
+window.backToTop = function () {
+    window.scrollTo({ top: 0, behavior: 'smooth' });
+};
+
+// Shows the first pane of a tab list and switches panes when another tab is clicked.
+window.showFirstTab = function (id) {
+    var list = document.getElementById(id);
+    if (!list) return;
+    var links = Array.prototype.slice.call(list.querySelectorAll('a[data-toggle="tab"]'));
+    function show(link) {
+        links.forEach(function (a) {
+            a.classList.toggle('active', a === link);
+            var pane = document.querySelector(a.getAttribute('href'));
+            if (pane) {
+                pane.classList.toggle('active', a === link);
+                pane.classList.toggle('show', a === link);
+            }
+        });
+    }
+    links.forEach(function (a) {
+        a.onclick = function (event) { event.preventDefault(); show(a); };
+    });
+    if (links.length) show(links[0]);
+};
+
+// The right side of the header (sign-in or member links, from Tool/Index) and the number of
+// cart lines (Tool/GetUserData) in every .cart-count.
+window.loadheaderleft = function () {
+    return fetch('/Tool/Index', { credentials: 'same-origin' }).then(function (r) { return r.text(); }).then(function (html) {
+        document.querySelectorAll('.header-right').forEach(function (e) { e.innerHTML = html; });
+        return fetch('/Tool/GetUserData', { credentials: 'same-origin' });
+    }).then(function (r) { return r.json(); }).then(function (data) {
+        document.querySelectorAll('.cart-count').forEach(function (e) { e.textContent = data.cars; });
+    });
+};
+
+// Loads the reCAPTCHA script once and puts its box in every .g-recaptcha of the page.
+window.loadRecaptcha = function (src) {
+    window.recaptchaReady = function () {
+        document.querySelectorAll('.g-recaptcha').forEach(function (e) { window.grecaptcha.render(e); });
+    };
+    if (window.grecaptcha) {
+        window.recaptchaReady();
+        return;
+    }
+    var script = document.createElement('script');
+    script.src = src + '?onload=recaptchaReady&render=explicit';
+    document.body.appendChild(script);
+};
+
+// The newsletter form of the footer: AddEpaper/ answers with a script that tells the visitor
+// how it went.
+window.addEpaper = function (form) {
+    var script = document.createElement('script');
+    script.src = form.getAttribute('action') + '?OrderMail=' + encodeURIComponent(form.OrderMail.value);
+    script.onload = script.onerror = function () { script.remove(); };
+    document.body.appendChild(script);
+    return false;
+};

@@ -295,7 +295,8 @@ namespace BrabeTia.Public.PublicApp.Products
 
         /// <summary>
         /// Always returns a page state. When nothing is stored or reading fails, it returns a new
-        /// one tagged with the current category and tag.
+        /// one tagged with the current category and tag; a new stored one also takes the current
+        /// page size and order.
         /// </summary>
         protected async Task<ProductPage> GetProductPage()
         {
@@ -308,6 +309,8 @@ namespace BrabeTia.Public.PublicApp.Products
                     productPage = new ProductPage();
                     productPage.TagName = tagname;
                     productPage.ProductClassKey = ProductClassKey;
+                    productPage.PageRow = PageRow;
+                    productPage.SortType = SortType;
                 }
             }
             catch (Exception ex)

@@ -10,6 +10,7 @@ namespace BrabeTia.Service.WebSites.InterFaces
         string ShopCartLocalStorgeKey { get; }
         void Refresh(int memberKey);
         List<ShopCar> GetShopCars(int memberKey);
+        bool Add(BrabeTia.Models.Products.Product data, decimal qty, int memberKey);
         void Update(ShopCar data, int memberKey);
         void UpdateGroupQty(ShopCar data, int memberKey);
         void Delete(ShopCar data, int memberKey);
