@@ -27,6 +27,7 @@ namespace BrabeTia.Public.Controllers
         private DbContextOptions<BrabeTiaContext> _dbOptions;
         private System.Net.Http.IHttpClientFactory _clientFactory;
         private IContactUsService _contactUsService;
+        private Microsoft.Extensions.Configuration.IConfiguration _configuration;
         public ContactUsController(
           SettingService settingService
           , BrabeTiaContext context
@@ -36,6 +37,7 @@ namespace BrabeTia.Public.Controllers
           , DbContextOptions<BrabeTiaContext> dbOptions
           , System.Net.Http.IHttpClientFactory clientFactory
           , IContactUsService contactUsService
+          , Microsoft.Extensions.Configuration.IConfiguration configuration
           )
         {
             _settingService = settingService;
@@ -46,6 +48,7 @@ namespace BrabeTia.Public.Controllers
             _dbOptions = dbOptions;
             _clientFactory = clientFactory;
             _contactUsService = contactUsService;
+            _configuration = configuration;
         }
         [AllowAnonymous]
         public async Task<IActionResult> ReciveContactUs(QAndARecord data)
@@ -99,7 +102,7 @@ namespace BrabeTia.Public.Controllers
             string response = (string)HttpContext.Request.Form["g-recaptcha-response"];
             bool Valid = false;
             //**VALID RECAPTCHA**//
-            var ValidateReCAPTCHA = new HttpRequestMessage(HttpMethod.Get, "https://www.google.com/recaptcha/api/siteverify?secret=" + Constants.googleprivatekey + "&response=" + response);
+            var ValidateReCAPTCHA = new HttpRequestMessage(HttpMethod.Get, _configuration["OutsideServices"] + "/recaptcha/api/siteverify?secret=" + Constants.googleprivatekey + "&response=" + response);
             var client = _clientFactory.CreateClient();
             var valItems = await client.SendAsync(ValidateReCAPTCHA);
             if (valItems.IsSuccessStatusCode)
