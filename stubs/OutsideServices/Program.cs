@@ -3,4 +3,6 @@ var app = WebApplication.Create(args);
 app.MapEcPayPayment();
 app.MapLinePay();
 app.MapECPayLogistics();
+app.MapReCaptcha();
+app.MapLineNotify();
 app.Run();
