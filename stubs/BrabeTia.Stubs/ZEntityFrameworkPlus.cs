@@ -33,7 +33,7 @@ public static class BatchExtensions
             var value = Expression.Convert(binding.Expression, type);
             var readsRow = new ParameterFinder(row).Finds(value);
             var setProperty = typeof(UpdateSettersBuilder<T>).GetMethods()
-                .Single(m => m.Name == nameof(UpdateSettersBuilder<T>.SetProperty)
+                .Single(m => m.Name == nameof(UpdateSettersBuilder<T>.SetProperty) && m.IsGenericMethodDefinition
                     && m.GetParameters()[1].ParameterType.IsGenericType == readsRow
                     && (!readsRow || m.GetParameters()[1].ParameterType.GetGenericTypeDefinition() == typeof(Expression<>)))
                 .MakeGenericMethod(type);

@@ -2,8 +2,8 @@ namespace BrabeTia.Models.ViewModel
 {
     public class ViewCroppie
     {
-        public ViewCroppieSize boundary { get; set; }
-        public ViewCroppieSize viewport { get; set; }
+        public ViewCroppieSize boundary { get; set; } = new();
+        public ViewCroppieSize viewport { get; set; } = new();
         public int FromType { get; set; }
     }
 }

@@ -15,7 +15,7 @@ namespace BrabeTia.Models.WebSites
         public string LoadPath { get; set; }
         public string PureFileName { get; set; }
         public string PureLoadPath { get; set; }
-        public string RealyPath { get; set; }
+        public string RealyPath { get; set; } = "/uploads/";
         public Guid ResourceFilesId { get; set; }
         public int ResourceFilesKey { get; set; }
         public string SavePath { get; set; }

@@ -20,7 +20,7 @@ namespace BrabeTia.Models.WebSites
         public int PageKey { get; set; }
         public string PureFileName { get; set; }
         public string PureLoadPath { get; set; }
-        public string RealyPath { get; set; }
+        public string RealyPath { get; set; } = "/uploads/";
         public Guid ResourceImagesFilesId { get; set; }
         public int ResourceImagesFilesKey { get; set; }
         public string SavePath { get; set; }

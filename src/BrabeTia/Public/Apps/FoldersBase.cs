@@ -85,7 +85,7 @@ namespace BrabeTia.Public.Apps
 
         protected void UploadFile()
         {
-            _jSRuntime.InvokeAsync<string>("TriggerClick", "fileInput");
+            _jSRuntime.InvokeAsync<string>("TriggerClick", "folderileInput");
         }
 
         protected async Task FoldersUploadFiles(InputFileChangeEventArgs e)
@@ -152,6 +152,7 @@ namespace BrabeTia.Public.Apps
                     {
                         continue;
                     }
+                    Directory.CreateDirectory(folderPath);
                     resource.LoadPath = resource.RealyPath + $"{Constants.OtherPath}" + $"images/" + resource.FileName;
                     resource.PureLoadPath = resource.RealyPath + $"{Constants.OtherPath}" + $"images/";
 
@@ -201,7 +202,8 @@ namespace BrabeTia.Public.Apps
 
         protected void Upper(ItemClickEventArgs e)
         {
-            pfolder = _context.Folders.Where(e => e.FolderKey == pfolder.PFoldersKey).FirstOrDefault();
+            if (pfolder != null)
+                pfolder = _context.Folders.Where(e => e.FolderKey == pfolder.PFoldersKey).FirstOrDefault();
             GetFolders();
             open = false;
             StateHasChanged();
@@ -238,7 +240,10 @@ namespace BrabeTia.Public.Apps
                             CreatedTime = DateTime.Now,
                             FolderId = Guid.NewGuid(),
                             FolderName = selected.FolderName,
-                            PFoldersKey = key
+                            PFoldersKey = key,
+                            FolderType = "image",
+                            LastUpdatedBy = user.UserInfoId,
+                            LastUpdatedTime = DateTime.Now
                         };
                         db.Folders.Add(folder);
                         selected = folder;
@@ -305,6 +310,7 @@ namespace BrabeTia.Public.Apps
                 else
                 {
                     currentf = currentf.Where(e => e.PFoldersKey == 0).AsQueryable();
+                    resourceimagefile = resourceimagefile.Where(e => e.FolderKey <= 0);
                 }
                 folders = currentf.ToList();
 

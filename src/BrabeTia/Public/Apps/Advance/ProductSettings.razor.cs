@@ -131,8 +131,8 @@ namespace BrabeTia.Public.Apps.Advance
             builder.OpenComponent<MudSwitch<bool>>(8);
             builder.AddAttribute(9, "Label", "產品導航");
             builder.AddAttribute(10, "Color", Color.Primary);
-            builder.AddAttribute(11, "Checked", data.ProductSetting.EnableNav);
-            builder.AddAttribute(12, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => data.ProductSetting.EnableNav = value));
+            builder.AddAttribute(11, "Value", data.ProductSetting.EnableNav);
+            builder.AddAttribute(12, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => data.ProductSetting.EnableNav = value));
             builder.CloseComponent();
 
             // AsideType is stored as an int code: 0 left, 1 right, -1 hidden. The bound Value has

@@ -281,6 +281,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
                         var ans = await _dialogService.ShowMessageBox("", "檔案名稱錯誤", "OK");
                         return;
                     }
+                    Directory.CreateDirectory(savepath);
                     FilesInfo.LoadPath = FilesInfo.RealyPath + BrabeTia.Common.Constants.OtherPath + "images/"+ FilesInfo.FileName;
                     FilesInfo.PureLoadPath = FilesInfo.RealyPath + BrabeTia.Common.Constants.OtherPath + "images/";
                     // The file is written before the row is saved; if SaveChanges fails, the file

@@ -103,6 +103,7 @@ namespace  BrabeTia.Public.Apps.Webmanagernet
 						await _dialogService.ShowMessageBox("", "檔案名稱不正確", "OK");
 						return;
 					}
+					Directory.CreateDirectory(folderPath);
 					System.IO.File.WriteAllBytes(filePath, ResourceFiles.FileContent);
 					ResourceFiles.LoadPath = ResourceFiles.RealyPath + Common.Constants.OtherPath + "others/" + ResourceFiles.FileName;
 					ResourceFiles.SavePath = filePath;

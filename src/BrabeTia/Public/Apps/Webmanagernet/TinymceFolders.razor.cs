@@ -300,12 +300,12 @@ namespace BrabeTia.Public.Apps.Webmanagernet
             builder.AddAttribute(1, "class", "upload-item");
 
             builder.OpenComponent<MudCheckBox<bool>>(2);
-            // Checked is recomputed from selectedFolders by FolderKey on every render rather than
+            // Value is recomputed from selectedFolders by FolderKey on every render rather than
             // held by the checkbox. A selection therefore survives list re-renders as long as the
             // key stays in the dictionary.
-            builder.AddAttribute(3, "Checked", selectedFolders.ContainsKey(item.FolderKey));
+            builder.AddAttribute(3, "Value", selectedFolders.ContainsKey(item.FolderKey));
             // The third argument passes true into OnChanged for every file item in this list.
-            builder.AddAttribute(4, "CheckedChanged", EventCallback.Factory.Create<bool>(this, data => OnChanged(item, data, true)));
+            builder.AddAttribute(4, "ValueChanged", EventCallback.Factory.Create<bool>(this, data => OnChanged(item, data, true)));
             builder.CloseComponent();
 
             builder.OpenElement(5, "div");

@@ -120,8 +120,8 @@ public class BodytemplateData : BaseComponent
                         formBuilder.AddMarkupContent(27, "\n                ");
                         formBuilder.OpenComponent<MudSwitch<bool>>(28);
                         formBuilder.AddAttribute(29, "Color", Color.Primary);
-                        formBuilder.AddAttribute(30, "Checked", data.IsActive);
-                        formBuilder.AddAttribute(31, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => data.IsActive = value));
+                        formBuilder.AddAttribute(30, "Value", data.IsActive);
+                        formBuilder.AddAttribute(31, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => data.IsActive = value));
                         formBuilder.AddAttribute(32, "ChildContent", (RenderFragment)(switchBuilder => switchBuilder.AddMarkupContent(33, "是否啟用")));
                         formBuilder.CloseComponent();
                     }));
