@@ -35,7 +35,8 @@ namespace BrabeTia.Web
 
             var connection = builder.Configuration.GetConnectionString("BrabeTia");
             builder.Services.AddDbContextFactory<BrabeTiaContext>(o => o.UseSqlite(connection));
-            builder.Services.AddDbContext<BrabeTiaContext>(o => o.UseSqlite(connection), optionsLifetime: ServiceLifetime.Singleton);
+            // Each page gets a context of its own, so a list opened again after an edit shows the saved rows.
+            builder.Services.AddDbContext<BrabeTiaContext>(o => o.UseSqlite(connection), ServiceLifetime.Transient, ServiceLifetime.Singleton);
 
             builder.Services.AddDefaultIdentity<UserInfo>(o =>
                 {

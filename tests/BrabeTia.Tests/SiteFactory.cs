@@ -2,6 +2,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Hosting;
 
 namespace BrabeTia.Tests;
 
@@ -17,6 +18,15 @@ public class SiteFactory : WebApplicationFactory<BrabeTia.Web.Program>
     {
         builder.UseSetting("ConnectionStrings:BrabeTia", $"Data Source={Path.Combine(Folder, "site.db")}");
         builder.UseSetting("Mail:PickupDirectory", Path.Combine(Folder, "mail"));
+    }
+
+    // The start seeds the menu from RouteInit's one shared list, so two sites start one at a time.
+    static readonly object Starting = new();
+
+    protected override IHost CreateHost(IHostBuilder builder)
+    {
+        lock (Starting)
+            return base.CreateHost(builder);
     }
 
     public HttpClient Browser() => CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });

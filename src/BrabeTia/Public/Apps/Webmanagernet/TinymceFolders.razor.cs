@@ -125,7 +125,23 @@ namespace BrabeTia.Public.Apps.Webmanagernet
             builder.AddAttribute(27, "OpenChanged", EventCallback.Factory.Create<bool>(this, value => openMove = value));
             builder.AddAttribute(28, "ChildContent", (RenderFragment)BuildMoveDrawer);
             builder.CloseComponent();
+
+            builder.AddMarkupContent(29, PickerStyle);
         }
+
+        /// <summary>
+        /// The look of the picker's own classes: a bar of buttons, then a grid of folders and files.
+        /// </summary>
+        private const string PickerStyle = @"<style>
+.upload-content button { border: 1px solid #ccc; border-radius: 4px; background: #fff; padding: 4px 10px; margin: 2px; cursor: pointer; }
+.upload-content .ionicon, .move-folder .ionicon { width: 20px; height: 20px; vertical-align: middle; }
+.upload-top { display: flex; justify-content: space-between; margin: 8px 0; }
+.upload-list { display: grid; grid-template-columns: repeat(auto-fill, minmax(180px, 1fr)); gap: 12px; }
+.upload-file, .upload-item { border: 1px solid #ddd; border-radius: 4px; padding: 8px; word-break: break-all; }
+.upload-item img { max-height: 120px; cursor: pointer; }
+.upload-info p { margin: 0; font-size: 12px; color: #888; }
+.upload-content button.delete { color: #c00; }
+</style>";
 
         private void BuildFileInput(RenderTreeBuilder builder, string accept)
         {
