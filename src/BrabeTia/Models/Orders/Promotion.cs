@@ -9,7 +9,7 @@ namespace BrabeTia.Models.Orders
         public string CouponLevel { get; set; }
         public string CouponNo { get; set; }
         public string CouponStartUp { get; set; }
-        public int CouponType { get; set; }
+        public short CouponType { get; set; }
         public string CouponTypeName { get; set; }
         public Guid CreatedBy { get; set; }
         public DateTime? CreatedTime { get; set; }

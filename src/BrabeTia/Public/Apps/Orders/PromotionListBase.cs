@@ -63,6 +63,7 @@ namespace BrabeTia.Public.Apps.Orders
                     TargetNumber = a.TargetNumber,
                     ExcuteSeq = a.ExcuteSeq,
                     CouponType = a.CouponType,
+                    CouponTypeName = a.CouponTypeName,
                     IsCoupon = a.IsCoupon,
                     CreatedTime = a.CreatedTime,
                     LastUpdateTime = a.LastUpdateTime

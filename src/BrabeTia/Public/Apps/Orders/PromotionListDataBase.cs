@@ -128,6 +128,7 @@ namespace BrabeTia.Public.Apps.Orders
                         ShowType = data.ShowType,
                         CouponLevel= data.CouponLevel,
                         CouponType= data.CouponType,
+                        CouponTypeName = _optionsService.GetCouponTypes()[data.CouponType],
                         DiscountType= data.DiscountType,
                         IsCoupon=data.IsCoupon,
                         ProductRecord=data.ProductRecord,
@@ -171,7 +172,8 @@ namespace BrabeTia.Public.Apps.Orders
                     PromotionKey = a.a.PromotionKey,
                     PromotionConflictKey = a.a.PromotionConflictKey,
                     ToPromotionKey = a.a.ToPromotionKey,
-                    ExcludeType = a.a.ExcludeType
+                    ExcludeType = a.a.ExcludeType,
+                    ExcludeTypeName = a.a.ExcludeType == 0 ? "強制排除" : "有使用才排除"
                 }).ToMudTableDataAsync(state);
             return await data;
         }
@@ -217,6 +219,7 @@ namespace BrabeTia.Public.Apps.Orders
                     LastUpdateBy = user.UserInfoId,
                     LastUpdateTime = DateTime.Now,
                     ProductGroupNo = GroupNo,
+                    ProductGroupName = product.ProductGroupName,
                     PromotionKey = data.PromotionKey
                 });
                 context.SaveChanges();
@@ -267,7 +270,7 @@ namespace BrabeTia.Public.Apps.Orders
             var user = _userService.getCurrentUser();
             using var context = _dbContextFactory.CreateDbContext();
             // ExcludeNo is tried as a product group in the current culture first, then as a
-            // product number. Both branches store the same row. Duplicates are not checked here.
+            // product number. Each branch stores the row with that item's name. Duplicates are not checked here.
             var product = _context.ProductGroup
                 .Where(e => e.ProductGroupNo == ExcludeNo && e.LCID == System.Globalization.CultureInfo.CurrentCulture.LCID).FirstOrDefault();
             if (product != null) {
@@ -279,6 +282,7 @@ namespace BrabeTia.Public.Apps.Orders
                     LastUpdateBy = user.UserInfoId,
                     LastUpdateTime = DateTime.Now,
                     ExcludeNo = ExcludeNo,
+                    ExcludeName = product.ProductGroupName,
                     PromotionKey = data.PromotionKey  
                 });
             }
@@ -290,6 +294,7 @@ namespace BrabeTia.Public.Apps.Orders
                     LastUpdateBy = user.UserInfoId,
                     LastUpdateTime = DateTime.Now,
                     ExcludeNo = ExcludeNo,
+                    ExcludeName = _context.Product.First(e => e.ProductNo == ExcludeNo).ProductName,
                     PromotionKey = data.PromotionKey
                 });
             }
@@ -325,6 +330,7 @@ namespace BrabeTia.Public.Apps.Orders
                         LastUpdateBy = user.UserInfoId,
                         LastUpdateTime = DateTime.Now,
                         ExcludeNo = item.ProductNo,
+                        ExcludeName = item.ProductName,
                         PromotionKey = data.PromotionKey
                     });
                 }
@@ -352,6 +358,7 @@ namespace BrabeTia.Public.Apps.Orders
                             LastUpdateBy = user.UserInfoId,
                             LastUpdateTime = DateTime.Now,
                             ExcludeNo = item.ProductNo,
+                            ExcludeName = item.ProductName,
                             PromotionKey = data.PromotionKey
                         });
                     }
