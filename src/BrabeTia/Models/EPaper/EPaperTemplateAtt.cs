@@ -8,6 +8,6 @@ namespace BrabeTia.Models.EPaper
         public string Extenstion { get; set; }
         public byte[] FileContent { get; set; }
         public string FileName { get; set; }
-        public string RealyPath { get; set; }
+        public string RealyPath { get; set; } = "/uploads/";
     }
 }

@@ -3,7 +3,7 @@ namespace BrabeTia.Models.EPaper
     public class SendJob
     {
         public int EpaperTemplateKey { get; set; }
-        public decimal? GiftVoucherAmount { get; set; }
+        public decimal GiftVoucherAmount { get; set; }
         public bool IsSch { get; set; }
         public Guid SendJobId { get; set; }
         public int SendJobKey { get; set; }

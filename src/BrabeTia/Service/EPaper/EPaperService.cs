@@ -39,7 +39,7 @@ namespace BrabeTia.Service.EPaper
                     {
                         GiftVoucherHistoryId = Guid.NewGuid(),
                         MemberKey = member.NumberInfoKey,
-                        GiftVoucherAmount = job.GiftVoucherAmount.Value,
+                        GiftVoucherAmount = job.GiftVoucherAmount,
                         HistoryType = (int)GiftVoucherType.Give,
                         GiveReason = job.SendJobName,
                         GiftVoucherDay = voucherSetting.GiftVoucherDay,

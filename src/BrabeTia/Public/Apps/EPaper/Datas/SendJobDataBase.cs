@@ -275,11 +275,12 @@ public class SendJobDataBase : BaseComponent
             // failure message is shown.
             data.TargetDate = dateDate.Value.Date + dateTime;
 
-            // Only these four columns are written. Scheduling flags and keys on the stored row are
-            // left as they are.
+            // Only these five columns are written, the template's name for the list. Scheduling
+            // flags and keys on the stored row are left as they are.
             context.SendJob.Where(e => e.SendJobId == Id).Update(e => new SendJob()
             {
                 EpaperTemplateKey = data.EpaperTemplateKey,
+                EPaperTemplateName = context.EpaperTemplate.Where(t => t.EpaperTemplateKey == data.EpaperTemplateKey).Select(t => t.TemplateName).FirstOrDefault(),
                 TargetDate = data.TargetDate,
                 GiftVoucherAmount = data.GiftVoucherAmount,
                 SendJobName = data.SendJobName,
