@@ -233,7 +233,8 @@ namespace BrabeTia.Public.Apps.Orders
                 bar.AddAttribute(8, "ChildContent", (RenderFragment)(content => content.AddMarkupContent(0, "出貨單")));
                 bar.CloseComponent();
                 AddButton(bar, 9, Color.Warning, "寄送出貨通知信件", EventCallback.Factory.Create<MouseEventArgs>(this, SendOutStockEMail));
-                AddBackButton(bar, 10);
+                AddButton(bar, 10, Color.Success, "確認出貨", EventCallback.Factory.Create<MouseEventArgs>(this, PaySuccess));
+                AddBackButton(bar, 11);
             });
         }
 
@@ -326,7 +327,10 @@ namespace BrabeTia.Public.Apps.Orders
             AddButtonBar(builder, 1, bar =>
             {
                 AddButton(bar, 0, Color.Primary, "儲存付款資料", EventCallback.Factory.Create<MouseEventArgs>(this, OnSaveInvoice));
-                AddBackButton(bar, 1);
+                AddButton(bar, 1, Color.Success, "開立發票", EventCallback.Factory.Create<MouseEventArgs>(this, OnOpenInvoice));
+                AddButton(bar, 2, Color.Info, "寄送發票", EventCallback.Factory.Create<MouseEventArgs>(this, OnSendInvoice));
+                AddButton(bar, 3, Color.Warning, "發放滿額購物金", EventCallback.Factory.Create<MouseEventArgs>(this, GenerateGiftVoucher));
+                AddBackButton(bar, 4);
             });
         }
 
