@@ -321,10 +321,12 @@ public partial class ProductionAreaData : BaseComponent
     /// </summary>
     protected async Task<TableData<ProductionAreaExtend>> ServerReload(TableState state)
     {
-        var re = await _context.ProductionAreaExtend.Include(e => e.ResourceImagesFiles)
+        var re = await _context.ProductionAreaExtend.AsNoTracking().Include(e => e.ResourceImagesFiles)
                                     .Where(e => e.ProductionAreaKey == data.ProductionAreaKey && e.ExntendType == 1)
                                     .OrderBy(e => e.SortBy)
                                    .ToListAsync();
+        // The image's own path, name, Title and Alt show in the row and its editor.
+        re.ForEach(e => (e.PureLoadPath, e.PureFileName, e.Extenstion, e.Title, e.Alt) = (e.ResourceImagesFiles.PureLoadPath, e.ResourceImagesFiles.PureFileName, e.ResourceImagesFiles.Extenstion, e.ResourceImagesFiles.Title, e.ResourceImagesFiles.Alt));
 
 
         return new TableData<ProductionAreaExtend>() { TotalItems = re.Count, Items = re };
@@ -426,6 +428,7 @@ public partial class ProductionAreaData : BaseComponent
                     LastUpdateBy = user.UserInfoId,
                     SortBy = SortBy,
                     ProductKey = mData.ProductKey,
+                    ProductName = mData.ProductName,
                     ProductionAreaKey = data.ProductionAreaKey
                 });
                 context.SaveChanges();
