@@ -1,6 +1,7 @@
 // Stand-in for Google reCAPTCHA v2: /recaptcha/api.js puts a "我不是機器人" box in every
 // .g-recaptcha element of the page; ticking it asks this service for a token, which goes into the
-// form as g-recaptcha-response. /recaptcha/api/siteverify accepts a token it issued, once.
+// form as g-recaptcha-response. grecaptcha.execute() asks for a token without a box, as v3 does.
+// /recaptcha/api/siteverify accepts a token it issued, once.
 using System.Collections.Concurrent;
 
 public static class ReCaptcha
@@ -60,6 +61,9 @@ public static class ReCaptcha
             }
             window.grecaptcha = {
                 render: render,
+                // The invisible form (v3): a token for the form when it is sent, no box.
+                ready: function (callback) { callback(); },
+                execute: function () { return fetch(base + '/recaptcha/api2/token', { method: 'POST' }).then(function (r) { return r.text(); }); },
                 getResponse: function () { var a = document.querySelector('textarea[name="g-recaptcha-response"]'); return a ? a.value : ''; }
             };
             if (onload) window[onload]();

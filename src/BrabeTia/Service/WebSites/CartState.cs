@@ -24,6 +24,7 @@ namespace BrabeTia.Service.WebSites
             {
                 item.Total = item.Qty * item.SpecialPrice - item.Discount;
                 item.ProductDetails = context.ProductDetail.AsNoTracking().Where(e => e.ProductKey == item.ProductKey).ToList();
+                item.SubProductDetails = item.ProductDetails.Where(e => e.ColorDesc == item.ColorDesc).ToList();
                 item.ActivityCharges = context.ActivityCharge.AsNoTracking().Where(e => e.ActivityKey == item.ActivityKey).OrderBy(e => e.SortBy).ToList();
                 item.SignUpDetails = item.CartType == 1 ? context.SignUpDetail.AsNoTracking().Where(e => e.SignUpKey == item.ProductDetailKey).ToList() : new();
             }
@@ -114,7 +115,8 @@ namespace BrabeTia.Service.WebSites
         }
 
         /// <summary>
-        /// Saves the quantity, colour, size and prices of one of the member's cart lines.
+        /// Saves the quantity, colour, size and prices of one of the member's cart lines; like every
+        /// edit below, it reads the cart again so GetShopCars hands out the lines as they now are.
         /// </summary>
         public void Update(ShopCar data, int memberKey)
         {
@@ -127,6 +129,7 @@ namespace BrabeTia.Service.WebSites
                 .SetProperty(e => e.StandardPrice, data.StandardPrice)
                 .SetProperty(e => e.SpecialPrice, data.SpecialPrice)
                 .SetProperty(e => e.LastUpdatedTime, data.LastUpdatedTime));
+            Refresh(memberKey);
         }
 
         /// <summary>
@@ -138,6 +141,7 @@ namespace BrabeTia.Service.WebSites
             context.ShopCar.Where(e => e.ShopCarGroupId == data.ShopCarGroupId && e.MemberId == memberKey).ExecuteUpdate(s => s
                 .SetProperty(e => e.Qty, data.Qty)
                 .SetProperty(e => e.LastUpdatedTime, data.LastUpdatedTime));
+            Refresh(memberKey);
         }
 
         /// <summary>
@@ -150,6 +154,7 @@ namespace BrabeTia.Service.WebSites
                 ? context.ShopCar.Where(e => e.ShopCarGroupId == data.ShopCarGroupId)
                 : context.ShopCar.Where(e => e.ShopCarKey == data.ShopCarKey);
             lines.Where(e => e.MemberId == memberKey).ExecuteDelete();
+            Refresh(memberKey);
         }
 
         /// <summary>

@@ -143,3 +143,16 @@ window.addEpaper = function (form) {
     document.body.appendChild(script);
     return false;
 };
+
+// The return form of /Public/backapply: a reCAPTCHA token is asked for on sending, put into
+// the form's g-recaptcha-response and the form sent, with the browser's check of its fields.
+window.onFormSubmit = function (e) {
+    e.preventDefault();
+    var form = document.getElementById('formwithgoogle');
+    window.grecaptcha.ready(function () {
+        window.grecaptcha.execute().then(function (token) {
+            document.getElementById('g-recaptcha-response').value = token;
+            form.requestSubmit();
+        });
+    });
+};

@@ -27,6 +27,8 @@ namespace BrabeTia.Public.PublicApp.Members
         public int key { get; set; } = 0;
 
         protected OrderMaster data { get; set; } = new();
+        [Inject]
+        private Microsoft.Extensions.Configuration.IConfiguration _configuration { get; set; }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -183,6 +185,11 @@ namespace BrabeTia.Public.PublicApp.Members
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
             await base.OnAfterRenderAsync(firstRender);
+            // The reCAPTCHA script whose token onFormSubmit puts into the form.
+            if (firstRender)
+            {
+                await JSRuntime.InvokeVoidAsync("loadRecaptcha", _configuration["OutsideServices"] + "/recaptcha/api.js");
+            }
 
             if (Constants.WebEnable == true)
             {
