@@ -4,7 +4,7 @@
 using System.Security.Cryptography;
 using System.Text;
 
-static class LinePay
+public static class LinePay
 {
     static readonly Dictionary<string, string> Channels = new() { ["1650000000"] = "local-linepay-secret" };
 

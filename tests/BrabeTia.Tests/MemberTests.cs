@@ -100,7 +100,7 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
         // The link works once; the old password is gone.
         Assert.Contains("連結已失效", browser.Render<Reset>(p => p.Add(e => e.guid, code)).Markup);
         reset.Find("button.general").Click();
-        Assert.Contains("連結已失效", browser.Toasts.Markup);
+        browser.Toasts.WaitForAssertion(() => Assert.Contains("連結已失效", browser.Toasts.Markup));
         using var scope = site.Services.CreateScope();
         var users = scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Identity.UserManager<Models.Core.UserInfo>>();
         var member = await users.FindByEmailAsync("member@brabetia.local");
@@ -151,6 +151,33 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
         cart.Delete(new ShopCar { ShopCarKey = lines[3].ShopCarKey }, 1);
         var left = Db(c => c.ShopCar.Select(e => e.ShopCarKey).ToList());
         Assert.Equal(new[] { lines[0].ShopCarKey, lines[3].ShopCarKey }, lines.Select(e => e.ShopCarKey).Intersect(left));
+    }
+
+    [Fact]
+    public void TheCartPageChangesALinesColourAndDropsADeletedLine()
+    {
+        var lines = Db(c =>
+        {
+            var rows = new[]
+            {
+                new ShopCar { MemberId = 1, ProductKey = 1, ProductDetailKey = 1, ProductName = "有機綠茶", ColorDesc = "綠", Size = "150g", Qty = 1, StandardPrice = 600, SpecialPrice = 480, CreatedTime = DateTime.Now },
+                new ShopCar { MemberId = 1, ProductKey = 2, ProductDetailKey = 2, ProductName = "手工果醬", ColorDesc = "紅", Size = "250g", Qty = 1, StandardPrice = 350, SpecialPrice = 300, CreatedTime = DateTime.Now },
+            };
+            c.ShopCar.AddRange(rows);
+            return rows;
+        });
+        using var browser = new MemberBrowser(site);
+        var cart = browser.Render<Check>();
+        AngleSharp.Dom.IElement Row(int key) => cart.Find($"#shopcart-{key}").Closest("li");
+        Row(lines[0].ShopCarKey).QuerySelector("select[name=color]").Change("金");
+        Assert.Contains("300g", Row(lines[0].ShopCarKey).QuerySelector("select[name=size]").TextContent);
+        Assert.Contains("小計:$880", Row(lines[0].ShopCarKey).TextContent);
+        Assert.Equal(3, Db(c => c.ShopCar.Single(e => e.ShopCarKey == lines[0].ShopCarKey).ProductDetailKey));
+
+        Row(lines[1].ShopCarKey).QuerySelector(".btn-remove").Click();
+        Assert.Empty(cart.FindAll($"#shopcart-{lines[1].ShopCarKey}"));
+        Assert.False(Db(c => c.ShopCar.Any(e => e.ShopCarKey == lines[1].ShopCarKey)));
+        Db(c => c.ShopCar.Where(e => e.ShopCarKey == lines[0].ShopCarKey).ExecuteDelete());
     }
 
     int NewSignUp() => Db(c =>

@@ -221,6 +221,8 @@ namespace BrabeTia.Public.PublicApp.Cart
                         MaxPayGitVoucher = Math.Floor(total * GiftVoucherSetting.MaxDiscount);
                         break;
                 }
+                // The cap is shown beside the voucher field.
+                StateHasChanged();
                 // The store chosen on the map comes back through session storage. It is applied
                 // after the saved order is restored, so the restore does not overwrite it.
                 var logisticsMapReturn = await _sessionStorage.GetItemAsync<LogisticsMapReturn>("logisticsMapReturn");
