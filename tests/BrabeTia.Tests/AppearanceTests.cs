@@ -1,6 +1,4 @@
-using System.Globalization;
 using System.Net;
-using System.Security.Claims;
 using System.Text.RegularExpressions;
 using AngleSharp.Dom;
 using BrabeTia.Context;
@@ -12,13 +10,10 @@ using BrabeTia.Service.Core;
 using BrabeTia.Service.WebSites.InterFaces;
 using Bunit;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Hosting;
-using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
-using MudBlazor.Services;
 
 namespace BrabeTia.Tests;
 
@@ -38,42 +33,15 @@ public class AppearanceSite : SiteFactory
 /// The site's appearance and file pages (A1–A13), rendered by bunit on the running site's services
 /// with its admin signed in; the dialogs they open show in a dialog provider beside them.
 /// </summary>
-public class AppearanceTests : BunitContext, IClassFixture<AppearanceSite>, IAsyncLifetime
+public class AppearanceTests : AdminPageTests, IClassFixture<AppearanceSite>
 {
     readonly AppearanceSite site;
-    readonly IServiceScope scope;
-    readonly IRenderedComponent<MudDialogProvider> dialogs;
     static readonly Guid DefaultHeader = BrabeTia.Common.Constants.預設頁首ID, DefaultFooter = BrabeTia.Common.Constants.預設頁腳ID;
 
-    public AppearanceTests(AppearanceSite site)
+    public AppearanceTests(AppearanceSite site) : base(site)
     {
         this.site = site;
-        CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("zh-TW");
-        JSInterop.Mode = JSRuntimeMode.Loose;
-        Services.AddMudServices();
-        scope = site.Services.CreateScope();
-        var admin = Db().Users.First(e => e.Email == "admin@brabetia.local");
-        var principal = new ClaimsPrincipal(new ClaimsIdentity(new[]
-        {
-            new Claim(ClaimTypes.NameIdentifier, admin.Id.ToString()), new Claim(ClaimTypes.Role, "Admin"),
-        }, "test"));
-        ((IHostEnvironmentAuthenticationStateProvider)scope.ServiceProvider.GetRequiredService<AuthenticationStateProvider>())
-            .SetAuthenticationState(Task.FromResult(new AuthenticationState(principal)));
-        Services.AddFallbackServiceProvider(scope.ServiceProvider);
-        Render<MudPopoverProvider>();
-        dialogs = Render<MudDialogProvider>();
     }
-
-    Task IAsyncLifetime.InitializeAsync() => Task.CompletedTask;
-
-    // MudBlazor's services can only be disposed asynchronously.
-    async Task IAsyncLifetime.DisposeAsync()
-    {
-        await base.DisposeAsync();
-        scope.Dispose();
-    }
-
-    BrabeTiaContext Db() => scope.ServiceProvider.GetRequiredService<IDbContextFactory<BrabeTiaContext>>().CreateDbContext();
 
     static void Set<T>(IRenderedComponent<T> page, string label, object value) where T : IComponent
         => page.FindAll(".mud-input-control").First(e => e.QuerySelector("label")?.TextContent.Trim() == label)

@@ -1,6 +1,4 @@
 using System.Globalization;
-using System.Security.Claims;
-using BootstrapBlazor.Components;
 using BrabeTia.Context;
 using BrabeTia.Models.WebSites;
 using BrabeTia.Public.Apps;
@@ -12,12 +10,8 @@ using BrabeTia.Service.WebSites;
 using BrabeTia.Service.WebSites.InterFaces;
 using Bunit;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Authorization;
-using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
-using MudBlazor.Services;
 
 namespace BrabeTia.Tests;
 
@@ -25,38 +19,16 @@ namespace BrabeTia.Tests;
 /// The content pages (A14–A27, A39), rendered by bunit on the running site's services with its admin
 /// signed in; the dialogs they open show in a dialog provider beside them.
 /// </summary>
-public class ContentAdminTests : BunitContext, IClassFixture<SiteFactory>, IAsyncLifetime
+public class ContentAdminTests : AdminPageTests, IClassFixture<SiteFactory>
 {
     readonly SiteFactory site;
-    readonly IServiceScope scope;
-    readonly IRenderedComponent<MudDialogProvider> dialogs;
 
-    public ContentAdminTests(SiteFactory site)
+    public ContentAdminTests(SiteFactory site) : base(site)
     {
         this.site = site;
-        CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("zh-TW");
-        JSInterop.Mode = JSRuntimeMode.Loose;
-        Services.AddMudServices();
-        Services.AddSingleton(site.Services.GetRequiredService<IConfiguration>());
-        Services.AddBootstrapBlazor();
-        scope = site.Services.CreateScope();
-        var admin = Db().Users.First(e => e.Email == "admin@brabetia.local");
-        var principal = new ClaimsPrincipal(new ClaimsIdentity(new[]
-        {
-            new Claim(ClaimTypes.NameIdentifier, admin.Id.ToString()), new Claim(ClaimTypes.Role, "Admin"),
-        }, "test"));
-        ((IHostEnvironmentAuthenticationStateProvider)scope.ServiceProvider.GetRequiredService<AuthenticationStateProvider>())
-            .SetAuthenticationState(Task.FromResult(new AuthenticationState(principal)));
-        Services.AddFallbackServiceProvider(scope.ServiceProvider);
-        Render<MudPopoverProvider>();
-        dialogs = Render<MudDialogProvider>();
     }
 
     // MudBlazor's services dispose only asynchronously.
-    Task IAsyncLifetime.InitializeAsync() => Task.CompletedTask;
-    Task IAsyncLifetime.DisposeAsync() => DisposeAsync().AsTask();
-
-    BrabeTiaContext Db() => scope.ServiceProvider.GetRequiredService<IDbContextFactory<BrabeTiaContext>>().CreateDbContext();
 
     static void Set<T>(IRenderedComponent<T> page, string label, object value) where T : IComponent
         => page.FindAll(".mud-input-control").First(e => e.QuerySelector("label")?.TextContent.Trim() == label)

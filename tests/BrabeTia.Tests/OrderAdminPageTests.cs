@@ -1,6 +1,3 @@
-using System.Globalization;
-using System.Security.Claims;
-using BootstrapBlazor.Components;
 using BrabeTia.Context;
 using BrabeTia.Models.Core;
 using BrabeTia.Models.EPaper;
@@ -16,14 +13,11 @@ using BrabeTia.Public.PublicApp.Cart;
 using BrabeTia.Service.Core;
 using Bunit;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
 using MudBlazor;
-using MudBlazor.Services;
 
 namespace BrabeTia.Tests;
 
@@ -45,34 +39,14 @@ public class Checkout : PaymentForm
 /// Vouchers, export, promotions, e-papers and production areas (A28–A38), rendered by bunit on
 /// the running site's services with its admin signed in; dialogs show in a provider beside them.
 /// </summary>
-public class OrderAdminPageTests : BunitContext, IClassFixture<SiteFactory>, IAsyncLifetime
+public class OrderAdminPageTests : AdminPageTests, IClassFixture<SiteFactory>
 {
     readonly SiteFactory site;
-    readonly IServiceScope scope;
-    readonly IRenderedComponent<MudDialogProvider> dialogs;
 
-    public OrderAdminPageTests(SiteFactory site)
+    public OrderAdminPageTests(SiteFactory site) : base(site)
     {
         this.site = site;
-        CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("zh-TW");
-        JSInterop.Mode = JSRuntimeMode.Loose;
-        Services.AddMudServices();
-        Services.AddSingleton(site.Services.GetRequiredService<IConfiguration>());
-        Services.AddBootstrapBlazor();
-        scope = site.Services.CreateScope();
-        var admin = Db().Users.First(e => e.Email == "admin@brabetia.local");
-        ((IHostEnvironmentAuthenticationStateProvider)scope.ServiceProvider.GetRequiredService<AuthenticationStateProvider>())
-            .SetAuthenticationState(Task.FromResult(new AuthenticationState(new ClaimsPrincipal(new ClaimsIdentity(
-                new[] { new Claim(ClaimTypes.NameIdentifier, admin.Id.ToString()), new Claim(ClaimTypes.Role, "Admin") }, "test")))));
-        Services.AddFallbackServiceProvider(scope.ServiceProvider);
-        Render<MudPopoverProvider>();
-        dialogs = Render<MudDialogProvider>();
     }
-
-    Task IAsyncLifetime.InitializeAsync() => Task.CompletedTask;
-    Task IAsyncLifetime.DisposeAsync() => DisposeAsync().AsTask();
-
-    BrabeTiaContext Db() => scope.ServiceProvider.GetRequiredService<IDbContextFactory<BrabeTiaContext>>().CreateDbContext();
 
     T Add<T>(T row) where T : class
     {
