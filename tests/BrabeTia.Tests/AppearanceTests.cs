@@ -91,11 +91,15 @@ public class AppearanceTests : AdminPageTests, IClassFixture<AppearanceSite>
     [Fact]
     public void BannerTemplateSavesItsWrapperHtml()
     {
+        var html = scope.ServiceProvider.GetRequiredService<IHtmlService>();
+        html.GetWebPack();
         var page = Render<BrabeTia.Public.Apps.Advance.BannerTemplate>();
         Set(page, "HTML開始", "<div class=\"slider a1\">");
         Press(page, "儲存");
         Said("完成");
         Assert.Equal("<div class=\"slider a1\">", Db().BannerTemplate.Single().BannerStart);
+        // The site's cached wrapper is the saved one.
+        Assert.Equal("<div class=\"slider a1\">", html.GetWebPack().bannertemp.BannerStart);
     }
 
     [Fact]

@@ -150,6 +150,20 @@ public class ContentAdminTests : AdminPageTests, IClassFixture<SiteFactory>
         list.WaitForAssertion(() => Press(list, "複製", "A15頁面"));
         var copy = Db().PageContent.Single(e => e.PageTitle == "A15頁面 複製");
         Assert.Equal("<p>A15內容</p>", Db().PageHtmlContent.Single(e => e.PageContentKey == copy.PageContentKey).PageContentString);
+
+        // A topic section with nothing picked lists the current culture's topics only.
+        using (var db = Db())
+        {
+            db.News.AddRange(new News { NewsId = Guid.NewGuid(), NewsTitle = "A15消息", DataType = 0, NewsTagKey = 1, LCID = 1028, IsActive = true },
+                new News { NewsId = Guid.NewGuid(), NewsTitle = "A15主題", DataType = 1, NewsTagKey = 2, LCID = 1028, IsActive = true },
+                new News { NewsId = Guid.NewGuid(), NewsTitle = "A15 topic", DataType = 1, NewsTagKey = 2, LCID = 1033, IsActive = true });
+            db.PageHtmlContent.Add(new PageHtmlContent { PageHtmlContentId = Guid.NewGuid(), PageContentKey = key, SectionTag = "Topic", MaxCount = 100 });
+            db.SaveChanges();
+        }
+        var topics = scope.ServiceProvider.GetRequiredService<IHtmlService>().GetMainContent(key, false);
+        Assert.Contains("A15主題", topics);
+        Assert.DoesNotContain("A15消息", topics);
+        Assert.DoesNotContain("A15 topic", topics);
     }
 
     [Fact]

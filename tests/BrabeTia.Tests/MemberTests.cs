@@ -123,6 +123,23 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
         Assert.Contains("採茶體驗營", html);
         Assert.Contains("購物金餘額", html);
         Assert.Contains("class=\"tab-pane fade show active\" id=\"tab-orders\"", html);
+
+        // A new password typed in the profile is saved; the old one is refused, and saving it
+        // back works again.
+        using var browser = new MemberBrowser(site);
+        var profile = browser.Render<MemberData>(p => p.Add(e => e.data, Db(c => c.NumberInfo.AsNoTracking().Single(e => e.NumberInfoKey == 1))));
+        async Task<string> SignIn(string password) => (await site.Browser().PostAsync("/public/login", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["account"] = "member@brabetia.local", ["password"] = password,
+        }))).Headers.Location?.OriginalString;
+        foreach (var (password, old) in new[] { ("Centre#2026", "Member#2026"), ("Member#2026", "Centre#2026") })
+        {
+            profile.Find("#changePassword").Change(password);
+            profile.Find("form").Submit();
+            profile.WaitForAssertion(() => Assert.Contains("儲存成功", profile.Markup));
+            Assert.Equal("/Public/Member", await SignIn(password));
+            Assert.NotEqual("/Public/Member", await SignIn(old));
+        }
     }
 
     [Fact]

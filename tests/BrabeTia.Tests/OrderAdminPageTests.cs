@@ -10,6 +10,7 @@ using BrabeTia.Public.Apps.GiftVoucher;
 using BrabeTia.Public.Apps.Orders;
 using BrabeTia.Public.Apps.ProductionArea;
 using BrabeTia.Public.PublicApp.Cart;
+using BrabeTia.Service.Commons.Interface;
 using BrabeTia.Service.Core;
 using Bunit;
 using Microsoft.AspNetCore.Components;
@@ -284,6 +285,33 @@ public class OrderAdminPageTests : AdminPageTests, IClassFixture<SiteFactory>
         Assert.Equal(("A37茶區", "坪林", 1), (area.ProductionAreaName, area.ProductionAreaLocationDescription, area.ProductionAreaClassKey));
         Assert.Equal("文山包種茶", db.ProductToProductionArea.Single(e => e.ProductionAreaKey == area.ProductionAreaKey).ProductName);
         Assert.Equal(topic.NewsKey, db.NewsRelated.Single(e => e.RelationType == 1 && e.RelationKey == area.ProductionAreaKey).NewsKey);
+
+        // A keyword of this area is among those every area's keyword tab offers.
+        Tab(page, "關鍵字");
+        page.InvokeAsync(() => page.FindComponent<MudAutocomplete<string>>().Instance.ValueChanged.InvokeAsync("A37高山"));
+        Press(page, "加入");
+        Said("加入成功");
+        Assert.Contains("A37高山", scope.ServiceProvider.GetRequiredService<IOptionService>().GetKeyWords());
+    }
+
+    [Fact]
+    public void OrderReplyButtonsSaveTheirReplyAndMailIt()
+    {
+        var order = Add(new OrderMaster { OrderMasterId = Guid.NewGuid(), OrderNo = "A31000001", NumberInfoKey = 1, EMail = "a31@example.test", FTotal = 500, CreatedTime = DateTime.Now });
+        var page = Render<AddOrderMasterForMember>(p => p.Add(e => e.Id, order.OrderMasterId));
+        JSInterop.Setup<string>("TinyMceGetValue", "ReplyContent1").SetResult("<p>A31申請回覆</p>");
+        JSInterop.Setup<string>("TinyMceGetValue", "ReplyContent2").SetResult("<p>A31結果回覆</p>");
+        Tab(page, "退貨申請回覆");
+        Press(page, "寄信回復");
+        Said("已回覆");
+        Tab(page, "退貨結果回覆");
+        Press(page, "退貨寄信回復");
+        Said("已回覆");
+        var saved = Db().OrderMaster.Single(e => e.OrderMasterId == order.OrderMasterId);
+        Assert.Equal(("<p>A31申請回覆</p>", "<p>A31結果回覆</p>"), (saved.ReplyContent1, saved.ReplyContent2));
+        Assert.False(Db().GiftVoucherHistory.Any(e => e.OrderMasterId == order.OrderMasterId));
+        Assert.False(Db().OrderComplaint.Any(e => e.OrderMasterId == order.OrderMasterId));
+        Eventually(() => Assert.Equal(2, MailsTo("a31@example.test").Length), 250);
     }
 
     [Fact]

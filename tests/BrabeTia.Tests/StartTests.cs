@@ -25,6 +25,7 @@ public class StartTests(SiteFactory site) : IClassFixture<SiteFactory>
         Assert.Contains("網站進階管理", html);
         Assert.Contains("Header管理", html);
         Assert.Contains("訂單管理(會員)", html);
+        Assert.Contains("href=\"/promotionlist\"", html);
         Assert.DoesNotContain("購物金紀錄", html);
     }
 

@@ -91,6 +91,10 @@ public class StorefrontPageTests : BunitContext, IClassFixture<SiteFactory>
         var before = Clicks();
         var cut = Render<BrabeTia.Public.PublicApp.Products.Product.Products>(p => p.Add(e => e.ProductKey, 1));
         Eventually(() => Assert.Equal(before + 1, Clicks()));
+        // Each size shown for the colour the page opens with gives that detail's price.
+        foreach (var size in cut.FindAll(".product-size a").Select(e => e.GetAttribute("title")).ToList())
+            cut.Find($".product-size a[title='{size}']").Click();
+        Assert.Contains("$480", cut.Find(".product-price").TextContent);
 
         cut.Find(".product-nav-dots a[title='金']").Click();
         cut.WaitForAssertion(() => Assert.Contains("$880", cut.Find(".product-price").TextContent));

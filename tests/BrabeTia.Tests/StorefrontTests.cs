@@ -44,19 +44,32 @@ public class StorefrontTests(SiteFactory site) : IClassFixture<SiteFactory>
     [Fact]
     public async Task NewsAndTopicsListTheActiveItemsOfTheirKind()
     {
-        News Item(string title, int type, int tag, bool active) => new()
+        News Item(string title, int type, int tag, bool active, int lcid = 1028) => new()
         {
-            NewsTitle = title, DataType = type, NewsTagKey = tag, IsActive = active, HtmlContent = $"<p>{title}內文</p>",
-            NewsId = Guid.NewGuid(), CreatedTime = DateTime.Now, LCID = 1028,
+            NewsTitle = title, DataType = type, NewsTagKey = tag, IsActive = active,
+            NewsId = Guid.NewGuid(), CreatedTime = DateTime.Now, LCID = lcid,
         };
-        var news = Item("秋茶上市", 0, 1, true);
+        // A category made in the admin has no image.
+        var autumn = new NewsTag { NewsTagId = Guid.NewGuid(), NewsTagName = "秋季", LCID = 1028, IsActive = true };
+        Db(e => e.NewsTag.Add(autumn));
+        var news = Item("秋茶上市", 0, autumn.NewsTagKey, true);
         var topic = Item("茶園採訪", 1, 2, true);
-        Db(e => e.News.AddRange(news, Item("舊消息", 0, 1, false), topic));
+        var image = new ResourceImagesFiles { ResourceImagesFilesId = Guid.NewGuid(), LoadPath = "/images/p3-list.png" };
+        Db(e => { e.News.AddRange(news, Item("舊消息", 0, 1, false), Item("Autumn tea", 0, 1, true, 1033), topic); e.ResourceImagesFiles.Add(image); });
+        // The article editor keeps the body in NewItemContent and the images in NewsImage.
+        Db(e =>
+        {
+            e.NewItemContent.AddRange(new NewItemContent { NewItemContentId = Guid.NewGuid(), NewsKey = news.NewsKey, NewsItemConternt = "<p>秋茶上市內文</p>" },
+                new NewItemContent { NewItemContentId = Guid.NewGuid(), NewsKey = topic.NewsKey, NewsItemConternt = "<p>茶園採訪內文</p>" });
+            e.NewsImage.Add(new NewsImage { NewsImageId = Guid.NewGuid(), NewsKey = news.NewsKey, ResourceImagesFilesId = image.ResourceImagesFilesId, IsMain = true });
+        });
         var client = site.Browser();
 
         var list = await SiteFactory.Page(client, "/public/newses/1/全部");
         Assert.Contains("秋茶上市", list);
+        Assert.Contains("/images/p3-list.png", list);
         Assert.DoesNotContain("舊消息", list);
+        Assert.DoesNotContain("Autumn tea", list);
         Assert.DoesNotContain("茶園採訪", list);
         Assert.Contains("秋茶上市內文", await SiteFactory.Page(client, $"/public/news/{news.NewsKey}/x"));
         Assert.Contains("茶園採訪", await SiteFactory.Page(client, "/public/topic/"));

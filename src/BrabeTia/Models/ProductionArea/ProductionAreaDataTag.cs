@@ -5,7 +5,5 @@ namespace BrabeTia.Models.ProductionArea
         public int ProductionAreaDataTagKey { get; set; }
         public int ProductionAreaKey { get; set; }
         public string ProductionAreaTagName { get; set; }
-    
-        public string TagName { get; set; }
     }
 }

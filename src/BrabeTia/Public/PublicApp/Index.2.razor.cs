@@ -53,8 +53,8 @@ namespace BrabeTia.Public.PublicApp
 				ResourceImagesFiles = context.ResourceImagesFiles.Where(e => e.ResourceImagesFilesId == NewsTagData.ResourceImagesFilesId).FirstOrDefault();
 				
 				// "@background" in the breadcrumb HTML is replaced with the tag image's CSS
-				// background; this needs a matching ResourceImagesFiles row.
-				Breadcrumbs = Breadcrumbs.Replace("@background", $"background-image: url({ResourceImagesFiles.LoadPath})");
+				// background, or with nothing when the tag has no image.
+				Breadcrumbs = Breadcrumbs.Replace("@background", ResourceImagesFiles == null ? "" : $"background-image: url({ResourceImagesFiles.LoadPath})");
                 base.OnInitialized();
             }
         }

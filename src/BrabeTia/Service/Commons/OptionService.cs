@@ -73,7 +73,7 @@ namespace BrabeTia.Service.Commons
         {
             using var context = dbContextFactory.CreateDbContext();
             return context.NewsDataTag.Select(e => e.NewsDataTagName)
-                .Concat(context.ProductionAreaDataTag.Select(e => e.TagName))
+                .Concat(context.ProductionAreaDataTag.Select(e => e.ProductionAreaTagName))
                 .Where(e => e != null).Distinct().ToArray();
         }
 

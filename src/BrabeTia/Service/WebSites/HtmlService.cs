@@ -125,11 +125,12 @@ namespace BrabeTia.Service.WebSites
         {
             var template = context.NewsListTemplate.AsNoTracking().FirstOrDefault(e => e.NewsListTemplateId == Constants.消息工具樣板) ?? new NewsListTemplate();
             var picked = context.PageHtmlContentNews.Where(e => e.PageHtmlContentKey == section.PageHtmlContentKey).OrderBy(e => e.SortBy).Select(e => e.Newskey).ToList();
+            var dataType = section.SectionTag == "Topic" ? 1 : 0;
             var query = context.News.AsNoTracking().Where(e => e.IsActive);
             query = picked.Any() ? query.Where(e => picked.Contains(e.NewsKey))
-                : query.Where(e => section.NewsTagKey == 0 || e.NewsTagKey == section.NewsTagKey).OrderByDescending(e => e.IsTop).ThenByDescending(e => e.CreatedTime);
+                : query.Where(e => e.DataType == dataType && e.LCID == Lcid && (section.NewsTagKey == 0 || e.NewsTagKey == section.NewsTagKey)).OrderByDescending(e => e.IsTop).ThenByDescending(e => e.CreatedTime);
             var items = query.Take(section.MaxCount > 0 ? section.MaxCount : 6).ToList();
-            var kind = section.SectionTag == "Topic" ? "topic" : "news";
+            var kind = dataType == 1 ? "topic" : "news";
             return template.HtmlStart + string.Concat(items.Select(e =>
                 $"<article class=\"entry\"><h3 class=\"entry-title\"><a href=\"/public/{kind}/{e.NewsKey}/{Uri.EscapeDataString(e.NewsTitle ?? "")}\">{e.NewsTitle}</a></h3><div class=\"entry-content\">{e.ShortContentString}</div></article>"))
                 + template.HtmlEnd;

@@ -419,7 +419,7 @@ namespace BrabeTia.Public.Apps.Orders
             }));
             AddButtonBar(builder, 1, bar =>
             {
-                AddButton(bar, 0, Color.Primary, "寄信回復", EventCallback.Factory.Create<MouseEventArgs>(this, OnBackSave1));
+                AddButton(bar, 0, Color.Primary, "寄信回復", EventCallback.Factory.Create<MouseEventArgs>(this, () => SendApply_Replay(data)));
                 AddBackButton(bar, 1);
             });
         }
@@ -438,7 +438,7 @@ namespace BrabeTia.Public.Apps.Orders
             }));
             AddButtonBar(builder, 1, bar =>
             {
-                AddButton(bar, 0, Color.Primary, "退貨寄信回復", EventCallback.Factory.Create<MouseEventArgs>(this, OnBackSave2));
+                AddButton(bar, 0, Color.Primary, "退貨寄信回復", EventCallback.Factory.Create<MouseEventArgs>(this, () => SendApply_Replay2(data)));
                 AddBackButton(bar, 1);
             });
         }

@@ -392,8 +392,9 @@ namespace BrabeTia.Public.PublicApp.Members.Datas
                     if(changePassword != "")
                     {
                         //取得使用者
-                        var user = _context.UserInfo.FirstOrDefault(e => e.MemberId == data.NumberInfoId);
-                        // The new hash is made by Identity's own hasher and saved through
+                        var user = _userManager.Users.FirstOrDefault(e => e.MemberId == data.NumberInfoId);
+                        // The user is read through UserManager's own store, which may already track
+                        // it. The new hash is made by Identity's own hasher and saved through
                         // UserManager.UpdateAsync, so it uses the same format that sign-in checks
                         // against.
                         var newPassword = _userManager.PasswordHasher.HashPassword(user, changePassword);

@@ -186,8 +186,7 @@ namespace BrabeTia.Public.PublicApp.Products.Product
             builder.AddAttribute(65, "class", "product-size");
             builder.OpenElement(66, "ul");
 
-            // Before any colour click this list holds every detail, so sizes of all colours are
-            // listed. After a click it holds only the chosen colour's sizes.
+            // Only the chosen colour's sizes are listed, from the first detail's colour on.
             foreach (var item in subProductDetails2.GroupBy(x => x.Size).Select(e => e.Key))
             {
                 // Sold-out sizes get the "inventory" class and no click handler, so they can't be
@@ -339,9 +338,9 @@ namespace BrabeTia.Public.PublicApp.Products.Product
 
         protected override void OnInitialized()
         {
-            // Both lists start as the same list object. ChooseDetailColor and ChooseSize swap
-            // subProductDetails2 for a new filtered list and never change it in place, so
-            // subProductDetails1 keeps every detail for the colour dots.
+            // subProductDetails1 keeps every detail for the colour dots; subProductDetails2 holds
+            // the chosen colour's details, which ChooseDetailColor and ChooseSize swap for a new
+            // filtered list.
             subProductDetails1 = data.ProductDetails;
             subProductDetails2 = data.ProductDetails;
 
@@ -350,6 +349,7 @@ namespace BrabeTia.Public.PublicApp.Products.Product
             productDetail = data.ProductDetails.FirstOrDefault();
             if (productDetail != null)
             {
+                subProductDetails2 = data.ProductDetails.Where(e => e.CSSColor == productDetail.CSSColor).ToList();
                 SugesstPrice = productDetail.SugesstPrice;
                 StandardPrice = productDetail.StandardPrice;
                 SelectColorString = productDetail.ColorDesc;
