@@ -286,9 +286,12 @@ public class OrderAdminPageTests : AdminPageTests, IClassFixture<SiteFactory>
         Assert.Equal("文山包種茶", db.ProductToProductionArea.Single(e => e.ProductionAreaKey == area.ProductionAreaKey).ProductName);
         Assert.Equal(topic.NewsKey, db.NewsRelated.Single(e => e.RelationType == 1 && e.RelationKey == area.ProductionAreaKey).NewsKey);
 
-        // A keyword of this area is among those every area's keyword tab offers.
+        // A keyword typed on this area's tab is among those every area's keyword tab offers.
         Tab(page, "關鍵字");
-        page.InvokeAsync(() => page.FindComponent<MudAutocomplete<string>>().Instance.ValueChanged.InvokeAsync("A37高山"));
+        page.Find(".mud-autocomplete input").Focus();
+        page.Find(".mud-autocomplete input").Input("A37高山");
+        page.WaitForAssertion(() => Assert.Equal("A37高山", page.FindComponent<MudAutocomplete<string>>().Instance.Text));
+        page.Find(".mud-autocomplete input").Blur();
         Press(page, "加入");
         Said("加入成功");
         Assert.Contains("A37高山", scope.ServiceProvider.GetRequiredService<IOptionService>().GetKeyWords());

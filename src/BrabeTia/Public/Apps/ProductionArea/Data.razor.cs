@@ -30,9 +30,9 @@ namespace BrabeTia.Public.Apps.ProductionArea
         // 是否在空字串時重置值
         protected bool resetValueOnEmptyText;
         // 是否強制轉換文字
-        protected bool coerceText = true;
-        // 是否強制轉換值
-        protected bool coerceValue;
+        protected bool coerceText;
+        // 是否強制轉換值: the keyword list holds only keywords already used, so a new one is taken as typed.
+        protected bool coerceValue = true;
         // 標籤頁物件
         protected MudTabs? tabs;
         // 基本資訊面板
