@@ -630,29 +630,7 @@ namespace BrabeTia.Public.PublicApp.Cart
                         }
                     }
                     OrderMaster.OrderMasterId = Guid.NewGuid();
-                    if (CouponNos.Count > 0)
-                    {
-                        foreach (var item in CouponNos)
-                        {
-                            var couponPromo = promotions.Where(e => e.CouponNo == item).FirstOrDefault();
-                            if (couponPromo.LimitedTotalCount > 0)
-                            {
-                                if (tempcontext.CouponUsed.AsNoTracking().Where(e => e.CouponNo == item).Count() >= couponPromo.LimitedTotalCount)
-                                {
-                                    throw new Exception($"優惠:{couponPromo.PromotionName}已額滿。");
-                                }
-                            }
-
-                            tempcontext.CouponUsed.Add(new CouponUsed
-                            {
-                                CouponNo = item,
-                                NumberInfoId = memberdata.NumberInfoKey,
-                                CreatedTime = DateTime.Now,
-                                LastUpdateTime = DateTime.Now,
-                                OrderMasterId = OrderMaster.OrderMasterId,
-                            });
-                        }
-                    }
+                    PaymentFormBase.AddCouponsUsed(tempcontext, CouponNos, promotions, memberdata.NumberInfoKey, OrderMaster.OrderMasterId);
 
 
                     OrderMaster.OrderNo = this._orderNoService.GetOrderNo(DateTime.Now);
@@ -680,21 +658,7 @@ namespace BrabeTia.Public.PublicApp.Cart
 
                     tempcontext.OrderMaster.Add(OrderMaster);
 
-                    if (OrderMaster.GiftVoucher > 0)
-                    {
-                        tempcontext.GiftVoucherHistory.Add(new BrabeTia.Models.WebSites.GiftVoucherHistory()
-                        {
-                            CreatedTime = DateTime.Now,
-                            LastUpdatedTime = DateTime.Now,
-                            MemberKey = OrderMaster.NumberInfoKey.Value,
-                            GiftVoucherAmount = (0 - OrderMaster.GiftVoucher),
-                            HistoryType = (short)GiftVoucherType.ShopUse,
-                            sDate = DateTime.Now,
-                            eDate = DateTime.MaxValue,
-                            GiftVoucherHistoryId = Guid.NewGuid(),
-                            OrderMasterId = OrderMaster.OrderMasterId,
-                        });
-                    }
+                    PaymentFormBase.AddGiftVoucherUsed(tempcontext, OrderMaster);
 
                     List<OrderDetail> orderDetail = new List<OrderDetail>();
                     foreach (var item in shopCars)

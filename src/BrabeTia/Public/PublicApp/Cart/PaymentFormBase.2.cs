@@ -29,6 +29,55 @@ namespace BrabeTia.Public.PublicApp.Cart
             return list;
         }
 
+        /// <summary>
+        /// Records each coupon the order uses; a coupon whose promotion has reached its total
+        /// limit stops the order.
+        /// </summary>
+        internal static void AddCouponsUsed(BrabeTiaContext context, List<string> couponNos, List<Promotion> promotions, int memberKey, Guid orderMasterId)
+        {
+            foreach (var item in couponNos)
+            {
+                var couponPromo = promotions.Where(e => e.CouponNo == item).FirstOrDefault();
+                if (couponPromo.LimitedTotalCount > 0)
+                {
+                    if (context.CouponUsed.AsNoTracking().Where(e => e.CouponNo == item).Count() >= couponPromo.LimitedTotalCount)
+                    {
+                        throw new Exception($"優惠:{couponPromo.PromotionName}已額滿。");
+                    }
+                }
+                context.CouponUsed.Add(new CouponUsed
+                {
+                    CouponNo = item,
+                    NumberInfoId = memberKey,
+                    CreatedTime = DateTime.Now,
+                    LastUpdateTime = DateTime.Now,
+                    OrderMasterId = orderMasterId,
+                });
+            }
+        }
+
+        /// <summary>
+        /// Records the gift voucher the order spends, as a ShopUse debit of the member.
+        /// </summary>
+        internal static void AddGiftVoucherUsed(BrabeTiaContext context, OrderMaster order)
+        {
+            if (order.GiftVoucher > 0)
+            {
+                context.GiftVoucherHistory.Add(new GiftVoucherHistory()
+                {
+                    CreatedTime = DateTime.Now,
+                    LastUpdatedTime = DateTime.Now,
+                    MemberKey = order.NumberInfoKey.Value,
+                    GiftVoucherAmount = 0 - order.GiftVoucher,
+                    HistoryType = (short)GiftVoucherType.ShopUse,
+                    sDate = DateTime.Now,
+                    eDate = DateTime.MaxValue,
+                    GiftVoucherHistoryId = Guid.NewGuid(),
+                    OrderMasterId = order.OrderMasterId,
+                });
+            }
+        }
+
         protected void SetPromotions()
         {
             promotions = ActivePromotions(_dbContextFactory);
@@ -93,25 +142,7 @@ namespace BrabeTia.Public.PublicApp.Cart
             try
             {
                 OrderMaster.OrderMasterId = Guid.NewGuid();
-                foreach (var item in CouponNos)
-                {
-                    var couponPromo = promotions.Where(e => e.CouponNo == item).FirstOrDefault();
-                    if (couponPromo.LimitedTotalCount > 0)
-                    {
-                        if (tempcontext.CouponUsed.AsNoTracking().Where(e => e.CouponNo == item).Count() >= couponPromo.LimitedTotalCount)
-                        {
-                            throw new Exception($"優惠:{couponPromo.PromotionName}已額滿。");
-                        }
-                    }
-                    tempcontext.CouponUsed.Add(new CouponUsed
-                    {
-                        CouponNo = item,
-                        NumberInfoId = memberdata.NumberInfoKey,
-                        CreatedTime = DateTime.Now,
-                        LastUpdateTime = DateTime.Now,
-                        OrderMasterId = OrderMaster.OrderMasterId,
-                    });
-                }
+                AddCouponsUsed(tempcontext, CouponNos, promotions, memberdata.NumberInfoKey, OrderMaster.OrderMasterId);
 
                 OrderMaster.OrderNo = _orderNoService.GetOrderNo(DateTime.Now);
                 OrderMaster.CreatedTime = DateTime.Now;
@@ -128,21 +159,7 @@ namespace BrabeTia.Public.PublicApp.Cart
                 }
                 tempcontext.OrderMaster.Add(OrderMaster);
 
-                if (OrderMaster.GiftVoucher > 0)
-                {
-                    tempcontext.GiftVoucherHistory.Add(new GiftVoucherHistory()
-                    {
-                        CreatedTime = DateTime.Now,
-                        LastUpdatedTime = DateTime.Now,
-                        MemberKey = OrderMaster.NumberInfoKey.Value,
-                        GiftVoucherAmount = 0 - OrderMaster.GiftVoucher,
-                        HistoryType = (short)GiftVoucherType.ShopUse,
-                        sDate = DateTime.Now,
-                        eDate = DateTime.MaxValue,
-                        GiftVoucherHistoryId = Guid.NewGuid(),
-                        OrderMasterId = OrderMaster.OrderMasterId,
-                    });
-                }
+                AddGiftVoucherUsed(tempcontext, OrderMaster);
 
                 // A bundle's lines all carry the bundle's price and quantity, so only its first
                 // line carries the price into the order; the others are its parts at no charge.
