@@ -60,19 +60,10 @@ public class SiteWithStandIns : SiteFactory
 
 public class MemberPaymentTests(SiteWithStandIns site) : IClassFixture<SiteWithStandIns>
 {
-    T Db<T>(Func<BrabeTiaContext, T> work)
-    {
-        using var scope = site.Services.CreateScope();
-        var context = scope.ServiceProvider.GetRequiredService<BrabeTiaContext>();
-        var result = work(context);
-        context.SaveChanges();
-        return result;
-    }
-
     [Fact]
     public async Task ProductCheckoutKeepsTheVoucherCapPlacesTheOrderAndTheSignedCallbackPaysIt()
     {
-        var line = Db(c =>
+        var line = site.Db(c =>
         {
             c.Promotion.Add(new Promotion { PromotionId = Guid.NewGuid(), PromotionName = "茶友折60", CouponType = 7, CouponNo = "TEA60", IsCoupon = true, DiscountNumber = 60, LimitedCount = 1, SDate = DateTime.Today, EDate = DateTime.Today });
             c.GiftVoucherHistory.Add(new GiftVoucherHistory { GiftVoucherHistoryId = Guid.NewGuid(), MemberKey = 1, GiftVoucherAmount = 300, HistoryType = (short)GiftVoucherType.Give, sDate = DateTime.Today, eDate = DateTime.Today.AddDays(30) });
@@ -105,16 +96,16 @@ public class MemberPaymentTests(SiteWithStandIns site) : IClassFixture<SiteWithS
         }
         Voucher(200);
         Assert.Contains("購物金最多可折抵$96", browser.Toasts.Markup);
-        Assert.Equal(0, Db(c => c.OrderMaster.Count(e => e.CreatedTime > DateTime.Today && e.PayType == 2)));
+        Assert.Equal(0, site.Db(c => c.OrderMaster.Count(e => e.CreatedTime > DateTime.Today && e.PayType == 2)));
         Voucher(90);
 
-        var order = Db(c => c.OrderMaster.AsNoTracking().Single(e => e.CreatedTime > DateTime.Today && e.PayType == 2));
+        var order = site.Db(c => c.OrderMaster.AsNoTracking().Single(e => e.CreatedTime > DateTime.Today && e.PayType == 2));
         Assert.EndsWith("/Payment/CreditCard/" + order.OrderMasterId, browser.Location);
         Assert.Equal((960m, 60m, 90m, 80m, 890m, "台北市", 0), (order.Total, order.Discount, order.GiftVoucher, order.ShipPay, order.FTotal, order.City, order.StatusCode));
-        Assert.Equal(2, Db(c => c.OrderDetail.Single(e => e.OrderMasterId == order.OrderMasterId).Qty));
-        Assert.Equal("TEA60", Db(c => c.CouponUsed.Single(e => e.OrderMasterId == order.OrderMasterId).CouponNo));
-        Assert.Equal(-90, Db(c => c.GiftVoucherHistory.Single(e => e.OrderMasterId == order.OrderMasterId).GiftVoucherAmount));
-        Assert.False(Db(c => c.ShopCar.Any(e => e.ShopCarKey == line.ShopCarKey)));
+        Assert.Equal(2, site.Db(c => c.OrderDetail.Single(e => e.OrderMasterId == order.OrderMasterId).Qty));
+        Assert.Equal("TEA60", site.Db(c => c.CouponUsed.Single(e => e.OrderMasterId == order.OrderMasterId).CouponNo));
+        Assert.Equal(-90, site.Db(c => c.GiftVoucherHistory.Single(e => e.OrderMasterId == order.OrderMasterId).GiftVoucherAmount));
+        Assert.False(site.Db(c => c.ShopCar.Any(e => e.ShopCarKey == line.ShopCarKey)));
 
         // ECPay's paid answer counts only with the CheckMacValue of the shop's keys.
         HttpContent Answer(string key)
@@ -130,16 +121,16 @@ public class MemberPaymentTests(SiteWithStandIns site) : IClassFixture<SiteWithS
         var ecpay = site.Browser();
         foreach (var callback in new[] { "CreditCardResult", "Result", "TransferResultInfoFromEcpay", "TransferResult" })
             Assert.Equal(HttpStatusCode.BadRequest, (await ecpay.PostAsync("/Payment/" + callback, Answer("wrong-key"))).StatusCode);
-        Assert.False(Db(c => c.OrderMaster.Single(e => e.OrderMasterKey == order.OrderMasterKey).IsPay));
+        Assert.False(site.Db(c => c.OrderMaster.Single(e => e.OrderMasterKey == order.OrderMasterKey).IsPay));
         Assert.Equal("1|OK", await (await ecpay.PostAsync("/Payment/CreditCardResult", Answer("5294y06JbISpM5x9"))).Content.ReadAsStringAsync());
-        var paid = Db(c => c.OrderMaster.AsNoTracking().Single(e => e.OrderMasterKey == order.OrderMasterKey));
+        var paid = site.Db(c => c.OrderMaster.AsNoTracking().Single(e => e.OrderMasterKey == order.OrderMasterKey));
         Assert.Equal((1, true, "2612130000001"), (paid.StatusCode, paid.IsPay, paid.TradeNo));
     }
 
     [Fact]
     public async Task AReturnRequestNeedsAReCaptchaTokenAndMarksTheOrder()
     {
-        Db(c => c.OrderMaster.Where(e => e.OrderMasterKey == 5).ExecuteUpdate(s => s.SetProperty(e => e.ShipToDate, DateTime.Now.AddDays(-2))));
+        site.Db(c => c.OrderMaster.Where(e => e.OrderMasterKey == 5).ExecuteUpdate(s => s.SetProperty(e => e.ShipToDate, DateTime.Now.AddDays(-2))));
         var member = await site.Member();
         Assert.Contains("onFormSubmit(event)", await SiteFactory.Page(member, "/Public/backapply/5"));
         async Task<string> Send(string token) => (await member.PostAsync("/Order/BackApply", new FormUrlEncodedContent(new Dictionary<string, string>
@@ -148,10 +139,10 @@ public class MemberPaymentTests(SiteWithStandIns site) : IClassFixture<SiteWithS
         }))).Headers.Location?.OriginalString;
 
         Assert.Equal("/public/error", await Send("not-issued"));
-        Assert.Equal(4, Db(c => c.OrderMaster.Single(e => e.OrderMasterKey == 5).StatusCode));
+        Assert.Equal(4, site.Db(c => c.OrderMaster.Single(e => e.OrderMasterKey == 5).StatusCode));
         var token = await (await site.Outside().PostAsync("/recaptcha/api2/token", null)).Content.ReadAsStringAsync();
         Assert.Equal("/Public/backapply/result/5", await Send(token));
-        var order = Db(c => c.OrderMaster.AsNoTracking().Single(e => e.OrderMasterKey == 5));
+        var order = site.Db(c => c.OrderMaster.AsNoTracking().Single(e => e.OrderMasterKey == 5));
         Assert.Equal((5, "包裝破損", true), (order.StatusCode, order.BackReason, order.Retreat));
         Assert.Contains("已收到您的退貨申請", await SiteFactory.Page(member, "/Public/backapply/result/5"));
     }
@@ -159,7 +150,7 @@ public class MemberPaymentTests(SiteWithStandIns site) : IClassFixture<SiteWithS
     [Fact]
     public void LinePayRefusesTheConfirmAndTheRefundAndTheOrderStaysAsItWas()
     {
-        var id = Db(c =>
+        var id = site.Db(c =>
         {
             var o = new OrderMaster { OrderMasterId = Guid.NewGuid(), OrderNo = "202612130099", NumberInfoKey = 1, PayType = 6, LineTransactionId = "2026121300000099", FTotal = 300, CreatedTime = DateTime.Now };
             c.OrderMaster.Add(o);
@@ -171,7 +162,7 @@ public class MemberPaymentTests(SiteWithStandIns site) : IClassFixture<SiteWithS
         var cancel = browser.Render<CancelApply>(p => p.Add(e => e.key, id.OrderMasterKey));
         cancel.Find("a.cancel").Click();
         cancel.WaitForAssertion(() => Assert.Contains("取消訂單失敗", browser.Toasts.Markup));
-        var order = Db(c => c.OrderMaster.AsNoTracking().Single(e => e.OrderMasterKey == id.OrderMasterKey));
+        var order = site.Db(c => c.OrderMaster.AsNoTracking().Single(e => e.OrderMasterKey == id.OrderMasterKey));
         Assert.Equal((0, false), (order.StatusCode, order.IsPay));
     }
 }

@@ -58,15 +58,6 @@ public class MemberBrowser : BunitContext
 
 public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
 {
-    T Db<T>(Func<BrabeTiaContext, T> work)
-    {
-        using var scope = site.Services.CreateScope();
-        var context = scope.ServiceProvider.GetRequiredService<BrabeTiaContext>();
-        var result = work(context);
-        context.SaveChanges();
-        return result;
-    }
-
     // The mails in the pickup folder whose subject is the given one.
     string[] Mails(string subject) => Directory.Exists(Path.Combine(site.Folder, "mail"))
         ? Directory.GetFiles(Path.Combine(site.Folder, "mail")).Select(File.ReadAllText)
@@ -127,7 +118,7 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
         // A new password typed in the profile is saved; the old one is refused, and saving it
         // back works again.
         using var browser = new MemberBrowser(site);
-        var profile = browser.Render<MemberData>(p => p.Add(e => e.data, Db(c => c.NumberInfo.AsNoTracking().Single(e => e.NumberInfoKey == 1))));
+        var profile = browser.Render<MemberData>(p => p.Add(e => e.data, site.Db(c => c.NumberInfo.AsNoTracking().Single(e => e.NumberInfoKey == 1))));
         async Task<string> SignIn(string password) => (await site.Browser().PostAsync("/public/login", new FormUrlEncodedContent(new Dictionary<string, string>
         {
             ["account"] = "member@brabetia.local", ["password"] = password,
@@ -146,7 +137,7 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
     public void CartEditsChangeOnlyTheMembersLinesAndABundleGoesAsAWhole()
     {
         var bundle = Guid.NewGuid();
-        var lines = Db(c =>
+        var lines = site.Db(c =>
         {
             var rows = new[] { 1, 1, 1, 2 }.Select((member, i) => new ShopCar
             {
@@ -161,19 +152,19 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
         cart.Update(new ShopCar { ShopCarKey = lines[0].ShopCarKey, Qty = 3, ColorDesc = "綠", Size = "150g", ProductDetailKey = 1, SpecialPrice = 480 }, 1);
         cart.Update(new ShopCar { ShopCarKey = lines[3].ShopCarKey, Qty = 9 }, 1);
         cart.UpdateGroupQty(new ShopCar { ShopCarGroupId = bundle, Qty = 2 }, 1);
-        var qty = Db(c => c.ShopCar.AsNoTracking().ToDictionary(e => e.ShopCarKey, e => e.Qty));
+        var qty = site.Db(c => c.ShopCar.AsNoTracking().ToDictionary(e => e.ShopCarKey, e => e.Qty));
         Assert.Equal(new decimal[] { 3, 2, 2, 1 }, lines.Select(e => qty[e.ShopCarKey]));
 
         cart.Delete(new ShopCar { ShopCarKey = lines[1].ShopCarKey, ShopCarGroupId = bundle }, 1);
         cart.Delete(new ShopCar { ShopCarKey = lines[3].ShopCarKey }, 1);
-        var left = Db(c => c.ShopCar.Select(e => e.ShopCarKey).ToList());
+        var left = site.Db(c => c.ShopCar.Select(e => e.ShopCarKey).ToList());
         Assert.Equal(new[] { lines[0].ShopCarKey, lines[3].ShopCarKey }, lines.Select(e => e.ShopCarKey).Intersect(left));
     }
 
     [Fact]
     public void TheCartPageChangesALinesColourAndDropsADeletedLine()
     {
-        var lines = Db(c =>
+        var lines = site.Db(c =>
         {
             var rows = new[]
             {
@@ -189,15 +180,15 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
         Row(lines[0].ShopCarKey).QuerySelector("select[name=color]").Change("金");
         Assert.Contains("300g", Row(lines[0].ShopCarKey).QuerySelector("select[name=size]").TextContent);
         Assert.Contains("小計:$880", Row(lines[0].ShopCarKey).TextContent);
-        Assert.Equal(3, Db(c => c.ShopCar.Single(e => e.ShopCarKey == lines[0].ShopCarKey).ProductDetailKey));
+        Assert.Equal(3, site.Db(c => c.ShopCar.Single(e => e.ShopCarKey == lines[0].ShopCarKey).ProductDetailKey));
 
         Row(lines[1].ShopCarKey).QuerySelector(".btn-remove").Click();
         Assert.Empty(cart.FindAll($"#shopcart-{lines[1].ShopCarKey}"));
-        Assert.False(Db(c => c.ShopCar.Any(e => e.ShopCarKey == lines[1].ShopCarKey)));
-        Db(c => c.ShopCar.Where(e => e.ShopCarKey == lines[0].ShopCarKey).ExecuteDelete());
+        Assert.False(site.Db(c => c.ShopCar.Any(e => e.ShopCarKey == lines[1].ShopCarKey)));
+        site.Db(c => c.ShopCar.Where(e => e.ShopCarKey == lines[0].ShopCarKey).ExecuteDelete());
     }
 
-    int NewSignUp() => Db(c =>
+    int NewSignUp() => site.Db(c =>
     {
         var signUp = new SignUp { ActivityKey = 1, ActivitySettingKey = 1, ContactName = "王小明", StatusCode = 0 };
         c.SignUp.Add(signUp);
@@ -209,7 +200,7 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
     [Fact]
     public void SignUpCheckoutAppliesPromotionsAndRefusesACouponThatConflicts()
     {
-        var (auto, coupon) = Db(c =>
+        var (auto, coupon) = site.Db(c =>
         {
             var a = new Promotion { PromotionId = Guid.NewGuid(), PromotionName = "滿千折百", CouponType = 0, TargetNumber = 1000, DiscountNumber = 100, ExcuteSeq = 1, CountWithDiscountBefore = true, SDate = DateTime.Today.AddDays(-1), EDate = DateTime.Today.AddDays(1) };
             var b = new Promotion { PromotionId = Guid.NewGuid(), PromotionName = "茶友折50", CouponType = 7, CouponNo = "TEA50", IsCoupon = true, DiscountNumber = 50, LimitedCount = 1, ExcuteSeq = 2, SDate = DateTime.Today, EDate = DateTime.Today };
@@ -229,27 +220,27 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
         Assert.Contains("茶友折50", applied);
         Assert.Contains("$850", applied);
 
-        Db(c => c.PromotionConflict.Add(new PromotionConflict { PromotionKey = auto.PromotionKey, ToPromotionKey = coupon.PromotionKey, ExcludeType = 0 }));
+        site.Db(c => c.PromotionConflict.Add(new PromotionConflict { PromotionKey = auto.PromotionKey, ToPromotionKey = coupon.PromotionKey, ExcludeType = 0 }));
         var refused = Checkout();
         Assert.DoesNotContain("茶友折50", refused);
         Assert.Contains("$900", refused);
-        Db(c => c.Promotion.Where(e => e.PromotionKey == auto.PromotionKey || e.PromotionKey == coupon.PromotionKey).ExecuteDelete());
+        site.Db(c => c.Promotion.Where(e => e.PromotionKey == auto.PromotionKey || e.PromotionKey == coupon.PromotionKey).ExecuteDelete());
     }
 
     [Fact]
     public void AFullSessionRefusesTheSignUpOrder()
     {
-        var paid = Db(c => c.SignUp.Count(e => e.ActivitySettingKey == 1 && e.StatusCode == 1));
-        Db(c => c.ActivitySetting.Where(e => e.ActivitySettingKey == 1).ExecuteUpdate(s => s.SetProperty(e => e.LimitCount, paid)));
-        var orders = Db(c => c.OrderMaster.Count());
+        var paid = site.Db(c => c.SignUp.Count(e => e.ActivitySettingKey == 1 && e.StatusCode == 1));
+        site.Db(c => c.ActivitySetting.Where(e => e.ActivitySettingKey == 1).ExecuteUpdate(s => s.SetProperty(e => e.LimitCount, paid)));
+        var orders = site.Db(c => c.OrderMaster.Count());
         using var browser = new MemberBrowser(site);
         var signUp = NewSignUp();
         var pay = browser.Render<PaymentActivityForm>(p => p.Add(e => e.OrderNo, signUp.ToString()));
         pay.FindAll("button").First(e => e.TextContent == "確認報名付款").Click();
         Assert.Contains("此時段報名人數已滿", browser.Toasts.Markup);
-        Assert.Equal(orders, Db(c => c.OrderMaster.Count()));
-        Assert.Equal(0, Db(c => c.SignUp.First(e => e.SignUpKey == signUp).StatusCode));
-        Db(c => c.ActivitySetting.Where(e => e.ActivitySettingKey == 1).ExecuteUpdate(s => s.SetProperty(e => e.LimitCount, 20)));
+        Assert.Equal(orders, site.Db(c => c.OrderMaster.Count()));
+        Assert.Equal(0, site.Db(c => c.SignUp.First(e => e.SignUpKey == signUp).StatusCode));
+        site.Db(c => c.ActivitySetting.Where(e => e.ActivitySettingKey == 1).ExecuteUpdate(s => s.SetProperty(e => e.LimitCount, 20)));
     }
 
     [Fact]
@@ -281,7 +272,7 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
         {
             using var browser = new MemberBrowser(site);
             browser.Render<CancelApply>(p => p.Add(e => e.key, 4)).FindAll("a.cancel").Single().Click();
-            Assert.Equal(-1, Db(c => c.OrderMaster.First(e => e.OrderMasterKey == 4).StatusCode));
+            Assert.Equal(-1, site.Db(c => c.OrderMaster.First(e => e.OrderMasterKey == 4).StatusCode));
             Assert.EndsWith("/public/Member", browser.Location);
             Assert.Contains(Hangfire.JobStorage.Current.GetMonitoringApi().ScheduledJobs(0, 1000),
                 e => e.Value.Job.Method.Name == "SendCancelApply" && (int)e.Value.Job.Args[0] == 4);
@@ -296,7 +287,7 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
     [Fact]
     public void VoucherCashOutIsRequestedAndMailedOnceAtATime()
     {
-        Db(c => c.GiftVoucher.Add(new GiftVoucher { MemberKey = 1, GiftVoucherAmount = 300 }));
+        site.Db(c => c.GiftVoucher.Add(new GiftVoucher { MemberKey = 1, GiftVoucherAmount = 300 }));
         using var browser = new MemberBrowser(site);
         void Apply(int amount)
         {
@@ -312,7 +303,7 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
         Apply(200);
         Apply(100);
         Assert.Contains("目前有一筆購物金轉現尚未通過。", browser.Toasts.Markup);
-        var requests = Db(c => c.GiftVoucherApplyMaster.ToList());
+        var requests = site.Db(c => c.GiftVoucherApplyMaster.ToList());
         Assert.Equal(200, Assert.Single(requests).ApplyGiftVoucherApply);
         Assert.Single(Mails("BrabeTia 購物金轉現申請"));
     }
@@ -332,13 +323,13 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
             ["AllPayLogisticsID"] = "1900001", ["BookingNote"] = "", ["CVSPaymentNo"] = "C1900001", ["CVSValidationNo"] = "0001", ["MerchantTradeNo"] = "202501050001", ["RtnCode"] = "300",
         };
         Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsync("/Payment/LogisticsResultStore", Signed(Created(), "wrong-key"))).StatusCode);
-        Assert.Null(Db(c => c.OrderMaster.First(e => e.OrderMasterKey == 5).AllPayLogisticsID));
+        Assert.Null(site.Db(c => c.OrderMaster.First(e => e.OrderMasterKey == 5).AllPayLogisticsID));
 
         var created = await client.PostAsync("/Payment/LogisticsResultStore", Signed(Created()));
         Assert.Contains("已建立超商物流訂單", WebUtility.HtmlDecode(await created.Content.ReadAsStringAsync()));
         var arrived = await client.PostAsync("/Payment/LogisticsInfo", Signed(new() { ["MerchantTradeNo"] = "202501050001", ["RtnCode"] = "2067", ["RtnMsg"] = "到店" }));
         Assert.Equal("1|OK", await arrived.Content.ReadAsStringAsync());
-        var order = Db(c => c.OrderMaster.AsNoTracking().First(e => e.OrderMasterKey == 5));
+        var order = site.Db(c => c.OrderMaster.AsNoTracking().First(e => e.OrderMasterKey == 5));
         Assert.Equal(("1900001", "C1900001", 3, "到店"), (order.AllPayLogisticsID, order.CVSPaymentNo, order.StatusCode, order.ShipStatusName));
         Assert.True(order.ShipToDate > DateTime.Now.AddMinutes(-1));
     }

@@ -2,6 +2,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
 
 // Each test class starts a site of its own; starting two at once would race on the
 // program's static menu list and on Hangfire's storage, so the classes run one at a time.
@@ -49,6 +50,16 @@ public class SiteFactory : WebApplicationFactory<BrabeTia.Web.Program>
         }));
         Assert.Equal("/Public/Member", response.Headers.Location?.OriginalString);
         return client;
+    }
+
+    /// <summary>Work on the site's database in a context of its own, saved after it.</summary>
+    public T Db<T>(Func<BrabeTia.Context.BrabeTiaContext, T> work)
+    {
+        using var scope = Services.CreateScope();
+        var context = scope.ServiceProvider.GetRequiredService<BrabeTia.Context.BrabeTiaContext>();
+        var result = work(context);
+        context.SaveChanges();
+        return result;
     }
 
     /// <summary>A page as its prerendered HTML, with the text decoded.</summary>
