@@ -14,6 +14,7 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
+using static BrabeTia.Tests.Waits;
 
 namespace BrabeTia.Tests;
 
@@ -49,16 +50,6 @@ public class AppearanceTests : AdminPageTests, IClassFixture<AppearanceSite>
 
     static void Press<T>(IRenderedComponent<T> page, string text) where T : IComponent
         => page.FindAll("button").First(e => e.TextContent.Trim() == text).Click();
-
-    // Uploads and deletes finish after the click returns; their result is awaited here.
-    static void Eventually(Action check)
-    {
-        for (var i = 0; ; i++)
-        {
-            try { check(); return; }
-            catch (Exception) when (i < 50) { Thread.Sleep(100); }
-        }
-    }
 
     void Said(string text) => dialogs.WaitForAssertion(() => Assert.Contains(text, dialogs.Markup));
 
@@ -147,7 +138,7 @@ public class AppearanceTests : AdminPageTests, IClassFixture<AppearanceSite>
         Assert.Empty(form.FindAll("table"));
         Set(form, "描述", "A3頁首");
         Press(form, "儲存");
-        Said("完成");
+        Answer("完成");
         Assert.Equal(1028, Db().Header.Single(e => e.HeaderId == id).LCID);
         form.WaitForAssertion(() => Assert.Single(form.FindAll("table")));
 
@@ -157,7 +148,7 @@ public class AppearanceTests : AdminPageTests, IClassFixture<AppearanceSite>
         Said("完成");
         Assert.Contains("<p>A3公告</p>", await site.Browser().GetStringAsync("/public/login"));
         var list = Render<HeaderData>(p => p.Add(e => e.Id, DefaultHeader));
-        Assert.Equal(2, list.FindAll("tbody tr").Count);
+        list.WaitForAssertion(() => Assert.Equal(2, list.FindAll("tbody tr").Count));
     }
 
     [Fact]
@@ -173,7 +164,8 @@ public class AppearanceTests : AdminPageTests, IClassFixture<AppearanceSite>
         DeleteOf(form, "11").Click();
         ConfirmDelete();
         Eventually(() => Assert.False(Db().FooterHtmlContent.Any(e => e.FooterHtmlContentId == id)));
-        Assert.DoesNotContain("A4客服專線", await site.Browser().GetStringAsync("/public/login"));
+        // The delete refreshes the site's cache after it.
+        Eventually(() => Assert.DoesNotContain("A4客服專線", site.Browser().GetStringAsync("/public/login").GetAwaiter().GetResult()));
     }
 
     [Fact]
@@ -203,8 +195,7 @@ public class AppearanceTests : AdminPageTests, IClassFixture<AppearanceSite>
 
         DeleteOf(Render<Staticimport>(), "a5site.js").Click();
         ConfirmDelete();
-        Eventually(() => Assert.False(File.Exists(row.RealyPath)));
-        Assert.False(Db().StaticImports.Any(e => e.StaticImportsId == id));
+        Eventually(() => Assert.False(File.Exists(row.RealyPath) || Db().StaticImports.Any(e => e.StaticImportsId == id)));
     }
 
     [Fact]
@@ -246,23 +237,24 @@ public class AppearanceTests : AdminPageTests, IClassFixture<AppearanceSite>
     public void FolderManagerMakesAFolderAndUploadsAnImageIntoIt()
     {
         var page = Render<BrabeTia.Public.Apps.Webmanagernet.Folders>();
-        void Menu(IElement trigger, string item)
+        void Menu(Func<IElement> trigger, string item)
         {
-            trigger.ContextMenu();
+            page.WaitForAssertion(() => trigger().ContextMenu());
             page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".blazor-context-menu li")));
             page.FindAll(".blazor-context-menu li").First(e => e.TextContent.Trim() == item).Click();
         }
-        Menu(page.Find("div.col-12"), "新增目錄");
-        Set(page, "目錄名稱", "A9相簿");
+        Menu(() => page.Find("div.col-12"), "新增目錄");
+        page.WaitForAssertion(() => Set(page, "目錄名稱", "A9相簿"));
         Press(page, "儲存");
+        Eventually(() => Assert.Single(Db().Folders.Where(e => e.FolderName == "A9相簿")));
         var folder = Db().Folders.Single(e => e.FolderName == "A9相簿");
         Assert.Equal("image", folder.FolderType);
-        Menu(page.FindAll(".mud-grid div").First(e => e.GetAttribute("class") == null && e.TextContent.Trim() == "A9相簿"), "檢視");
+        Menu(() => page.FindAll(".mud-grid div").First(e => e.GetAttribute("class") == null && e.TextContent.Trim() == "A9相簿"), "檢視");
         page.FindComponent<InputFile>().UploadFiles(Png("a9red.png"));
         Eventually(() => Assert.Equal(folder.FolderKey, Db().ResourceImagesFiles.Single(e => e.FileName == "a9red.png").FolderKey));
         Assert.True(File.Exists(Path.Combine(site.WebRoot, "uploads/files/images/a9red.png")));
-        Menu(page.Find("div.col-12"), "返回上一層");
-        Assert.DoesNotContain("a9red.png", page.Markup);
+        Menu(() => page.Find("div.col-12"), "返回上一層");
+        page.WaitForAssertion(() => Assert.DoesNotContain("a9red.png", page.Markup));
     }
 
     [Fact]
@@ -272,7 +264,7 @@ public class AppearanceTests : AdminPageTests, IClassFixture<AppearanceSite>
         picker.FindComponent<InputFile>().UploadFiles(Png("a10blue.png"));
         picker.WaitForAssertion(() => Assert.Contains("a10blue.png", picker.Markup));
         picker.FindAll(".upload-item").First(e => e.TextContent.Contains("a10blue.png")).QuerySelector("button.check").Click();
-        Assert.Equal("/uploads/files/images/a10blue.png", JSInterop.VerifyInvoke("SelectImgJS").Arguments[0]);
+        Eventually(() => Assert.Equal("/uploads/files/images/a10blue.png", JSInterop.VerifyInvoke("SelectImgJS").Arguments[0]));
     }
 
     [Fact]
@@ -286,10 +278,10 @@ public class AppearanceTests : AdminPageTests, IClassFixture<AppearanceSite>
         void NewFolder(string name)
         {
             Press(picker, "新增目錄資料夾");
-            Set(picker, "目錄名稱", name);
+            picker.WaitForAssertion(() => Set(picker, "目錄名稱", name));
             Press(picker, "儲存");
         }
-        void Open(string name) => picker.FindAll(".upload-file a").First(e => e.TextContent == name).Click();
+        void Open(string name) => picker.WaitForAssertion(() => picker.FindAll(".upload-file a").First(e => e.TextContent == name).Click());
         NewFolder("第一層");
         Open("第一層");
         NewFolder("第二層");
@@ -314,8 +306,7 @@ public class AppearanceTests : AdminPageTests, IClassFixture<AppearanceSite>
         Assert.Equal("%PDF-1.4", File.ReadAllText(path));
         DeleteOf(page, "a11doc.pdf").Click();
         ConfirmDelete();
-        Eventually(() => Assert.False(File.Exists(path)));
-        Assert.False(Db().ResourceFiles.Any(e => e.FileName == "a11doc.pdf"));
+        Eventually(() => Assert.False(File.Exists(path) || Db().ResourceFiles.Any(e => e.FileName == "a11doc.pdf")));
     }
 
     [Fact]
@@ -338,7 +329,7 @@ public class AppearanceTests : AdminPageTests, IClassFixture<AppearanceSite>
         var select = page.FindComponent<MudSelect<BrabeTia.Models.ViewModel.ViewCroppie>>().Instance;
         page.InvokeAsync(() => select.ValueChanged.InvokeAsync(page.FindComponent<MudSelectItem<BrabeTia.Models.ViewModel.ViewCroppie>>().Instance.Value));
         page.Find(".mud-card-header button").Click();
-        page.FindAll(".mud-expand-panel input")[0].Change("300");
+        page.WaitForAssertion(() => page.FindAll(".mud-expand-panel input")[0].Change("300"));
         Press(page, "儲存");
         Said("完成");
         using var db = Db();

@@ -12,6 +12,7 @@ using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
+using static BrabeTia.Tests.Waits;
 
 namespace BrabeTia.Tests;
 
@@ -37,15 +38,6 @@ public class ContentAdminTests : AdminPageTests, IClassFixture<SiteFactory>
     static void Press<T>(IRenderedComponent<T> page, string text, string row = null) where T : IComponent
         => (row == null ? page.FindAll("button") : page.FindAll("tbody tr").First(e => e.TextContent.Contains(row)).QuerySelectorAll("button"))
             .First(e => e.TextContent.Trim() == text).Click();
-
-    static void Eventually(Action check)
-    {
-        for (var i = 0; ; i++)
-        {
-            try { check(); return; }
-            catch (Exception) when (i < 150) { Thread.Sleep(100); }
-        }
-    }
 
     /// <summary>Waits for a message box with the text and closes it.</summary>
     void Said(string text)
@@ -103,7 +95,7 @@ public class ContentAdminTests : AdminPageTests, IClassFixture<SiteFactory>
         Press(page, "加入圖片");
         Pick("a14.png");
         page.WaitForAssertion(() => page.Find("tbody tr td").Click());
-        page.FindAll("tbody tr input")[1].Change("A14標題");
+        page.WaitForAssertion(() => page.FindAll("tbody tr input")[1].Change("A14標題"));
         page.FindAll("tbody tr input")[3].Change("/Public/Page/1");
         page.FindAll("tbody tr button").Last().Click();
         Eventually(() => Assert.Contains("<a href=\"/Public/Page/1\"><img src=\"/images/a14.png\" alt=\"a14.png\" title=\"A14標題\">",
@@ -148,8 +140,11 @@ public class ContentAdminTests : AdminPageTests, IClassFixture<SiteFactory>
 
         var list = Render<Pagemanagement>();
         list.WaitForAssertion(() => Press(list, "複製", "A15頁面"));
-        var copy = Db().PageContent.Single(e => e.PageTitle == "A15頁面 複製");
-        Assert.Equal("<p>A15內容</p>", Db().PageHtmlContent.Single(e => e.PageContentKey == copy.PageContentKey).PageContentString);
+        Eventually(() =>
+        {
+            var copy = Db().PageContent.Single(e => e.PageTitle == "A15頁面 複製");
+            Assert.Equal("<p>A15內容</p>", Db().PageHtmlContent.Single(e => e.PageContentKey == copy.PageContentKey).PageContentString);
+        });
 
         // A topic section with nothing picked lists the current culture's topics only.
         using (var db = Db())
@@ -246,15 +241,22 @@ public class ContentAdminTests : AdminPageTests, IClassFixture<SiteFactory>
         }
         var list = Render<Topic>(p => p.Add(e => e.DataType, 0));
         list.WaitForAssertion(() => Press(list, "複製", "A18文章"));
-        var copy = Db().News.Single(e => e.NewsTitle == "A18文章 複製");
-        Assert.Equal("<p>A18</p>", Db().NewItemContent.Single(e => e.NewsKey == copy.NewsKey).NewsItemConternt);
+        News copy = null;
+        Eventually(() =>
+        {
+            copy = Db().News.Single(e => e.NewsTitle == "A18文章 複製");
+            Assert.Equal("<p>A18</p>", Db().NewItemContent.Single(e => e.NewsKey == copy.NewsKey).NewsItemConternt);
+        });
         Assert.Equal($"/topic/data/0/{copy.NewsId}", ViewLink(Render<BrabeTia.Public.Apps.Webmanagernet.Legacy.News>(), "A18文章 複製"));
     }
 
     string ViewLink<T>(IRenderedComponent<T> list, string row) where T : IComponent
     {
+        var navigation = Services.GetRequiredService<NavigationManager>();
+        var before = navigation.Uri;
         list.WaitForAssertion(() => Press(list, "檢視", row));
-        return new Uri(Services.GetRequiredService<NavigationManager>().Uri).AbsolutePath;
+        Eventually(() => Assert.NotEqual(before, navigation.Uri));
+        return new Uri(navigation.Uri).AbsolutePath;
     }
 
     [Fact]

@@ -13,6 +13,7 @@ using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
+using static BrabeTia.Tests.Waits;
 
 namespace BrabeTia.Tests;
 
@@ -95,10 +96,12 @@ public class MemberPaymentTests(SiteWithStandIns site) : IClassFixture<SiteWithS
             pay.FindAll("button").First(e => e.TextContent == "確認結帳").Click();
         }
         Voucher(200);
-        Assert.Contains("購物金最多可折抵$96", browser.Toasts.Markup);
+        browser.Toasts.WaitForAssertion(() => Assert.Contains("購物金最多可折抵$96", browser.Toasts.Markup));
         Assert.Equal(0, site.Db(c => c.OrderMaster.Count(e => e.CreatedTime > DateTime.Today && e.PayType == 2)));
         Voucher(90);
 
+        // The checkout goes on to the card payment once the order is written.
+        Eventually(() => Assert.Contains("/Payment/CreditCard/", browser.Location));
         var order = site.Db(c => c.OrderMaster.AsNoTracking().Single(e => e.CreatedTime > DateTime.Today && e.PayType == 2));
         Assert.EndsWith("/Payment/CreditCard/" + order.OrderMasterId, browser.Location);
         Assert.Equal((960m, 60m, 90m, 80m, 890m, "台北市", 0), (order.Total, order.Discount, order.GiftVoucher, order.ShipPay, order.FTotal, order.City, order.StatusCode));

@@ -23,6 +23,7 @@ using Microsoft.JSInterop;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor.Services;
+using static BrabeTia.Tests.Waits;
 
 namespace BrabeTia.Tests;
 
@@ -81,7 +82,7 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
         reset.Find("#reset-password").Change("Fresh#2026");
         reset.Find("#reset-password2").Change("Fresh#2026");
         reset.Find("button.general").Click();
-        Assert.EndsWith("/public/login", browser.Location);
+        Eventually(() => Assert.EndsWith("/public/login", browser.Location));
 
         var signIn = await site.Browser().PostAsync("/public/login", new FormUrlEncodedContent(new Dictionary<string, string>
         {
@@ -89,7 +90,8 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
         }));
         Assert.Equal("/Public/Member", signIn.Headers.Location?.OriginalString);
         // The link works once; the old password is gone.
-        Assert.Contains("連結已失效", browser.Render<Reset>(p => p.Add(e => e.guid, code)).Markup);
+        var used = browser.Render<Reset>(p => p.Add(e => e.guid, code));
+        used.WaitForAssertion(() => Assert.Contains("連結已失效", used.Markup));
         reset.Find("button.general").Click();
         browser.Toasts.WaitForAssertion(() => Assert.Contains("連結已失效", browser.Toasts.Markup));
         using var scope = site.Services.CreateScope();
@@ -118,13 +120,13 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
         // A new password typed in the profile is saved; the old one is refused, and saving it
         // back works again.
         using var browser = new MemberBrowser(site);
-        var profile = browser.Render<MemberData>(p => p.Add(e => e.data, site.Db(c => c.NumberInfo.AsNoTracking().Single(e => e.NumberInfoKey == 1))));
         async Task<string> SignIn(string password) => (await site.Browser().PostAsync("/public/login", new FormUrlEncodedContent(new Dictionary<string, string>
         {
             ["account"] = "member@brabetia.local", ["password"] = password,
         }))).Headers.Location?.OriginalString;
         foreach (var (password, old) in new[] { ("Centre#2026", "Member#2026"), ("Member#2026", "Centre#2026") })
         {
+            var profile = browser.Render<MemberData>(p => p.Add(e => e.data, site.Db(c => c.NumberInfo.AsNoTracking().Single(e => e.NumberInfoKey == 1))));
             profile.Find("#changePassword").Change(password);
             profile.Find("form").Submit();
             profile.WaitForAssertion(() => Assert.Contains("儲存成功", profile.Markup));
@@ -177,14 +179,14 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
         using var browser = new MemberBrowser(site);
         var cart = browser.Render<Check>();
         AngleSharp.Dom.IElement Row(int key) => cart.Find($"#shopcart-{key}").Closest("li");
-        Row(lines[0].ShopCarKey).QuerySelector("select[name=color]").Change("金");
-        Assert.Contains("300g", Row(lines[0].ShopCarKey).QuerySelector("select[name=size]").TextContent);
+        cart.WaitForAssertion(() => Row(lines[0].ShopCarKey).QuerySelector("select[name=color]").Change("金"));
+        cart.WaitForAssertion(() => Assert.Contains("300g", Row(lines[0].ShopCarKey).QuerySelector("select[name=size]").TextContent));
         Assert.Contains("小計:$880", Row(lines[0].ShopCarKey).TextContent);
-        Assert.Equal(3, site.Db(c => c.ShopCar.Single(e => e.ShopCarKey == lines[0].ShopCarKey).ProductDetailKey));
+        Eventually(() => Assert.Equal(3, site.Db(c => c.ShopCar.Single(e => e.ShopCarKey == lines[0].ShopCarKey).ProductDetailKey)));
 
         Row(lines[1].ShopCarKey).QuerySelector(".btn-remove").Click();
-        Assert.Empty(cart.FindAll($"#shopcart-{lines[1].ShopCarKey}"));
-        Assert.False(site.Db(c => c.ShopCar.Any(e => e.ShopCarKey == lines[1].ShopCarKey)));
+        cart.WaitForAssertion(() => Assert.Empty(cart.FindAll($"#shopcart-{lines[1].ShopCarKey}")));
+        Eventually(() => Assert.False(site.Db(c => c.ShopCar.Any(e => e.ShopCarKey == lines[1].ShopCarKey))));
         site.Db(c => c.ShopCar.Where(e => e.ShopCarKey == lines[0].ShopCarKey).ExecuteDelete());
     }
 
@@ -207,23 +209,23 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
             c.Promotion.AddRange(a, b);
             return (a, b);
         });
-        string Checkout()
+        string Checkout(string total)
         {
             using var browser = new MemberBrowser(site);
             var pay = browser.Render<PaymentActivityForm>(p => p.Add(e => e.OrderNo, NewSignUp().ToString()));
-            pay.Find("#coupon").Input("TEA50");
+            pay.WaitForAssertion(() => pay.Find("#coupon").Input("TEA50"));
             pay.FindAll("button").First(e => e.TextContent == "使用").Click();
+            // The coupon's handler ends by clearing the box; the page renders once it returns.
+            Eventually(() => browser.JSInterop.VerifyInvoke("clearData"));
+            pay.WaitForAssertion(() => Assert.Contains(total, pay.Find(".detail-info").TextContent));
             return pay.Find(".detail-info").TextContent;
         }
-        var applied = Checkout();
+        var applied = Checkout("$850");
         Assert.Contains("滿千折百", applied);
         Assert.Contains("茶友折50", applied);
-        Assert.Contains("$850", applied);
 
         site.Db(c => c.PromotionConflict.Add(new PromotionConflict { PromotionKey = auto.PromotionKey, ToPromotionKey = coupon.PromotionKey, ExcludeType = 0 }));
-        var refused = Checkout();
-        Assert.DoesNotContain("茶友折50", refused);
-        Assert.Contains("$900", refused);
+        Assert.DoesNotContain("茶友折50", Checkout("$900"));
         site.Db(c => c.Promotion.Where(e => e.PromotionKey == auto.PromotionKey || e.PromotionKey == coupon.PromotionKey).ExecuteDelete());
     }
 
@@ -236,8 +238,8 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
         using var browser = new MemberBrowser(site);
         var signUp = NewSignUp();
         var pay = browser.Render<PaymentActivityForm>(p => p.Add(e => e.OrderNo, signUp.ToString()));
-        pay.FindAll("button").First(e => e.TextContent == "確認報名付款").Click();
-        Assert.Contains("此時段報名人數已滿", browser.Toasts.Markup);
+        pay.WaitForAssertion(() => pay.FindAll("button").First(e => e.TextContent == "確認報名付款").Click());
+        browser.Toasts.WaitForAssertion(() => Assert.Contains("此時段報名人數已滿", browser.Toasts.Markup));
         Assert.Equal(orders, site.Db(c => c.OrderMaster.Count()));
         Assert.Equal(0, site.Db(c => c.SignUp.First(e => e.SignUpKey == signUp).StatusCode));
         site.Db(c => c.ActivitySetting.Where(e => e.ActivitySettingKey == 1).ExecuteUpdate(s => s.SetProperty(e => e.LimitCount, 20)));
@@ -271,9 +273,11 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
         try
         {
             using var browser = new MemberBrowser(site);
-            browser.Render<CancelApply>(p => p.Add(e => e.key, 4)).FindAll("a.cancel").Single().Click();
+            var cancel = browser.Render<CancelApply>(p => p.Add(e => e.key, 4));
+            cancel.WaitForAssertion(() => cancel.FindAll("a.cancel").Single().Click());
+            // The page goes back to the member centre once the order is cancelled.
+            Eventually(() => Assert.EndsWith("/public/Member", browser.Location));
             Assert.Equal(-1, site.Db(c => c.OrderMaster.First(e => e.OrderMasterKey == 4).StatusCode));
-            Assert.EndsWith("/public/Member", browser.Location);
             Assert.Contains(Hangfire.JobStorage.Current.GetMonitoringApi().ScheduledJobs(0, 1000),
                 e => e.Value.Job.Method.Name == "SendCancelApply" && (int)e.Value.Job.Args[0] == 4);
         }
@@ -289,23 +293,22 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
     {
         site.Db(c => c.GiftVoucher.Add(new GiftVoucher { MemberKey = 1, GiftVoucherAmount = 300 }));
         using var browser = new MemberBrowser(site);
-        void Apply(int amount)
+        void Apply(int amount, string answer)
         {
             var page = browser.Render<GiftVoucherDatas>();
-            Assert.Contains("$300", page.Find(".voucher-total").TextContent);
+            page.WaitForAssertion(() => Assert.Contains("$300", page.Find(".voucher-total").TextContent));
             foreach (var (id, value) in new[] { ("#BankNo", "812"), ("#BankName", "台新銀行"), ("#AccountNo", "12345678901234"), ("#AccountName", "王小明") })
                 page.Find(id).Change(value);
             page.Find("#ApplyGiftVoucherApply").Change(amount.ToString());
             page.FindAll("button").First(e => e.TextContent == "送出申請").Click();
+            browser.Toasts.WaitForAssertion(() => Assert.Contains(answer, browser.Toasts.Markup));
         }
-        Apply(400);
-        Assert.Contains("金額超過目前剩餘", browser.Toasts.Markup);
-        Apply(200);
-        Apply(100);
-        Assert.Contains("目前有一筆購物金轉現尚未通過。", browser.Toasts.Markup);
+        Apply(400, "金額超過目前剩餘");
+        Apply(200, "成功送出申請");
+        Apply(100, "目前有一筆購物金轉現尚未通過。");
         var requests = site.Db(c => c.GiftVoucherApplyMaster.ToList());
         Assert.Equal(200, Assert.Single(requests).ApplyGiftVoucherApply);
-        Assert.Single(Mails("BrabeTia 購物金轉現申請"));
+        Eventually(() => Assert.Single(Mails("BrabeTia 購物金轉現申請")));
     }
 
     static FormUrlEncodedContent Signed(Dictionary<string, string> values, string key = "5294y06JbISpM5x9")

@@ -19,6 +19,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
 using MudBlazor;
+using static BrabeTia.Tests.Waits;
 
 namespace BrabeTia.Tests;
 
@@ -81,15 +82,6 @@ public class OrderAdminPageTests : AdminPageTests, IClassFixture<SiteFactory>
             Assert.StartsWith(text, page.Find(".mud-tab-active").TextContent.Trim());
         });
 
-    static void Eventually(Action check, int tries = 150)
-    {
-        for (var i = 0; ; i++)
-        {
-            try { check(); return; }
-            catch (Exception) when (i < tries) { Thread.Sleep(100); }
-        }
-    }
-
     void Said(string text)
     {
         dialogs.WaitForAssertion(() => Assert.Contains(text, dialogs.FindAll(".mud-dialog").Last().TextContent));
@@ -133,6 +125,7 @@ public class OrderAdminPageTests : AdminPageTests, IClassFixture<SiteFactory>
         var page = Render<OrderExport>();
         Choose(page, "付款方式", 6);
         Press(page, "匯出");
+        Eventually(() => Assert.Single(JSInterop.Invocations["downloadFileFromStream"]));
         var file = (DotNetStreamReference)JSInterop.Invocations["downloadFileFromStream"].Single().Arguments[1];
         var lines = System.Text.Encoding.UTF8.GetString(((MemoryStream)file.Stream).ToArray()).Trim().Split('\n');
         Assert.Equal(2, lines.Length);
@@ -158,11 +151,12 @@ public class OrderAdminPageTests : AdminPageTests, IClassFixture<SiteFactory>
         Tab(page, "排除商品或組合");
         Set(page, "輸入型號", "P0003");
         page.WaitForAssertion(() => Assert.Contains("烏龍茶包", page.Markup));
-        using (var db = Db())
+        Eventually(() =>
         {
+            using var db = Db();
             Assert.Equal(("產品組合優惠", other.PromotionKey), (db.Promotion.Single(e => e.PromotionKey == key).CouponTypeName, db.PromotionConflict.Single(e => e.PromotionKey == key).ToPromotionKey));
             Assert.Equal("茶點禮盒", db.PromotinToProductGroup.Single(e => e.PromotionKey == key).ProductGroupName);
-        }
+        });
 
         var list = Render<PromotionList>();
         list.WaitForAssertion(() => list.FindAll("tbody tr").First(e => e.TextContent.Contains("A33組合")).QuerySelectorAll("button").Last().Click());
@@ -196,6 +190,12 @@ public class OrderAdminPageTests : AdminPageTests, IClassFixture<SiteFactory>
         Tab(page, "排除商品或組合");
         Set(page, "輸入型號", "P0001");
         page.WaitForAssertion(() => Assert.Contains("有機綠茶", page.Markup));
+        Eventually(() =>
+        {
+            using var db = Db();
+            var key = db.Promotion.Single(e => e.PromotionId == id).PromotionKey;
+            Assert.True(db.PromotionConflict.Any(e => e.PromotionKey == key) && db.PromotionExcludes.Any(e => e.PromotionKey == key));
+        });
 
         using var member = new MemberBrowser(site);
         var checkout = member.Render<Checkout>();
@@ -280,17 +280,21 @@ public class OrderAdminPageTests : AdminPageTests, IClassFixture<SiteFactory>
         Tab(page, "相關文章");
         Choose(page, "主題文章", topic.NewsKey);
         Press(page, "加入");
-        using var db = Db();
-        var area = db.ProductionArea.Single(e => e.ProductionAreaId == id);
-        Assert.Equal(("A37茶區", "坪林", 1), (area.ProductionAreaName, area.ProductionAreaLocationDescription, area.ProductionAreaClassKey));
-        Assert.Equal("文山包種茶", db.ProductToProductionArea.Single(e => e.ProductionAreaKey == area.ProductionAreaKey).ProductName);
-        Assert.Equal(topic.NewsKey, db.NewsRelated.Single(e => e.RelationType == 1 && e.RelationKey == area.ProductionAreaKey).NewsKey);
+        Eventually(() =>
+        {
+            using var db = Db();
+            var area = db.ProductionArea.Single(e => e.ProductionAreaId == id);
+            Assert.Equal(("A37茶區", "坪林", 1), (area.ProductionAreaName, area.ProductionAreaLocationDescription, area.ProductionAreaClassKey));
+            Assert.Equal("文山包種茶", db.ProductToProductionArea.Single(e => e.ProductionAreaKey == area.ProductionAreaKey).ProductName);
+            Assert.Equal(topic.NewsKey, db.NewsRelated.Single(e => e.RelationType == 1 && e.RelationKey == area.ProductionAreaKey).NewsKey);
+        });
 
         // A keyword typed on this area's tab is among those every area's keyword tab offers.
         Tab(page, "關鍵字");
         page.Find(".mud-autocomplete input").Focus();
         page.Find(".mud-autocomplete input").Input("A37高山");
-        page.WaitForAssertion(() => Assert.Equal("A37高山", page.FindComponent<MudAutocomplete<string>>().Instance.Text));
+        // The box takes the typed text into its value when its debounced search ends.
+        Eventually(() => Assert.Equal("A37高山", page.FindComponent<MudAutocomplete<string>>().Instance.Value));
         page.Find(".mud-autocomplete input").Blur();
         Press(page, "加入");
         Said("加入成功");

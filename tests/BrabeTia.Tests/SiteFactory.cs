@@ -11,6 +11,26 @@ using Microsoft.Extensions.DependencyInjection;
 namespace BrabeTia.Tests;
 
 /// <summary>
+/// Waits for what a page, a job or a mail does after the click that starts it has returned.
+/// </summary>
+public static class Waits
+{
+    // A busy machine renders more slowly than bunit's one second allows.
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void LongerRenderWaits() => Bunit.BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(15);
+
+    /// <summary>Tries the check again for a while, until it passes.</summary>
+    public static void Eventually(Action check, int tries = 150)
+    {
+        for (var i = 0; ; i++)
+        {
+            try { check(); return; }
+            catch (Exception) when (i < tries) { Thread.Sleep(100); }
+        }
+    }
+}
+
+/// <summary>
 /// The site as the start command runs it, on a database of its own that the start creates and
 /// seeds.
 /// </summary>

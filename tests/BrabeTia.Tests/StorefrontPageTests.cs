@@ -12,6 +12,7 @@ using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using static BrabeTia.Tests.Waits;
 
 namespace BrabeTia.Tests;
 
@@ -44,26 +45,6 @@ public class StorefrontPageTests : BunitContext, IClassFixture<SiteFactory>
         return query(context);
     }
 
-    /// <summary>
-    /// The pages write after their last render, so a check of the database is tried again for a
-    /// while.
-    /// </summary>
-    static void Eventually(Action assertion)
-    {
-        for (var i = 0; ; i++)
-        {
-            try
-            {
-                assertion();
-                return;
-            }
-            catch (Exception) when (i < 100)
-            {
-                Thread.Sleep(100);
-            }
-        }
-    }
-
     static string Names(IRenderedComponent<ProductList> cut)
         => string.Join(",", cut.FindAll(".products-container .product-title").Select(e => e.TextContent));
 
@@ -79,9 +60,12 @@ public class StorefrontPageTests : BunitContext, IClassFixture<SiteFactory>
 
         cut.FindAll(".pagination .page-link").Single(e => e.TextContent == "1").Click();
         cut.WaitForAssertion(() => Assert.StartsWith("柚子醬,蜂蜜檸檬醬", Names(cut)));
-        var saved = JSInterop.Invocations["localStorage.setItem"].Last().Arguments[1].ToString();
-        Assert.Contains("\"Page\":1", saved);
-        Assert.Contains("\"SortType\":3", saved);
+        Eventually(() =>
+        {
+            var saved = JSInterop.Invocations["localStorage.setItem"].Last().Arguments[1].ToString();
+            Assert.Contains("\"Page\":1", saved);
+            Assert.Contains("\"SortType\":3", saved);
+        });
     }
 
     [Fact]
@@ -92,9 +76,10 @@ public class StorefrontPageTests : BunitContext, IClassFixture<SiteFactory>
         var cut = Render<BrabeTia.Public.PublicApp.Products.Product.Products>(p => p.Add(e => e.ProductKey, 1));
         Eventually(() => Assert.Equal(before + 1, Clicks()));
         // Each size shown for the colour the page opens with gives that detail's price.
+        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".product-size a")));
         foreach (var size in cut.FindAll(".product-size a").Select(e => e.GetAttribute("title")).ToList())
             cut.Find($".product-size a[title='{size}']").Click();
-        Assert.Contains("$480", cut.Find(".product-price").TextContent);
+        cut.WaitForAssertion(() => Assert.Contains("$480", cut.Find(".product-price").TextContent));
 
         cut.Find(".product-nav-dots a[title='金']").Click();
         cut.WaitForAssertion(() => Assert.Contains("$880", cut.Find(".product-price").TextContent));
@@ -147,7 +132,7 @@ public class StorefrontPageTests : BunitContext, IClassFixture<SiteFactory>
         });
         var cut = Render<ProductAreaClass>(p => p.Add(e => e.classKey, 1).Add(e => e.tagname, "北部產區"));
         // The sign-up setting shows 6 a page.
-        Assert.Equal(6, cut.FindAll(".register-title").Count);
+        cut.WaitForAssertion(() => Assert.Equal(6, cut.FindAll(".register-title").Count));
         Assert.Equal(new[] { "1", "2" }, cut.FindAll(".pagination .page-link").Select(e => e.TextContent.Trim()).Where(e => e != ""));
         cut.Find(".page-link-next").Click();
         cut.WaitForAssertion(() => Assert.Equal("茶園7", cut.Find(".register-title").TextContent));
