@@ -172,8 +172,13 @@ public class SendJobDataBase : BaseComponent
                 }).ToList();
 
 
+            var nowData = context.SendJobTos.Where(e => e.SendJobKey == data.SendJobKey).Select(e => e.ToEmail).ToList();
+
             foreach (var item in source)
             {
+                if (nowData.Contains(item.EMail))
+                    continue;
+                nowData.Add(item.EMail);
                 // Uses data.SendJobKey, which is loaded in OnInitialized or after saving. It
                 // relies on the page having been saved before records are added.
                 context.SendJobTos.Add(new()
