@@ -138,9 +138,8 @@ namespace BrabeTia.Public.Apps.ProductionArea
 
                     row.OpenComponent<MudTd>(52);
                     row.AddAttribute(53, "DataLabel", "建立時間");
-                    // CreatedTime is read with .Value, so a row whose creation time is null throws
-                    // here, while LastUpdateTime below falls back to an empty string.
-                    row.AddAttribute(54, "ChildContent", (RenderFragment)(td => td.AddContent(55, context.CreatedTime.Value.ToString("yyyy/MM/dd"))));
+                    // CreatedTime, like LastUpdateTime below, falls back to an empty string when null.
+                    row.AddAttribute(54, "ChildContent", (RenderFragment)(td => td.AddContent(55, context.CreatedTime.HasValue ? context.CreatedTime.Value.ToString("yyyy/MM/dd") : "")));
                     row.CloseComponent();
 
                     row.OpenComponent<MudTd>(56);
