@@ -57,6 +57,10 @@ namespace BrabeTia.Public.Apps.Webmanagernet.Datas
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
+            if (data == null)
+            {
+                return;
+            }
             // Disabled MudBlazor inputs are greyed out by default. This makes the read-only sender
             // details render in black so they stay legible.
             builder.AddMarkupContent(0, "<style>\n    .mud-input.mud-disabled {\n        color:black;\n    }\n</style>\n");
