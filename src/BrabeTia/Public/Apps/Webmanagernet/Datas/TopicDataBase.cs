@@ -437,7 +437,8 @@ namespace BrabeTia.Public.Apps.Webmanagernet.Datas
             return Quotes;
         }
         /// <summary>
-        /// Deletes the article link, the file record, the stored file and its "_1" thumbnail.
+        /// Deletes the article link. The file record, the stored file and its "_1" thumbnail are
+        /// deleted only when the file was uploaded for this article and no other link uses it.
         /// Errors are only logged, and the table reloads either way.
         /// </summary>
         protected void Delete2(NewsImage data)
@@ -450,7 +451,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet.Datas
                     var mData = context.ResourceImagesFiles.Where(e => e.ResourceImagesFilesId == data.ResourceImagesFilesId).FirstOrDefault();
                     context.NewsImage.Where(e => e.NewsImageKey == data.NewsImageKey).Delete();
 
-                    if (mData != null)
+                    if (mData != null && mData.NewsId == Id && !context.NewsImage.Any(e => e.ResourceImagesFilesId == data.ResourceImagesFilesId))
                     {
                         context.ResourceImagesFiles.Where(e => e.ResourceImagesFilesId == data.ResourceImagesFilesId).Delete();
                         context.SaveChanges();
@@ -792,7 +793,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet.Datas
                 var startSort = aData.Select(e => e.SortBy).FirstOrDefault() + 10;
                 foreach (var item in JoinResult)
                 {
-                    if (!aData.Where(e => e.RelationId == item.RelationId).Any())
+                    if (!aData.Where(e => e.RelationId == item.RelationId).Any() && !resultdate.Any(e => e.RelationId == item.RelationId))
                     {
                         item.SortBy = startSort;
                         resultdate.Add(item);
