@@ -293,7 +293,7 @@ namespace BrabeTia.Public.Apps.Webmanagernet
             builder.AddAttribute(16, "class", "build-update");
             builder.AddMarkupContent(17, "<p>建立日期</p>");
             builder.OpenElement(18, "span");
-            builder.AddContent(19, item.CreatedTime.Value.ToString("yyyy/MM/dd HH:mm"));
+            builder.AddContent(19, item.CreatedTime.HasValue ? item.CreatedTime.Value.ToString("yyyy/MM/dd HH:mm") : "");
             builder.CloseElement();
             builder.CloseElement();
             builder.CloseElement();
