@@ -712,6 +712,7 @@ namespace BrabeTia.Public.Controllers.ECPay
             catch (Exception e)
             {
                 Log.Error(e.ToString());
+                throw;
             }
         }
         #endregion
