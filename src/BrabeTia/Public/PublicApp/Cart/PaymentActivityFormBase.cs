@@ -205,17 +205,21 @@ namespace BrabeTia.Public.PublicApp.Cart
                     Serilog.Log.Error(ex.ToString());
                 }
 
-                Total = CountTotal();
-                CountDisCount();
-
-
                 var sessionData = await _sessionStorage.GetItemAsStringAsync("orderdata");
                 if (!string.IsNullOrEmpty(sessionData))
                 {
                     sessionData.ToString();
                     OrderMaster = System.Text.Json.JsonSerializer.Deserialize<OrderMaster>(sessionData);
+                    OrderMaster.NumberInfoId = memberdata.NumberInfoKey;
+                    OrderMaster.NumberInfoKey = memberdata.NumberInfoKey;
+                    OrderMaster.GiftVoucher = 0;
+                    OrderMaster.ShipPay = 0;
+                    OrderMaster.ShipPayDiscount = 0;
                     StateHasChanged();
                 }
+
+                Total = CountTotal();
+                CountDisCount();
 
                 var LogisticsMapReturn = await _sessionStorage.GetItemAsync<BrabeTia.Models.ECPay.Logistics.LogisticsMapReturn>("logisticsMapReturn");
                 if (LogisticsMapReturn != null)
@@ -238,7 +242,7 @@ namespace BrabeTia.Public.PublicApp.Cart
                 var checkDate = DateTime.Now.Date;
 
                 var promo = _context.Promotion
-                    .Select(a => new { a.SDate, a.CouponLevel, a.CouponType, a.DiscountNumber, a.DiscountType, a.EDate, a.IsCoupon, a.ProductRecord, a.PromotionId, a.TargetNumber, a.ShowType, a.PromotionNo, a.PromotionKey, a.PromotionName, a.TargetUrl, a.ExcuteSeq, a.TargetNum, a.CouponNo, promotionConflicts = _context.PromotionConflict.Where(b1 => b1.PromotionKey == a.PromotionKey).ToList() })
+                    .Select(a => new { a.SDate, a.CouponLevel, a.CouponType, a.DiscountNumber, a.DiscountType, a.EDate, a.IsCoupon, a.ProductRecord, a.PromotionId, a.TargetNumber, a.ShowType, a.PromotionNo, a.PromotionKey, a.PromotionName, a.TargetUrl, a.ExcuteSeq, a.TargetNum, a.CouponNo, a.LimitedCount, a.LimitedTotalCount, promotionConflicts = _context.PromotionConflict.Where(b1 => b1.PromotionKey == a.PromotionKey).ToList() })
                     .Where(h =>
                         h.SDate <= checkDate
                         && h.EDate >= checkDate
@@ -268,17 +272,31 @@ namespace BrabeTia.Public.PublicApp.Cart
                         TargetUrl = a.TargetUrl,
                         ExcuteSeq = a.ExcuteSeq,
                         TargetNum = a.TargetNum,
-                        promotionConflicts = a.promotionConflicts
+                        promotionConflicts = a.promotionConflicts,
+                        CouponNo = a.CouponNo,
+                        LimitedCount = a.LimitedCount,
+                        LimitedTotalCount = a.LimitedTotalCount
                     })
                     .FirstOrDefault();
                 if (promo != null)
                 {
                     if (promotions.Where(e => e.PromotionKey == promo.PromotionKey).Count() <= 0)
                     {
-                        Total = CountTotal();
-
-                        promotions.Add(promo);
-                        CountDisCount();
+                        if (_context.CouponUsed.AsNoTracking().Where(e => e.CouponNo == CouponNo && e.NumberInfoId == memberdata.NumberInfoKey).Count() >= promo.LimitedCount)
+                        {
+                            _toastService.ShowWarning("優惠代碼使用次數已達上限");
+                        }
+                        else if (promo.LimitedTotalCount > 0 && _context.CouponUsed.AsNoTracking().Where(e => e.CouponNo == CouponNo).Count() >= promo.LimitedTotalCount)
+                        {
+                            _toastService.ShowWarning("優惠代碼已被使用完畢!");
+                        }
+                        else
+                        {
+                            Total = CountTotal();
+                            CouponNos.Add(CouponNo);
+                            promotions.Add(promo);
+                            CountDisCount();
+                        }
                     }
                     else
                     {
