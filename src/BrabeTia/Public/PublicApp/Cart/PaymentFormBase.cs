@@ -667,9 +667,9 @@ namespace BrabeTia.Public.PublicApp.Cart
                         OrderMaster.ShipPay = 0;
                         break;
                 }
-                // Compared against Total minus OrderMaster.Discount, so CountDisCount must run
-                // before this.
-                if (Total - OrderMaster.Discount >= shipSettings.FreeShipLevel)
+                // Compared against Total, which already has OrderMaster.Discount taken off, so
+                // CountDisCount must run before this.
+                if (Total >= shipSettings.FreeShipLevel)
                 {
                     var isValid = true;
                     if (shipSettings.sDate.HasValue)
@@ -711,9 +711,9 @@ namespace BrabeTia.Public.PublicApp.Cart
                 var CouponNo = changeEventArgs.Value.ToString();
                 var checkDate = DateTime.Now.Date;
                 // Only coupon types 0, 1, 4 and 7 can be entered by code, within their date range.
-                // The whole PromotionConflict table is attached, and CountDisCount filters it by
-                // ToPromotionKey.
-                var promo = _context.Promotion.Select(a => new { a, b = _context.PromotionConflict.ToList() })
+                // Only the conflicts owned by this promotion are attached, and CountDisCount
+                // filters them by ToPromotionKey.
+                var promo = _context.Promotion.Select(a => new { a, b = _context.PromotionConflict.Where(c => c.PromotionKey == a.PromotionKey).ToList() })
                 .Where(e => e.a.SDate <= checkDate && e.a.EDate >= checkDate && e.a.IsCoupon == true &&
                             e.a.CouponNo == CouponNo &&
                             (e.a.CouponType == 0 || e.a.CouponType == 1 || e.a.CouponType == 4 || e.a.CouponType == 7))
@@ -836,7 +836,7 @@ namespace BrabeTia.Public.PublicApp.Cart
             if (!string.IsNullOrEmpty(CouponNo))
             {
                 var checkDate = DateTime.Now.Date;
-                var promo = _context.Promotion.Select(a => new { a, b = _context.PromotionConflict.ToList() })
+                var promo = _context.Promotion.Select(a => new { a, b = _context.PromotionConflict.Where(c => c.PromotionKey == a.PromotionKey).ToList() })
                 .Where(e => e.a.SDate <= checkDate && e.a.EDate >= checkDate && e.a.IsCoupon == true &&
                             e.a.CouponNo == CouponNo &&
                             (e.a.CouponType == 0 || e.a.CouponType == 1 || e.a.CouponType == 4 || e.a.CouponType == 7))
