@@ -35,10 +35,10 @@ namespace BrabeTia.Public.PublicApp
                 body = context.BodyTemplate.Where(e => e.IsActive).FirstOrDefault();
                 if (key > 0)
                 {
-					// First() throws when no news item has this key, so an unknown key fails
-					// initialization.
-					NewsData = context.News.Where(e => e.NewsKey == key).First();
-					NewsTagData = context.NewsTag.Where(e => e.NewsTagKey == NewsData.NewsTagKey).FirstOrDefault();
+					// An unknown key leaves an empty news item and uses the tag named "全部".
+					NewsData = context.News.Where(e => e.NewsKey == key).FirstOrDefault() ?? new News();
+					NewsTagData = context.NewsTag.Where(e => e.NewsTagKey == NewsData.NewsTagKey).FirstOrDefault()
+						?? context.NewsTag.Where(e => e.NewsTagName == "全部").FirstOrDefault();
                 }
                 else
                 {
