@@ -178,7 +178,7 @@ namespace BrabeTia.Public.PublicApp.Members
         {
             Title = _settingService.GetSetting().systemname;
 
-            data = _context.OrderMaster.Where(e => e.OrderMasterKey == key).FirstOrDefault();
+            data = _context.OrderMaster.Where(e => e.OrderMasterKey == key).FirstOrDefault() ?? new OrderMaster();
 
             base.OnInitialized();
         }
