@@ -480,6 +480,8 @@ namespace BrabeTia.Public.PublicApp.Members.Datas
             if(city != null)
             {
                 data.City = city.CityName;
+                data.Zone = "";
+                data.ZipCode = "";
             }
            
             //載入區域
