@@ -421,7 +421,7 @@ namespace BrabeTia.Public.PublicApp.Members.Datas
                         builder.OpenElement(190, "div");
                         builder.AddAttribute(191, "class", "pd-rtable-cell td");
                         builder.AddMarkupContent(192, "<span>數量:</span>");
-                        builder.AddContent(193, item.Qty.ToString("N0"));
+                        builder.AddContent(193, subitem.Qty.ToString("N0"));
                         builder.CloseElement();
                         // Four empty cells pad the part row to the header's nine columns: image,
                         // name, colour, size, quantity plus four blanks.
