@@ -140,7 +140,7 @@ public class RegisterItem : ComponentBase
         await context.SaveChangesAsync();
 
         // The parent receives the order master key, not the sign-up key.
-        await OnCancelClick.InvokeAsync(orderMaster.OrderMasterKey);
+        await OnCancelClick.InvokeAsync(orderMaster?.OrderMasterKey ?? 0);
     }
 
     /// <summary>
@@ -169,9 +169,9 @@ public class RegisterItem : ComponentBase
         builder.AddAttribute(14, "class", "pd-rtable-cell td name");
         builder.AddMarkupContent(15, "<span>活動名稱:</span>\n                    ");
         builder.OpenElement(16, "a");
-        // The collapse target id is a fixed string, and the detail block further down uses the
-        // same id. Every instance of this component therefore shares one id.
-        builder.AddAttribute(17, "href", "#e20220315");
+        // The collapse target id is built from the sign-up key, and the detail block further down
+        // uses the same id. Each instance of this component therefore has its own id.
+        builder.AddAttribute(17, "href", "#e" + SignUp.SignUpKey);
         builder.AddAttribute(18, "data-toggle", "collapse");
         builder.AddAttribute(19, "aria-expanded", "false");
         builder.AddAttribute(20, "title", "查看明細");
@@ -186,7 +186,7 @@ public class RegisterItem : ComponentBase
         builder.AddMarkupContent(27, "<span>總金額:</span>");
         // The order total is formatted with F0, which has no thousands separator. The fee rows use
         // N0, which has one.
-        builder.AddContent(28, "$" + orderMaster.FTotal.ToString("F0"));
+        builder.AddContent(28, "$" + orderMaster?.FTotal.ToString("F0"));
         builder.CloseElement();
         builder.AddMarkupContent(29, "\n                ");
         builder.OpenElement(30, "div");
@@ -199,13 +199,13 @@ public class RegisterItem : ComponentBase
         builder.OpenElement(35, "div");
         builder.AddAttribute(36, "class", "pd-rtable-cell td");
         builder.AddMarkupContent(37, "<span>付款方式:</span>");
-        builder.AddContent(38, orderMaster.PayTypeName);
+        builder.AddContent(38, orderMaster?.PayTypeName);
         builder.CloseElement();
         builder.AddMarkupContent(39, "\n                ");
         builder.OpenElement(40, "div");
         builder.AddAttribute(41, "class", "pd-rtable-cell td track");
         builder.AddMarkupContent(42, "<span>處理狀況:</span>");
-        builder.AddContent(43, orderMaster.StatusCodeName);
+        builder.AddContent(43, orderMaster?.StatusCodeName);
         builder.CloseElement();
         builder.AddMarkupContent(44, "\n                \n                ");
         builder.OpenElement(45, "div");
@@ -225,7 +225,7 @@ public class RegisterItem : ComponentBase
         builder.AddMarkupContent(52, "\n\n    ");
         builder.OpenElement(53, "div");
         // Must stay equal to the href of the name link, which toggles this block.
-        builder.AddAttribute(54, "id", "e20220315");
+        builder.AddAttribute(54, "id", "e" + SignUp.SignUpKey);
         builder.AddAttribute(55, "class", "collapse detail");
         builder.OpenElement(56, "div");
         builder.AddAttribute(57, "class", "detail-table");
