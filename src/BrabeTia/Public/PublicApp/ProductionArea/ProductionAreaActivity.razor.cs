@@ -43,6 +43,7 @@ namespace BrabeTia.Public.PublicApp.ProductionArea
             if (Key > 0)
             {
                 activityList.Clear();
+                PageIndex = 1;
                 // Local time. Only activities whose start date is set and falls at or after this
                 // moment are listed.
                 var now = DateTime.Now;
