@@ -194,9 +194,8 @@ public partial class ProductCombineData : ComponentBase
                     __builder.CloseElement();
                 }
 
-                // This picker is gated on SubColors, the same test as the colour picker, not on
-                // SubSize.
-                if (pitem.SubColors.Count() > 0)
+                // This picker is gated on SubSize, so it shows even when there is no colour picker.
+                if (pitem.SubSize.Count() > 0)
                 {
                     __builder.OpenElement(87, "select");
                     __builder.AddAttribute(88, "name", "size");
