@@ -6,6 +6,7 @@ using BrabeTia.Public.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using System.Net;
 using System.Text.Encodings.Web;
 
 namespace BrabeTia.Public.PublicApp.Products.Product
@@ -32,19 +33,19 @@ namespace BrabeTia.Public.PublicApp.Products.Product
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenComponent<PageTitle>(0);
-            builder.AddAttribute(1, "ChildContent", (RenderFragment)(title => title.AddContent(2, new MarkupString(Title))));
+            builder.AddAttribute(1, "ChildContent", (RenderFragment)(title => title.AddContent(2, Title)));
             builder.CloseComponent();
             builder.AddMarkupContent(3, "\n");
 
             builder.OpenComponent<HeadContent>(4);
             builder.AddAttribute(5, "ChildContent", (RenderFragment)(head => head.AddContent(6, new MarkupString(
-                $"\n    <meta property=\"description\" content=\"{Meta}\">" +
-                $"\n    <meta property=\"keywords\" content=\"{Keywords}\">" +
-                $"\n    <meta property=\"og:url\" content=\"{OGURL}\">" +
-                $"\n    <meta property=\"og:type\" content=\"{OGTYPE}\">" +
-                $"\n    <meta property=\"og:title\" content=\"{OGTITLE}\">" +
-                $"\n    <meta property=\"og:description\" content=\"{OGDESC}\">" +
-                $"\n    <meta property=\"og:image\" content=\"{OGIMG}\">"))));
+                $"\n    <meta property=\"description\" content=\"{WebUtility.HtmlEncode(Meta)}\">" +
+                $"\n    <meta property=\"keywords\" content=\"{WebUtility.HtmlEncode(Keywords)}\">" +
+                $"\n    <meta property=\"og:url\" content=\"{WebUtility.HtmlEncode(OGURL)}\">" +
+                $"\n    <meta property=\"og:type\" content=\"{WebUtility.HtmlEncode(OGTYPE)}\">" +
+                $"\n    <meta property=\"og:title\" content=\"{WebUtility.HtmlEncode(OGTITLE)}\">" +
+                $"\n    <meta property=\"og:description\" content=\"{WebUtility.HtmlEncode(OGDESC)}\">" +
+                $"\n    <meta property=\"og:image\" content=\"{WebUtility.HtmlEncode(OGIMG)}\">"))));
             builder.CloseComponent();
             builder.AddMarkupContent(7, "\n\n\n");
 
