@@ -94,9 +94,8 @@ namespace BrabeTia.Public.PublicApp.Products
             if (ProductClassKey > 0)
             {
                 pproductClass = null;
-                productClass = productClasses.Where(e => e.ProductClassKey == ProductClassKey).FirstOrDefault();
-                // Throws when ProductClassKey matches no active category, because productClass is
-                // null here.
+                productClass = productClasses.Where(e => e.ProductClassKey == ProductClassKey).FirstOrDefault() ?? new ProductClass();
+                // When ProductClassKey matches no active category, an empty category is used here.
                 if (productClass.ParaentId.HasValue)
                 {
                     // The parent is found by ProductClassId, while the route uses ProductClassKey.
@@ -218,7 +217,14 @@ namespace BrabeTia.Public.PublicApp.Products
                         }
                         else
                         {
-                            await JSRuntime.InvokeAsync<string>(jsOnInit.JsOnInitName);
+                            try
+                            {
+                                await JSRuntime.InvokeAsync<string>(jsOnInit.JsOnInitName);
+                            }
+                            catch (JSException ex)
+                            {
+                                Log.Logger.Error(ex, "");
+                            }
                         }
                     }
                     await Task.Delay(1);
