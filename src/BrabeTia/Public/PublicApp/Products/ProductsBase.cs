@@ -74,8 +74,8 @@ namespace BrabeTia.Public.PublicApp.Products
             await Task.Run(() =>
             {
             });
-            // Only filled when empty, so a main image path already set is kept across parameter
-            // changes.
+            // Cleared on every parameter change so each product shown gets its own main image.
+            MainImagPath = "";
             if (string.IsNullOrEmpty(MainImagPath))
             {
                 // Takes the first image flagged as main with ImageType 1; with no such image the
@@ -174,7 +174,14 @@ namespace BrabeTia.Public.PublicApp.Products
                         }
                         else
                         {
-                            await JSRuntime.InvokeAsync<string>(jsOnInit.JsOnInitName);
+                            try
+                            {
+                                await JSRuntime.InvokeAsync<string>(jsOnInit.JsOnInitName);
+                            }
+                            catch (Exception ex)
+                            {
+                                Log.Logger.Error(ex, "");
+                            }
                         }
                     }
                     await JSRuntime.InvokeVoidAsync("init");
