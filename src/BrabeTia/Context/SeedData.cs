@@ -47,7 +47,7 @@ namespace BrabeTia.Context
             // The breadcrumbs read the menu entries by the keys the pages ask for.
             var keys = seed["ProgramKeys"].Deserialize<Dictionary<int, int>>();
             var next = 101;
-            // GetPrograms adds to a list shared by every site of the process (tests start several).
+            // GetPrograms rebuilds a list shared by every site of the process (tests start several).
             var programs = new List<Models.Core.Program>();
             lock (typeof(RouteInit))
                 programs.AddRange(RouteInit.GetPrograms().DistinctBy(e => e.ProgramId));

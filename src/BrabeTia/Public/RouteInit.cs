@@ -15,18 +15,19 @@ namespace BrabeTia.Public
     {
         /// <summary>
         /// This one list is shared by every caller and by both methods below, because it is static.
-        /// Nothing in this class ever clears it, so entries added by one call are still there on
-        /// the next.
+        /// GetPrograms starts it afresh on each call; GetProgramsOrigin appends to whatever it
+        /// already holds.
         /// </summary>
         private static List<Program> pData = new List<Program>();
         /// <summary>
-        /// Appends the current menu layout to the shared list and returns that same list instance,
-        /// not a copy. Calling it twice leaves every entry in the list twice. Calling it after
-        /// GetProgramsOrigin leaves both layouts side by side, and some ProgramIds (301, 1101, 602,
+        /// Starts the shared list afresh with the current menu layout and returns that list
+        /// instance, not a copy. Calling it twice does not repeat entries. Calling GetProgramsOrigin
+        /// after it leaves both layouts side by side, and some ProgramIds (301, 1101, 602,
         /// 705 and others) then appear more than once.
         /// </summary>
         public static List<Program> GetPrograms()
         {
+            pData = new List<Program>();
             // These three sections are added whatever Constants.WebEnable says, so members, orders
             // and promotions appear even with the website feature off. Promotions carries its own
             // ProgramUrl, while the other two rely only on their children. Their children are
@@ -165,7 +166,7 @@ namespace BrabeTia.Public
                     });
             }
             // Returns the shared static list itself. Changes a caller makes to it are seen by
-            // every later caller.
+            // every other holder of this instance.
             return pData;
         }
         /// <summary>
