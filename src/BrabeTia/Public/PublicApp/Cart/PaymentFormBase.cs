@@ -970,7 +970,11 @@ namespace BrabeTia.Public.PublicApp.Cart
             // e.Value must be a numeric city key. int.Parse throws otherwise.
             var city = _context.City.Where(ee => ee.CityKey == int.Parse(e.Value.ToString())).FirstOrDefault();
             if (city != null)
+            {
                 memberdata.City = city.CityName;
+                memberdata.Zone = "";
+                memberdata.ZipCode = "";
+            }
 
             int id = int.Parse(e.Value.ToString());
             await Task.Run(() =>
@@ -1000,7 +1004,11 @@ namespace BrabeTia.Public.PublicApp.Cart
         {
             var city = _context.City.Where(ee => ee.CityKey == int.Parse(e.Value.ToString())).FirstOrDefault();
             if (city != null)
+            {
                 OrderMaster.City = city.CityName;
+                OrderMaster.Zone = "";
+                OrderMaster.ReceiverZipCode = "";
+            }
 
             int id = int.Parse(e.Value.ToString());
             await Task.Run(() =>
