@@ -109,7 +109,14 @@ namespace BrabeTia.Public.PublicApp
 						}
 						else
 						{
-							await JSRuntime.InvokeAsync<string>(js.JsOnInitName);
+							try
+							{
+								await JSRuntime.InvokeAsync<string>(js.JsOnInitName);
+							}
+							catch (JSException ex)
+							{
+								Log.Logger.Error(ex, "");
+							}
 						}
 
 					}

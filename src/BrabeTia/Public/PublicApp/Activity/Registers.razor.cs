@@ -40,7 +40,16 @@ namespace BrabeTia.Public.PublicApp.Activity
                     if (!string.IsNullOrEmpty(jsInitCode.JsOnInitName))
                         await JSRuntime.InvokeAsync<string>(jsInitCode.JsOnInitName);
                     else
-                        await JSRuntime.InvokeAsync<string>(jsInitCode.JsOnInitName);
+                    {
+                        try
+                        {
+                            await JSRuntime.InvokeAsync<string>(jsInitCode.JsOnInitName);
+                        }
+                        catch (JSException ex)
+                        {
+                            Log.Logger.Error(ex, "");
+                        }
+                    }
                 }
                 // Waits one millisecond before calling "init".
                 await Task.Delay(1);

@@ -65,7 +65,14 @@ namespace BrabeTia.Public.PublicApp.Cart
                         }
                         else
                         {
-                            await JSRuntime.InvokeAsync<string>(jsOnInit.JsOnInitName);
+                            try
+                            {
+                                await JSRuntime.InvokeAsync<string>(jsOnInit.JsOnInitName);
+                            }
+                            catch (JSException ex)
+                            {
+                                Serilog.Log.Logger.Error(ex, "");
+                            }
                         }
                     }
                     // Sends a "track", "PageView" call to the page's fbq function on every render.
