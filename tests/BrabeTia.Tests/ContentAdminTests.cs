@@ -248,6 +248,15 @@ public class ContentAdminTests : AdminPageTests, IClassFixture<SiteFactory>
             Assert.Equal("<p>A18</p>", Db().NewItemContent.Single(e => e.NewsKey == copy.NewsKey).NewsItemConternt);
         });
         Assert.Equal($"/topic/data/0/{copy.NewsId}", ViewLink(Render<BrabeTia.Public.Apps.Webmanagernet.Legacy.News>(), "A18文章 複製"));
+
+        // Removing an image picked from the library takes it off the article only; the library keeps it.
+        page.WaitForAssertion(() => page.FindAll(".mud-tab").First(e => e.TextContent.Trim() == "文章圖片上傳").Click());
+        Image("a18.png");
+        page.WaitForAssertion(() => Press(page, "加入圖片"));
+        Pick("a18.png");
+        page.WaitForAssertion(() => page.FindAll("tbody tr").First(e => e.TextContent.Contains("a18.png")).QuerySelector(".mud-icon-button").Click());
+        Eventually(() => Assert.False(Db().NewsImage.Any(e => e.NewsId == id)));
+        Assert.True(Db().ResourceImagesFiles.Any(e => e.FileName == "a18.png"));
     }
 
     string ViewLink<T>(IRenderedComponent<T> list, string row) where T : IComponent

@@ -128,6 +128,26 @@ public class MemberPaymentTests(SiteWithStandIns site) : IClassFixture<SiteWithS
         Assert.Equal("1|OK", await (await ecpay.PostAsync("/Payment/CreditCardResult", Answer("5294y06JbISpM5x9"))).Content.ReadAsStringAsync());
         var paid = site.Db(c => c.OrderMaster.AsNoTracking().Single(e => e.OrderMasterKey == order.OrderMasterKey));
         Assert.Equal((1, true, "2612130000001"), (paid.StatusCode, paid.IsPay, paid.TradeNo));
+
+        // Home delivery is free once the total after the discount reaches the level.
+        var (promotion, again) = site.Db(c =>
+        {
+            var l = new ShopCar { MemberId = 1, ProductKey = 1, ProductDetailKey = 1, ProductName = "有機綠茶", ProductNo = "P0001", Qty = 2, StandardPrice = 600, SpecialPrice = 480, CreatedTime = DateTime.Now };
+            c.ShopCar.Add(l);
+            return (c.Promotion.Add(new Promotion { PromotionId = Guid.NewGuid(), PromotionName = "滿九百折百", CouponType = 0, TargetNumber = 900, DiscountNumber = 100, CountWithDiscountBefore = true, SDate = DateTime.Today, EDate = DateTime.Today }).Entity, l);
+        });
+        using (var scope = site.Services.CreateScope())
+        {
+            var ship = scope.ServiceProvider.GetRequiredService<SettingService>().GetShipSettings();
+            (ship.NormalSDate, ship.NormalEDate, ship.FreeShipNormal) = (DateTime.Today, DateTime.Today, 850);
+        }
+        using var next = new MemberBrowser(site);
+        next.JSInterop.Setup<string>("localStorage.getItem", "shopcart").SetResult($"[{again.ShopCarKey}]");
+        var free = next.Render<PaymentForm>();
+        free.WaitForAssertion(() => Assert.Contains("滿九百折百", free.Markup));
+        free.FindAll("input[name=PickupType]")[1].Change(true);
+        free.WaitForAssertion(() => Assert.Contains("運費(免運)", free.Markup));
+        site.Db(c => c.Promotion.Where(e => e.PromotionKey == promotion.PromotionKey).ExecuteDelete());
     }
 
     [Fact]

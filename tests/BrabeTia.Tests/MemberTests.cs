@@ -226,7 +226,21 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
 
         site.Db(c => c.PromotionConflict.Add(new PromotionConflict { PromotionKey = auto.PromotionKey, ToPromotionKey = coupon.PromotionKey, ExcludeType = 0 }));
         Assert.DoesNotContain("茶友折50", Checkout("$900"));
-        site.Db(c => c.Promotion.Where(e => e.PromotionKey == auto.PromotionKey || e.PromotionKey == coupon.PromotionKey).ExecuteDelete());
+
+        // Entered by leaving the box, a coupon the member has used up is refused as by the button.
+        var used = site.Db(c =>
+        {
+            c.CouponUsed.Add(new CouponUsed { CouponNo = "TEA30", NumberInfoId = 1 });
+            return c.Promotion.Add(new Promotion { PromotionId = Guid.NewGuid(), PromotionName = "茶友折30", CouponType = 0, CouponNo = "TEA30", IsCoupon = true, DiscountNumber = 30, LimitedCount = 1, CountWithDiscountBefore = true, SDate = DateTime.Today, EDate = DateTime.Today }).Entity;
+        });
+        using (var browser = new MemberBrowser(site))
+        {
+            var pay = browser.Render<PaymentActivityForm>(p => p.Add(e => e.OrderNo, NewSignUp().ToString()));
+            pay.WaitForAssertion(() => pay.Find("#coupon").Change("TEA30"));
+            browser.Toasts.WaitForAssertion(() => Assert.Contains("優惠代碼使用次數已達上限", browser.Toasts.Markup));
+        }
+        site.Db(c => c.CouponUsed.Where(e => e.CouponNo == "TEA30").ExecuteDelete());
+        site.Db(c => c.Promotion.Where(e => e.PromotionKey == auto.PromotionKey || e.PromotionKey == coupon.PromotionKey || e.PromotionKey == used.PromotionKey).ExecuteDelete());
     }
 
     [Fact]
