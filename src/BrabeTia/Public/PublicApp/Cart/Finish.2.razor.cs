@@ -12,7 +12,7 @@ namespace BrabeTia.Public.PublicApp.Cart;
 [Route("/public/cart/finish/")]
 [Authorize(Roles = "Member")]
 [Layout(typeof(PublicLayout))]
-public class Finish : CheckBase
+public class Finish : FinishBase
 {
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {
