@@ -31,7 +31,7 @@ public class AppearanceSite : SiteFactory
 }
 
 /// <summary>
-/// The site's appearance and file pages (A1–A13), rendered by bunit on the running site's services
+/// The site's appearance and file pages rendered by bunit on the running site's services
 /// with its admin signed in; the dialogs they open show in a dialog provider beside them.
 /// </summary>
 public class AppearanceTests : AdminPageTests, IClassFixture<AppearanceSite>

@@ -17,7 +17,7 @@ using static BrabeTia.Tests.Waits;
 namespace BrabeTia.Tests;
 
 /// <summary>
-/// The content pages (A14–A27, A39), rendered by bunit on the running site's services with its admin
+/// The content pages rendered by bunit on the running site's services with its admin
 /// signed in; the dialogs they open show in a dialog provider beside them.
 /// </summary>
 public class ContentAdminTests : AdminPageTests, IClassFixture<SiteFactory>

@@ -38,7 +38,7 @@ public class Checkout : PaymentForm
 }
 
 /// <summary>
-/// Vouchers, export, promotions, e-papers and production areas (A28–A38), rendered by bunit on
+/// Vouchers, export, promotions, e-papers and production areas rendered by bunit on
 /// the running site's services with its admin signed in; dialogs show in a provider beside them.
 /// </summary>
 public class OrderAdminPageTests : AdminPageTests, IClassFixture<SiteFactory>
