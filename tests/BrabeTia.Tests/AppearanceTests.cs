@@ -297,6 +297,57 @@ public class AppearanceTests : AdminPageTests, IClassFixture<AppearanceSite>
     }
 
     [Fact]
+    public async Task PickerKeepsMediaAndFilesInTheirOwnFoldersAndTables()
+    {
+        BrabeTia.Models.WebSites.Folders Folder(string name, string type)
+        {
+            using var db = Db();
+            var folder = db.Folders.Add(new() { FolderId = Guid.NewGuid(), FolderName = name, FolderType = type, CreatedTime = DateTime.Now, LastUpdatedTime = DateTime.Now }).Entity;
+            db.SaveChanges();
+            return folder;
+        }
+        Folder("A10影音", "media");
+        var picker = Render<TinymceFolders>(p => p.Add(e => e.FileType, "media"));
+        // A file over the size limit skips only itself.
+        var input = picker.FindComponent<InputFile>();
+        var upload = Task.Run(() => input.UploadFiles(Png("a10big.mp4", (int)BrabeTia.Common.Constants.MaxUploadSize + 1), Png("a10clip.mp4")));
+        Answer("檔案限制大小為4MB");
+        await upload;
+        picker.WaitForAssertion(() => Assert.Contains("a10clip.mp4", picker.Markup));
+        Assert.DoesNotContain("圖片上傳中", picker.Markup);
+        // A media file uploaded into a folder is listed there and not at the root.
+        picker.FindAll(".upload-file a").First(e => e.TextContent == "A10影音").Click();
+        picker.FindComponent<InputFile>().UploadFiles(Png("a10inner.mp4"));
+        picker.WaitForAssertion(() => Assert.Contains("a10inner.mp4", picker.Markup));
+        Assert.DoesNotContain("a10clip.mp4", picker.Markup);
+        picker.Find(".upload-back button").Click();
+        picker.WaitForAssertion(() => Assert.Contains("a10clip.mp4", picker.Markup));
+        Assert.DoesNotContain("a10inner.mp4", picker.Markup);
+        picker.FindAll(".upload-file").First(e => e.TextContent.Contains("A10影音")).QuerySelector("button.delete").Click();
+        Answer("底下有文件無法刪除");
+        // The search keeps to the names that hold the text.
+        picker.Find(".upload-search input").Change("a10none");
+        picker.FindAll(".upload-search button")[0].Click();
+        picker.WaitForAssertion(() => Assert.DoesNotContain("a10clip.mp4", picker.Markup));
+        picker.FindAll(".upload-search button")[1].Click();
+        picker.WaitForAssertion(() => picker.FindAll(".upload-item").First(e => e.TextContent.Contains("a10clip.mp4")).QuerySelector("button.delete").Click());
+        ConfirmDelete();
+        Eventually(() => Assert.False(Db().ResourceMediaFiles.Any(e => e.FileName == "a10clip.mp4") || File.Exists(Path.Combine(site.WebRoot, "uploads/files/medias/a10clip.mp4"))));
+
+        // Files picked in the file list move to the chosen folder.
+        var target = Folder("A10文件", "file");
+        var files = Render<TinymceFolders>(p => p.Add(e => e.FileType, "file"));
+        files.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("%PDF-1.4", "a10doc.pdf"));
+        files.WaitForAssertion(() => files.FindAll(".upload-item").First(e => e.TextContent.Contains("a10doc.pdf")).QuerySelector("input").Change(true));
+        files.WaitForAssertion(() => files.FindAll("button").First(e => e.TextContent.Trim() == "移動資料夾").Click());
+        var cascader = files.FindComponent<BootstrapBlazor.Components.Cascader<int>>().Instance;
+        await files.InvokeAsync(() => cascader.ValueChanged.InvokeAsync(target.FolderKey));
+        files.Find(".move-folder button").Click();
+        Answer("變更成功");
+        Assert.Equal(target.FolderKey, Db().ResourceFiles.Single(e => e.FileName == "a10doc.pdf").FolderKey);
+    }
+
+    [Fact]
     public void GeneralUploadIsSavedListedAndDeletedWithItsFile()
     {
         var page = Render<BrabeTia.Public.Apps.Webmanagernet.ResourceFiles>();

@@ -156,9 +156,9 @@ public class MemberPaymentTests(SiteWithStandIns site) : IClassFixture<SiteWithS
         site.Db(c => c.OrderMaster.Where(e => e.OrderMasterKey == 5).ExecuteUpdate(s => s.SetProperty(e => e.ShipToDate, DateTime.Now.AddDays(-2))));
         var member = await site.Member();
         Assert.Contains("onFormSubmit(event)", await SiteFactory.Page(member, "/Public/backapply/5"));
-        async Task<string> Send(string token) => (await member.PostAsync("/Order/BackApply", new FormUrlEncodedContent(new Dictionary<string, string>
+        async Task<string> Send(string token, int key = 5) => (await member.PostAsync("/Order/BackApply", new FormUrlEncodedContent(new Dictionary<string, string>
         {
-            ["BackReason"] = "包裝破損", ["Retreat1"] = "on", ["OrderMasterKey"] = "5", ["g-recaptcha-response"] = token,
+            ["BackReason"] = "包裝破損", ["Retreat1"] = "on", ["OrderMasterKey"] = key.ToString(), ["g-recaptcha-response"] = token,
         }))).Headers.Location?.OriginalString;
 
         Assert.Equal("/public/error", await Send("not-issued"));
@@ -168,6 +168,13 @@ public class MemberPaymentTests(SiteWithStandIns site) : IClassFixture<SiteWithS
         var order = site.Db(c => c.OrderMaster.AsNoTracking().Single(e => e.OrderMasterKey == 5));
         Assert.Equal((5, "包裝破損", true), (order.StatusCode, order.BackReason, order.Retreat));
         Assert.Contains("已收到您的退貨申請", await SiteFactory.Page(member, "/Public/backapply/result/5"));
+
+        // Another customer's order is left as it was.
+        var other = site.Db(c => c.OrderMaster.Add(new OrderMaster { OrderMasterId = Guid.NewGuid(), OrderNo = "202612170098", NumberInfoKey = 2, StatusCode = 4, CreatedTime = DateTime.Now }).Entity);
+        token = await (await site.Outside().PostAsync("/recaptcha/api2/token", null)).Content.ReadAsStringAsync();
+        await Send(token, other.OrderMasterKey);
+        order = site.Db(c => c.OrderMaster.AsNoTracking().Single(e => e.OrderMasterKey == other.OrderMasterKey));
+        Assert.Equal((4, null, false), (order.StatusCode, order.BackReason, order.Retreat));
     }
 
     [Fact]

@@ -77,6 +77,8 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
             mail = Mails("BrabeTia 密碼重設信件").FirstOrDefault();
         var body = Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Replace(mail.Split("\r\n\r\n", 2)[1], @"\s", "")));
         var code = Regex.Match(body, @"/public/reset/([0-9a-f-]{36})").Groups[1].Value;
+        // The link is built on the site's own address, not on the one the page was opened at.
+        Assert.Contains("href='http://localhost:5000/public/reset/" + code, body);
 
         var reset = browser.Render<Reset>(p => p.Add(e => e.guid, code));
         reset.Find("#reset-password").Change("Fresh#2026");
@@ -164,7 +166,7 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
     }
 
     [Fact]
-    public void TheCartPageChangesALinesColourAndDropsADeletedLine()
+    public void TheCartPageChangesALinesColourAndQuantityAndDropsADeletedLine()
     {
         var lines = site.Db(c =>
         {
@@ -183,6 +185,10 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
         cart.WaitForAssertion(() => Assert.Contains("300g", Row(lines[0].ShopCarKey).QuerySelector("select[name=size]").TextContent));
         Assert.Contains("小計:$880", Row(lines[0].ShopCarKey).TextContent);
         Eventually(() => Assert.Equal(3, site.Db(c => c.ShopCar.Single(e => e.ShopCarKey == lines[0].ShopCarKey).ProductDetailKey)));
+        // A cleared quantity leaves the line as it is; a number is saved.
+        Row(lines[0].ShopCarKey).QuerySelector("input[type=number]").Change("");
+        cart.WaitForAssertion(() => Row(lines[0].ShopCarKey).QuerySelector("input[type=number]").Change("3"));
+        Eventually(() => Assert.Equal(3, site.Db(c => c.ShopCar.Single(e => e.ShopCarKey == lines[0].ShopCarKey).Qty)));
 
         Row(lines[1].ShopCarKey).QuerySelector(".btn-remove").Click();
         cart.WaitForAssertion(() => Assert.Empty(cart.FindAll($"#shopcart-{lines[1].ShopCarKey}")));
@@ -294,6 +300,14 @@ public class MemberTests(SiteFactory site) : IClassFixture<SiteFactory>
             Assert.Equal(-1, site.Db(c => c.OrderMaster.First(e => e.OrderMasterKey == 4).StatusCode));
             Assert.Contains(Hangfire.JobStorage.Current.GetMonitoringApi().ScheduledJobs(0, 1000),
                 e => e.Value.Job.Method.Name == "SendCancelApply" && (int)e.Value.Job.Args[0] == 4);
+
+            // Another customer's order is not cancelled.
+            var other = site.Db(c => c.OrderMaster.Add(new OrderMaster { OrderMasterId = Guid.NewGuid(), OrderNo = "202612170099", NumberInfoKey = 2, PayType = 4, CreatedTime = DateTime.Now }).Entity);
+            using var stranger = new MemberBrowser(site);
+            var foreign = stranger.Render<CancelApply>(p => p.Add(e => e.key, other.OrderMasterKey));
+            foreign.WaitForAssertion(() => foreign.FindAll("a.cancel").Single().Click());
+            Eventually(() => Assert.EndsWith("/public/Member", stranger.Location));
+            Assert.Equal(0, site.Db(c => c.OrderMaster.First(e => e.OrderMasterKey == other.OrderMasterKey).StatusCode));
         }
         finally
         {

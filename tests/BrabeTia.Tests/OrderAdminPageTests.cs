@@ -244,6 +244,18 @@ public class OrderAdminPageTests : AdminPageTests, IClassFixture<SiteFactory>
         Said("完成");
         Press(page, "加入訂閱者");
         Said("完成");
+        // The member table keeps to the chosen gender and group.
+        Add(new NumberInfo { NumberInfoId = Guid.NewGuid(), Name = "A36路人", Email = "a36walker@example.test", Gender = 2 });
+        string Members() => page.FindComponent<MudTable<NumberInfo>>().Markup;
+        Choose(page, "性別", 2);
+        Press(page, "查詢");
+        page.WaitForAssertion(() => Assert.Contains("A36路人", Members()));
+        Assert.DoesNotContain("王小明", Members());
+        Choose(page, "性別", -1);
+        Choose(page, "會員群", Guid.Parse("00000000-0000-0000-0000-000000000811"));
+        Press(page, "查詢");
+        page.WaitForAssertion(() => Assert.DoesNotContain("A36路人", Members()));
+        Assert.Contains("王小明", Members());
         Tab(page, "選擇生日");
         page.InvokeAsync(() => page.FindComponents<MudSelect<int>>().First(e => e.Instance.Label == "生日月份").Instance
             .SelectedValuesChanged.InvokeAsync(new HashSet<int> { 5 }));

@@ -81,6 +81,38 @@ namespace BrabeTia.Public.Apps
                     _context.SaveChanges();
                 }
             }
+            else if (FileType == "file")
+            {
+                using (BrabeTiaContext _context = new BrabeTiaContext(_dbOptions))
+                {
+                    ResourceFiles fileSingle = _context.ResourceFiles.Where(e => e.ResourceFilesKey == folder.FolderKey).FirstOrDefault();
+                    if (fileSingle != null)
+                    {
+                        if (System.IO.File.Exists(fileSingle.SavePath))
+                            System.IO.File.Delete(fileSingle.SavePath);
+
+                        _context.ResourceFiles.Where(e => e.ResourceFilesKey == folder.FolderKey).Delete();
+                    }
+
+                    _context.SaveChanges();
+                }
+            }
+            else if (FileType == "media")
+            {
+                using (BrabeTiaContext _context = new BrabeTiaContext(_dbOptions))
+                {
+                    ResourceMediaFiles fileSingle = _context.ResourceMediaFiles.Where(e => e.ResourceMediaFilesKey == folder.FolderKey).FirstOrDefault();
+                    if (fileSingle != null)
+                    {
+                        if (System.IO.File.Exists(fileSingle.SavePath))
+                            System.IO.File.Delete(fileSingle.SavePath);
+
+                        _context.ResourceMediaFiles.Where(e => e.ResourceMediaFilesKey == folder.FolderKey).Delete();
+                    }
+
+                    _context.SaveChanges();
+                }
+            }
             else
             {
                 using (BrabeTiaContext _context = new BrabeTiaContext(_dbOptions))
@@ -307,16 +339,20 @@ namespace BrabeTia.Public.Apps
                     folderQuery = folderQuery.Where(e => e.PFoldersKey == pfolder.FolderKey);
                     resFiles = resFiles.Where(e => e.FolderKey == pfolder.FolderKey);
                     resFiles2 = resFiles2.Where(e => e.FolderKey == pfolder.FolderKey);
+                    resFiles3 = resFiles3.Where(e => e.FolderKey == pfolder.FolderKey);
                 }
                 else
                 {
                     resFiles = resFiles.Where(e => e.FolderKey <= 0);
                     resFiles2 = resFiles2.Where(e => e.FolderKey <= 0);
+                    resFiles3 = resFiles3.Where(e => e.FolderKey <= 0);
                     folderQuery = folderQuery.Where(e => e.PFoldersKey == 0);
                 }
                 if (!string.IsNullOrEmpty(this.SearchString))
                 {
                     resFiles = resFiles.Where(e => EF.Functions.Like(e.FileName, "%"+ this.SearchString+ "%"));
+                    resFiles2 = resFiles2.Where(e => EF.Functions.Like(e.FileName, "%" + this.SearchString + "%"));
+                    resFiles3 = resFiles3.Where(e => EF.Functions.Like(e.FileName, "%" + this.SearchString + "%"));
                     folderQuery = folderQuery.Where(e => EF.Functions.Like(e.FolderName, "%" + this.SearchString + "%"));
                 }
                 folders = folderQuery.ToList();
@@ -630,7 +666,7 @@ namespace BrabeTia.Public.Apps
                         "Error",
                           "檔案限制大小為4MB，請壓縮檔案大小後再上傳(" + file.Name + ")",
                         "OK");
-                        return;
+                        continue;
                     }
                     var ms = new MemoryStream();
                     await stream.CopyToAsync(ms);
@@ -712,6 +748,14 @@ namespace BrabeTia.Public.Apps
                 switch (FileType)
                 {
                     case "media":
+                        if (_context.ResourceMediaFiles.Where(e => e.FolderKey == data.FolderKey).Any())
+                        {
+                            await _dialogService.ShowMessageBox(
+                            "Error",
+                                "底下有文件無法刪除",
+                             "OK");
+                            return;
+                        }
                         break;
                     case "file":
                         if (_context.ResourceFiles.Where(e => e.FolderKey == data.FolderKey).Any())
@@ -759,6 +803,18 @@ namespace BrabeTia.Public.Apps
                         }
                     }
 
+                }
+                else if (FileType == "media")
+                {
+                    var _media = _context.ResourceMediaFiles.Where(e => e.ResourceMediaFilesId == data.FolderId).FirstOrDefault();
+                    _context.ResourceMediaFiles.Where(e => e.ResourceMediaFilesId == data.FolderId).Delete();
+                    if (!string.IsNullOrEmpty(_media.SavePath))
+                    {
+                        if (System.IO.File.Exists(_media.SavePath))
+                        {
+                            System.IO.File.Delete(_media.SavePath);
+                        }
+                    }
                 }
                 else
                 {
@@ -816,9 +872,26 @@ namespace BrabeTia.Public.Apps
 
             try
             {
-                foreach (ResourceImagesFiles resIamge in selectedFolders.Join(_context.ResourceImagesFiles, a => a.Key, b => b.ResourceImagesFilesKey, (a, b) => b).ToList())
+                switch (FileType)
                 {
-                    resIamge.FolderKey = MoveFolderKey;
+                    case "file":
+                        foreach (ResourceFiles resFile in selectedFolders.Join(_context.ResourceFiles, a => a.Key, b => b.ResourceFilesKey, (a, b) => b).ToList())
+                        {
+                            resFile.FolderKey = MoveFolderKey;
+                        }
+                        break;
+                    case "media":
+                        foreach (ResourceMediaFiles resMedia in selectedFolders.Join(_context.ResourceMediaFiles, a => a.Key, b => b.ResourceMediaFilesKey, (a, b) => b).ToList())
+                        {
+                            resMedia.FolderKey = MoveFolderKey;
+                        }
+                        break;
+                    case "image":
+                        foreach (ResourceImagesFiles resIamge in selectedFolders.Join(_context.ResourceImagesFiles, a => a.Key, b => b.ResourceImagesFilesKey, (a, b) => b).ToList())
+                        {
+                            resIamge.FolderKey = MoveFolderKey;
+                        }
+                        break;
                 }
                 await _context.SaveChangesAsync();
                 await _dialogService.ShowMessageBox(

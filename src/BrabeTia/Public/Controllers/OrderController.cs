@@ -54,14 +54,15 @@ namespace BrabeTia.Public.Controllers
             {
                 try
                 {
+                    var memberKey = _userService.getCurrentUser()?.MemberKey ?? 0;
                     using (BrabeTiaContext _context = new BrabeTiaContext(_dbOptions))
                     {
                         if (Retreat1 == "on")
                         {
-                            _context.OrderMaster.Where(e => e.OrderMasterKey == data.OrderMasterKey)
+                            _context.OrderMaster.Where(e => e.OrderMasterKey == data.OrderMasterKey && e.NumberInfoKey == memberKey)
                                 .Update(e => new BrabeTia.Models.Orders.OrderMaster() { Retreat = true });
                         }
-                        _context.OrderMaster.Where(e => e.OrderMasterKey == data.OrderMasterKey)
+                        _context.OrderMaster.Where(e => e.OrderMasterKey == data.OrderMasterKey && e.NumberInfoKey == memberKey)
                             .Update(e => new BrabeTia.Models.Orders.OrderMaster()
                             {
                                 BackReason = data.BackReason

@@ -122,8 +122,10 @@ namespace BrabeTia.Public.PublicApp.Cart
 
         protected void ChangeQty(ChangeEventArgs args, ShopCar data)
         {
-            // Throws if the input is empty or not a whole number.
-            data.Qty = int.Parse(args.Value.ToString());
+            // An empty entry or one that is not a whole number leaves the line as it is.
+            if (!int.TryParse(args.Value?.ToString(), out var qty))
+                return;
+            data.Qty = qty;
             data.LastUpdatedTime = DateTime.Now;
             // Lines outside a bundle are updated one by one; a bundle line goes through
             // UpdateGroupQty with the member key, and the cart is reloaded either way.

@@ -101,8 +101,7 @@ public class ForgetBase : PublicBase
                 resetcode.ResetDateTime = DateTime.Now;
                 resetcode.isReset = true;
                 _appcontext.SaveChanges();
-                var url = new Uri(_navigation.Uri);
-                var host = url.Scheme + "://" + url.Authority;
+                var host = _settingService.GetSetting().domain.TrimEnd('/');
                 var viewEmailParameter = new ViewEmailParameter();
                 viewEmailParameter.Tos.Add(resetcode.Email);
                 viewEmailParameter.Subject = _settingService.GetSetting().systemname + " 密碼重設信件";

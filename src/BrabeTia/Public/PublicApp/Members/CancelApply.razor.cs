@@ -89,7 +89,8 @@ namespace BrabeTia.Public.PublicApp.Members
 
         protected async Task CancelOrder()
         {
-            var data = _context.OrderMaster.AsNoTracking().Where(e => e.OrderMasterKey == this.key).FirstOrDefault();
+            var memberKey = _userService.getCurrentUser()?.MemberKey ?? 0;
+            var data = _context.OrderMaster.AsNoTracking().Where(e => e.OrderMasterKey == this.key && e.NumberInfoKey == memberKey).FirstOrDefault();
             if (data == null)
             {
                 _navigation.NavigateTo("/public/Member", true);

@@ -474,7 +474,10 @@ public class SendJobDataBase : BaseComponent
         var context = _dbContextFactory.CreateDbContext();
         try
         {
-            IQueryable<NumberInfo> Datas = context.NumberInfo.Select(a =>
+            // Guid.Empty and -1 stand for every group and every gender.
+            IQueryable<NumberInfo> Datas = context.NumberInfo.Where(a => (SelectedGender == -1 || a.Gender == SelectedGender)
+                && (SelectedMemberGroup == Guid.Empty || context.MemberGroupDetail.Any(d => d.MemberKey == a.NumberInfoKey && d.MemberGroupId == SelectedMemberGroup)))
+                .Select(a =>
                             new NumberInfo
                             {
                                 NumberInfoId = a.NumberInfoId,
